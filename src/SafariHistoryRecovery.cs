@@ -131,7 +131,7 @@ namespace RecoveryBLL
             {
                 // File exports need the per-type export folder to exist first, because
                 // CommonSaveFilePath returns null while SaveRecoveryPath is unset.
-                if (!RecoveryData.RecoveryCaches.CreateInstence().CreateRecoverExportPath(RecoveryData.RecoveryDataEnum.SafariHistory))
+                if (!Utility.RecoveryCaches.CreateInstence().CreateRecoverExportPath(RecoveryData.RecoveryDataEnum.SafariHistory))
                 {
                     return false;
                 }
@@ -354,6 +354,10 @@ namespace RecoveryBLL
             stringBuilder = null;
 
             return true;
+        }
+
+        public override void CleanCachesData()
+        {
         }
     }
 }

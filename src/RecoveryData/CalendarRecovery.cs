@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using RecoveryBLL.RecoveryData.Calendar;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
-using ToolsBag;
+using SysLog = ToolsBag.SysLog;
 using RecoveryBLL.Utility;
 namespace RecoveryBLL.RecoveryData
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using RecoveryBLL.RecoveryData.CallHistory;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
-using ToolsBag;
+using SysLog = ToolsBag.SysLog;
 using RecoveryBLL.Utility;
 namespace RecoveryBLL.RecoveryData
 {

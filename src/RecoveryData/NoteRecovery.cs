@@ -237,7 +237,7 @@ namespace RecoveryBLL.RecoveryData
                 {
                     break;
                 }
-                string fileName = Tools.CorrectFileName(note.FileName);
+                string fileName = RecoveryHelp.CorrectFileName(note.FileName);
                 // Falls back to the full corrected name when it has no part before the extension.
                 string oriFileName = Tools.TryGetFileNameWithoutExtension(fileName);
                 if (string.IsNullOrEmpty(oriFileName))

@@ -36,7 +36,7 @@ namespace RecoveryBLL.RecoveryData
             // and attachment progress.
             CurrCount = 0;
             bool result = false;
-            if (_recoveryFormat == RecoveryFormat.PelreVan)
+            if (_recoveryFormat == RecoveryFormat.CTDevice)
             {
                 // A merge needs both the source backup and the current backup; without either path
                 // nothing is written and the call reports failure.
@@ -173,7 +173,7 @@ namespace RecoveryBLL.RecoveryData
                 {
                     break;
                 }
-                string oldFileName = ToolsBag.Tool.Tools.CorrectFileName(attach.FileName);
+                string oldFileName = RecoveryHelp.CorrectFileName(attach.FileName);
                 string tryFileName = ToolsBag.Tool.Tools.TryGetFileNameWithoutExtension(oldFileName);
                 // A name made only of an extension gives no base name, so the whole corrected name
                 // is used instead.
@@ -403,6 +403,10 @@ namespace RecoveryBLL.RecoveryData
                     }
                 }
             }
+        }
+
+        public override void CleanCachesData()
+        {
         }
     }
 }

@@ -45,7 +45,7 @@ namespace RecoveryBLL.RecoveryData
             ToolsBag.SysLog.LogMessager.WriteInfo("-------Start Recovery voicemail--------");
             // The merge needs both backup paths; without either path it returns false before
             // anything is written.
-            if (_recoveryFormat == RecoveryFormat.PelreVan)
+            if (_recoveryFormat == RecoveryFormat.CTDevice)
             {
                 if (string.IsNullOrEmpty(SourceBackupPath))
                     return false;
@@ -84,7 +84,7 @@ namespace RecoveryBLL.RecoveryData
                     {
                         break;
                     }
-                    string oldFileName = ToolsBag.Tool.Tools.CorrectFileName(voiceMail.FileName);
+                    string oldFileName = RecoveryHelp.CorrectFileName(voiceMail.FileName);
                     string tryFileName = ToolsBag.Tool.Tools.TryGetFileNameWithoutExtension(oldFileName);
                     if (string.IsNullOrEmpty(tryFileName))
                         tryFileName = oldFileName;
@@ -111,6 +111,10 @@ namespace RecoveryBLL.RecoveryData
             }
             ToolsBag.SysLog.LogMessager.WriteInfo("-------Recovery voicemail end--------");
             return true;
+        }
+
+        public override void CleanCachesData()
+        {
         }
     }
 }

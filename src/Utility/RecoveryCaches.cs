@@ -69,7 +69,7 @@ namespace RecoveryBLL.Utility
             //correct file name
             try
             {
-                correctFileName = ToolsBag.Tool.Tools.CorrectFileName(fileName);
+                correctFileName = RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(fileName);
                 // A name that cleans down to nothing becomes "Unknown".
                 if (string.IsNullOrEmpty(correctFileName))
                 {

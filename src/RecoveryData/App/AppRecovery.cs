@@ -52,7 +52,7 @@ namespace RecoveryBLL.RecoveryData.App
 				}
 				foreach (AppFileModel files in item.FilesList)
 				{
-					string text2 = Tools.CorrectFileName(files.FileName);
+					string text2 = RecoveryHelp.CorrectFileName(files.FileName);
 					if (string.IsNullOrEmpty(text2))
 					{
 						continue;

@@ -22,7 +22,7 @@ namespace RecoveryBLL.RecoveryData.App
 
 		public string GetWFileName(LineChatModel model)
 		{
-			return Tools.CorrectFileName(model.ZNAME);
+			return RecoveryHelp.CorrectFileName(model.ZNAME);
 		}
 
 		public List<string> CreateWDataContent(LineChatModel model)

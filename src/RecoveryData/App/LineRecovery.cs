@@ -92,7 +92,7 @@ namespace RecoveryBLL.RecoveryData.App
                 }
                 // The title is sanitized before splitting, so an empty base name falls back to the
                 // whole sanitized title.
-                string orignName = Tools.CorrectFileName(attachment.AttachTitle);
+                string orignName = RecoveryHelp.CorrectFileName(attachment.AttachTitle);
                 string name = Tools.TryGetFileNameWithoutExtension(orignName);
                 if (string.IsNullOrEmpty(name))
                 {

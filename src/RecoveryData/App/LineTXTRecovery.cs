@@ -73,7 +73,7 @@ namespace RecoveryBLL.RecoveryData.App
 
         public string GetLineFileName(LineChatModel model)
         {
-            return Tools.CorrectFileName(model.ZNAME);
+            return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(model.ZNAME);
         }
 
         public List<string> CreateWDataContent(LineChatModel model)

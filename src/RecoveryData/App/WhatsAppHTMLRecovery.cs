@@ -17,7 +17,7 @@ namespace RecoveryBLL.RecoveryData.App
 
         public string GetWFileName(ChatSessionModel model)
         {
-            return Tools.CorrectFileName(model.ChatName);
+            return RecoveryHelp.CorrectFileName(model.ChatName);
         }
 
         public List<string> CreateWDataContent(ChatSessionModel model)
@@ -495,6 +495,16 @@ namespace RecoveryBLL.RecoveryData.App
             _smsbuilderList.Add("</div>");
             _smsbuilderList.Add("</div>");
             _smsbuilderList.Add("</body></html>");
+        }
+
+        public override string GetFileName(SqliteDAO.Model.DataBaseModel model)
+        {
+            return "";
+        }
+
+        public override List<string> CreateDataContent(SqliteDAO.Model.DataBaseModel model)
+        {
+            return null;
         }
     }
 }

@@ -4,10 +4,8 @@ using System.Linq;
 using System.IO;
 using ToolsBag.Tool;
 using ToolsBag.SysLog;
-using SqliteDAO;
 using SqliteDAO.Model;
 using SqliteDAO.Model.AppDataModel;
-using SqliteDAO.Model.DeviceModel;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Utility;
 using RecoveryBLL.Utility;
@@ -97,7 +95,7 @@ namespace RecoveryBLL.RecoveryData.App
                 string realPath = item.RealAttachLocalPath;
                 if (File.Exists(realPath))
                 {
-                    string fileNameTmp = Tools.CorrectFileName(item.AttachTitle);
+                    string fileNameTmp = RecoveryHelp.CorrectFileName(item.AttachTitle);
                     string fileName = Tools.TryGetFileNameWithoutExtension(fileNameTmp);
                     if (string.IsNullOrEmpty(fileName))
                     {
@@ -300,6 +298,15 @@ namespace RecoveryBLL.RecoveryData.App
                     f.CopyTo(destPath, true);
                 }
             }
+        }
+
+        public override bool StartRecoveryData()
+        {
+            return false;
+        }
+
+        public override void CleanCachesData()
+        {
         }
     }
 }

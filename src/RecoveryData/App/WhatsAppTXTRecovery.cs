@@ -76,7 +76,7 @@ namespace RecoveryBLL.RecoveryData.App
 
         public string GetWFileName(ChatSessionModel model)
         {
-            return Tools.CorrectFileName(model.ChatName);
+            return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(model.ChatName);
         }
 
         public List<string> CreateWDataContent(ChatSessionModel model)
@@ -129,6 +129,16 @@ namespace RecoveryBLL.RecoveryData.App
             {
             }
             return retDate;
+        }
+
+        public override string GetFileName(SqliteDAO.Model.DataBaseModel model)
+        {
+            return null;
+        }
+
+        public override List<string> CreateDataContent(SqliteDAO.Model.DataBaseModel model)
+        {
+            return null;
         }
     }
 }

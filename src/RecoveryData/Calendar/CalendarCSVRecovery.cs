@@ -104,7 +104,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
             }
             else
             {
-                return Tools.CorrectFileName(cm.Summary);
+                return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(cm.Summary);
             }
         }
         /// <summary>

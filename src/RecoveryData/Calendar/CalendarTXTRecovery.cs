@@ -115,7 +115,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
             else
             {
                 // The summary is passed through CorrectFileName before being used as a file name.
-                return ToolsBag.Tool.Tools.CorrectFileName(appModel.Summary);
+                return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(appModel.Summary);
             }
         }
         /// <summary>

@@ -6,8 +6,6 @@ using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using System.Data.SQLite;
 using ToolsBag.SysLog;
-using ToolsBag.Sqlite;
-using SqliteDAO.GenerateDBSql;
 using ToolsBag.Tool;
 
 namespace RecoveryBLL.RecoveryData.CallHistory

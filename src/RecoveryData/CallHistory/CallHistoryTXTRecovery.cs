@@ -86,11 +86,11 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             // Falls back to the number or address when the contact name is empty.
             if (string.IsNullOrEmpty(cm.Name))
             {
-                return Tools.CorrectFileName(cm.Address);
+                return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(cm.Address);
             }
             else
             {
-                return Tools.CorrectFileName(cm.Name);
+                return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(cm.Name);
             }
         }
         /// <summary>

@@ -30,9 +30,9 @@ namespace RecoveryBLL.RecoveryData.Contact
         {
             if (model is ContactModel)
             {
-                // Contact names go through Tools.CorrectFileName because the same value also names
+                // Contact names go through RecoveryHelp.CorrectFileName because the same value also names
                 // the output file.
-                return Tools.CorrectFileName(((ContactModel)model).ContactName);
+                return RecoveryHelp.CorrectFileName(((ContactModel)model).ContactName);
             }
             else
             {

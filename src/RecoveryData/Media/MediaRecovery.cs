@@ -53,7 +53,7 @@ namespace RecoveryBLL.RecoveryData.Media
                 CheckSuspendThread();
                 if (IsSkip) break;
 
-                var correctFileName = Tools.CorrectFileName(model.Name);
+                var correctFileName = RecoveryHelp.CorrectFileName(model.Name);
                 // If stripping the extension leaves nothing, the full corrected name is used as
                 // the file name.
                 var targetFileName = Tools.TryGetFileNameWithoutExtension(correctFileName);
@@ -110,7 +110,7 @@ namespace RecoveryBLL.RecoveryData.Media
                 CheckSuspendThread();
                 if (IsSkip) break;
 
-                var correctFileName = Tools.CorrectFileName(model.Title);
+                var correctFileName = RecoveryHelp.CorrectFileName(model.Title);
                 var targetFileName = Tools.TryGetFileNameWithoutExtension(correctFileName);
                 if(string.IsNullOrEmpty(targetFileName))
                     targetFileName = correctFileName;
@@ -195,7 +195,7 @@ namespace RecoveryBLL.RecoveryData.Media
                         // stops at its own IsSkip check.
                         if (IsSkip) break;
 
-                        var correctFileName = Tools.CorrectFileName(model.Title);
+                        var correctFileName = RecoveryHelp.CorrectFileName(model.Title);
                         var targetFileName = Tools.TryGetFileNameWithoutExtension(correctFileName);
                         if (string.IsNullOrEmpty(targetFileName))
                             targetFileName = correctFileName;
@@ -248,7 +248,7 @@ namespace RecoveryBLL.RecoveryData.Media
 
                 if (IsSkip) break;
 
-                var correctFileName = Tools.CorrectFileName(model.BooksName);
+                var correctFileName = RecoveryHelp.CorrectFileName(model.BooksName);
                 var targetFileName = Tools.TryGetFileNameWithoutExtension(correctFileName);
                 if (string.IsNullOrEmpty(targetFileName))
                     targetFileName = correctFileName;

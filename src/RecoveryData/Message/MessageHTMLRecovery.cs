@@ -5,7 +5,6 @@ using System.Net;
 using SqliteDAO.Model;
 using RecoveryBLL.Interface;
 using DeviceConnector;
-using RecoveryBLL.Model;
 using ToolsBag.Tool;
 using SqliteDAO.Utility;
 
@@ -42,7 +41,7 @@ namespace RecoveryBLL.RecoveryData.Message
         {
             // The cast assumes the model is always an SMSChatModel; any other DataBaseModel throws
             // InvalidCastException here.
-            return Tools.CorrectFileName(((SMSChatModel)model).ContactName);
+            return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(((SMSChatModel)model).ContactName);
         }
 
         /// <summary>

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RecoveryBLL.Interface;
-using RecoveryBLL.RecoveryData.WeChat;
-using RecoveryBLL.Model;
 using SqliteDAO.Model;
 
 
@@ -86,7 +84,7 @@ namespace RecoveryBLL.RecoveryData.Message
         public override string GetFileName(DataBaseModel model)
         {
             // The cast assumes the model is always an SMSChatModel; any other type throws.
-            return ToolsBag.Tool.Tools.CorrectFileName(((SMSChatModel)model).ContactName);
+            return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(((SMSChatModel)model).ContactName);
         }
 
         /// <summary>

@@ -1,14 +1,12 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using RecoveryModel;
 using System.Data;
 using ToolsBag.BackupTools;
 using ToolsBag.Tool;
 using ToolsBag.SysLog;
 using System.IO;
 using SqliteDAO.DeviceData;
-using DeviceClient;
 using SqliteDAO.Model;
 
 namespace RecoveryBLL.RecoveryData.Notes

@@ -46,7 +46,7 @@ namespace RecoveryBLL.RecoveryData.Notes
                 String.Format("<div class=\"top\">{0}</div>",WebUtility.HtmlEncode(pageTitle)), 
                 "<div class=\"cont\">"};
             string noteTitleName = "";
-            noteName = Tools.CorrectFileName(noteName);
+            noteName = RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(noteName);
             if (!String.IsNullOrEmpty(noteName))
             {
                 if (noteName.Length > 26)
@@ -160,6 +160,11 @@ namespace RecoveryBLL.RecoveryData.Notes
                 }
             }
             return fileName;
+        }
+
+        public string GetRecoveryItemName()
+        {
+            return "Notes";
         }
     }
 }

@@ -75,7 +75,7 @@ namespace RecoveryBLL.RecoveryData.Photos
 
                 // The name is corrected for the file system, but the extension is taken from the
                 // raw name, so a correction never changes the file type.
-                string name = Tools.CorrectFileName(phototAsset.Name);
+                string name = RecoveryHelp.CorrectFileName(phototAsset.Name);
                 string recordName = Tools.TryGetFileNameWithoutExtension(name);
                 if (string.IsNullOrEmpty(recordName))
                 {
@@ -213,7 +213,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     break;
                 }
 
-                string name = Tools.CorrectFileName(phototAsset.Name);
+                string name = RecoveryHelp.CorrectFileName(phototAsset.Name);
                 string recordName = Tools.TryGetFileNameWithoutExtension(name);
                 if (string.IsNullOrEmpty(recordName))
                 {
@@ -297,7 +297,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     break;
                 }
 
-                string name = Tools.CorrectFileName(phototAsset.Name);
+                string name = RecoveryHelp.CorrectFileName(phototAsset.Name);
 
                 string recordName = Tools.TryGetFileNameWithoutExtension(name);
                 if (string.IsNullOrEmpty(recordName))
@@ -386,7 +386,7 @@ namespace RecoveryBLL.RecoveryData.Photos
                     break;
                 }
 
-                string name = Tools.CorrectFileName(phototAsset.Name);
+                string name = RecoveryHelp.CorrectFileName(phototAsset.Name);
 
                 string recordName = Tools.TryGetFileNameWithoutExtension(name);
                 if (string.IsNullOrEmpty(recordName))

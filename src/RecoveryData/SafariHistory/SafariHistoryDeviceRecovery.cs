@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
-using ToolsBag;
 using ToolsBag.SysLog;
 using ToolsBag.Tool;
 using SqliteDAO.DeviceData;

@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using ToolsBag.IDeviceToolsManage;
 using ToolsBag.Tool;
 using ToolsBag.BackupTools;
 using ToolsBag.SysLog;

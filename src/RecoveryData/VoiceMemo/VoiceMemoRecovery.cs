@@ -43,7 +43,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMemo
                 {
                     break;
                 }
-                string oldFileName = Tools.CorrectFileName(memo.Name);
+                string oldFileName = RecoveryHelp.CorrectFileName(memo.Name);
                 string tryFileName = Tools.TryGetFileNameWithoutExtension(oldFileName);
                 if (string.IsNullOrEmpty(tryFileName))
                     tryFileName = (oldFileName);
@@ -69,6 +69,15 @@ namespace RecoveryBLL.RecoveryData.VoiceMemo
             }
             this.FailureCount = Convert.ToInt32(this.TotalCount) - SuccessCount;
             return true;
+        }
+
+        public override bool StartRecoveryData()
+        {
+            return false;
+        }
+
+        public override void CleanCachesData()
+        {
         }
     }
 }

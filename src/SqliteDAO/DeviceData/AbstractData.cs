@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using System.Data.SQLite;
+using System.IO;
+using ToolsBag.BackupTools;
+
+namespace SqliteDAO.DeviceData
+{
+    /// <summary>
+    /// Base of the data-access classes. Created on the phone's current backup, a DAL works on a
+    /// copy of that backup's database file for its data type (dbPath), outside the backup; the
+    /// *DeviceRecovery classes copy it back and index it. The records that the caller shows and
+    /// selects are kept in each DAL's public lists.
+    /// </summary>
+    public abstract class AbstractData
+    {
+        /// <summary>
+        /// Rows inserted for live records.
+        /// </summary>
+        public int SuccessCount { get; set; }
+        /// <summary>
+        /// Rows written for deleted records.
+        /// </summary>
+        public int DelSuccessCount { get; set; }
+        /// <summary>
+        /// iOS version of the source backup.
+        /// </summary>
+        public Version _sourceVersion;
+        /// <summary>
+        /// The current backup has a Manifest.db (iOS 10 on), and keeps its files in subfolders.
+        /// </summary>
+        public bool isOverTenVersion;
+        /// <summary>
+        /// The key that the data type's database file is stored under in a backup.
+        /// </summary>
+        public string dbKeyName;
+        /// <summary>
+        /// The working copy of the current backup's database file.
+        /// </summary>
+        public string dbPath;
+        /// <summary>
+        /// The source backup's database file, found by GetSourceBackupInfo.
+        /// </summary>
+        protected string sourceDbPath;
+
+        /// <param name="currentBackupPath">The phone's current backup; null when the DAL only feeds
+        /// an export.</param>
+        /// <param name="domain">Domain of the database file in a backup.</param>
+        /// <param name="relativePath">Its path within that domain.</param>
+        /// <param name="createTablesSql">Schema that the working copy gets where it lacks a
+        /// table.</param>
+        protected AbstractData(string currentBackupPath, string domain, string relativePath, string createTablesSql)
+        {
+            dbKeyName = mbdb.GetFileKey(domain, relativePath);
+            if (string.IsNullOrEmpty(currentBackupPath))
+            {
+                return;
+            }
+            isOverTenVersion = File.Exists(Path.Combine(currentBackupPath, "Manifest.db"));
+            string workFolder = Path.Combine(Path.GetTempPath(), "RecoveryBLL");
+            Directory.CreateDirectory(workFolder);
+            dbPath = Path.Combine(workFolder, dbKeyName + "-" + Guid.NewGuid().ToString("N"));
+            string backupDbPath = GetBackupFilePath(currentBackupPath, dbKeyName, isOverTenVersion);
+            if (File.Exists(backupDbPath))
+            {
+                File.Copy(backupDbPath, dbPath, true);
+            }
+            using (SQLiteConnection con = OpenDatabase(dbPath))
+            using (SQLiteCommand cmd = new SQLiteCommand(createTablesSql, con))
+            {
+                cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Where a backup keeps the file of a key: in a folder named after the key's first two
+        /// characters from iOS 10 on, flat in the backup before.
+        /// </summary>
+        public static string GetBackupFilePath(string backupPath, string key, bool overTenVersion)
+        {
+            return overTenVersion ? Path.Combine(backupPath, key.Substring(0, 2), key) : Path.Combine(backupPath, key);
+        }
+
+        /// <summary>
+        /// Opens an SQLite database file, creating it when it is not there.
+        /// </summary>
+        protected static SQLiteConnection OpenDatabase(string path)
+        {
+            SQLiteConnection con = new SQLiteConnection("Data Source=" + path + ";Version=3;");
+            con.Open();
+            return con;
+        }
+
+        /// <summary>
+        /// Finds the source backup's database file for dbKeyName in the layout of the given iOS
+        /// version, and keeps it for the inserts. False when the source backup lacks it.
+        /// </summary>
+        public bool GetSourceBackupInfo(Version backupiOSVersion, string sourceBackupPath)
+        {
+            _sourceVersion = backupiOSVersion;
+            sourceDbPath = GetBackupFilePath(sourceBackupPath, dbKeyName, backupiOSVersion.Major >= 10);
+            return File.Exists(sourceDbPath);
+        }
+
+        /// <summary>
+        /// Sets the size and SHA-1 digest of a file in the backup's Manifest.db.
+        /// </summary>
+        public void UpdateManifestDB(string backupPath, string dbKey, long size, byte[] hash)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// The backup's Manifest.db rows of a domain, as records.
+        /// </summary>
+        public List<MBFileRecord> CreateManifestMBDBObject(string backupPath, string domain)
+        {
+            throw new NotImplementedException();
+        }
+
+        /// <summary>
+        /// Adds Manifest.db rows for the records.
+        /// </summary>
+        public void InsertManifestDB(string backupPath, List<MBFileRecord> records)
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
