@@ -92,6 +92,47 @@ namespace SqliteDAO.DeviceData
         }
 
         /// <summary>
+        /// Runs a statement on the working copy; returns the rows it changed.
+        /// </summary>
+        protected int ExecuteNonQuery(string sql, params SQLiteParameter[] parameters)
+        {
+            using (SQLiteConnection con = OpenDatabase(dbPath))
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, con))
+            {
+                cmd.Parameters.AddRange(parameters);
+                return cmd.ExecuteNonQuery();
+            }
+        }
+
+        /// <summary>
+        /// Copies the rows with the given row ids of a table from the source database (found by
+        /// GetSourceBackupInfo) into the same table of the working copy. A row id that the working
+        /// copy already holds is left as it is. Returns the rows copied.
+        /// </summary>
+        protected int CopyRowsFromSource(string table, IEnumerable<int> rowIds)
+        {
+            int count = 0;
+            using (SQLiteConnection con = OpenDatabase(dbPath))
+            {
+                using (SQLiteCommand attach = new SQLiteCommand("ATTACH DATABASE @source AS src", con))
+                {
+                    attach.Parameters.AddWithValue("@source", sourceDbPath);
+                    attach.ExecuteNonQuery();
+                }
+                using (SQLiteCommand cmd = new SQLiteCommand("INSERT OR IGNORE INTO main." + table + " SELECT * FROM src." + table + " WHERE ROWID = @id", con))
+                {
+                    SQLiteParameter id = cmd.Parameters.Add("@id", System.Data.DbType.Int32);
+                    foreach (int rowId in rowIds)
+                    {
+                        id.Value = rowId;
+                        count += cmd.ExecuteNonQuery();
+                    }
+                }
+            }
+            return count;
+        }
+
+        /// <summary>
         /// Finds the source backup's database file for dbKeyName in the layout of the given iOS
         /// version, and keeps it for the inserts. False when the source backup lacks it.
         /// </summary>
