@@ -262,10 +262,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
                     if (info.BackupiOSVersion.Major >= 10)
                     {
                         string shortName = _dataDal.dbKeyName.Substring(0, 2);
-                        // This folder is built from the current backup path, not the source path
-                        // as in the bookmark version, while the manifest record below is still
-                        // written to the source backup.
-                        sourceFolderPath = Path.Combine(_currentBackupPath, shortName);
+                        sourceFolderPath = Path.Combine(_sourceBackupPath, shortName);
                     }
                     else
                     {
