@@ -1,12 +1,16 @@
-using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Data.SQLite;
 using SqliteDAO.Model;
 
 namespace SqliteDAO.DeviceData
 {
     public class VoiceMailDataDAL : AbstractData
     {
-        private const string CreateTablesSql = "";
+        /// <summary>
+        /// A voicemail's recording sits in the home domain at Library/Voicemail/FileName.
+        /// </summary>
+        private const string CreateTablesSql = "CREATE TABLE IF NOT EXISTS VoiceMail (Id INTEGER PRIMARY KEY, FileName TEXT);";
 
         public VoiceMailDataDAL(string currentBackupPath)
             : base(currentBackupPath, "HomeDomain", "Library/Voicemail/voicemail.db", CreateTablesSql)
@@ -15,11 +19,33 @@ namespace SqliteDAO.DeviceData
 
         public List<VoiceMailModel> VoiceMailList { get; set; } = new List<VoiceMailModel>();
         public List<VoiceMailModel> AddVoiceMailItems { get; set; } = new List<VoiceMailModel>();
+        /// <summary>
+        /// Recordings of the merged voicemails, as "~/Library/Voicemail/FileName", for
+        /// VoiceMailDeviceRecovery to copy.
+        /// </summary>
         public List<string> voiceMailAttaList = new List<string>();
 
+        /// <summary>
+        /// Copies the voicemails with the given row ids from the source database, and lists their
+        /// recordings.
+        /// </summary>
         public void InsertRecoverData(List<int> rowIds)
         {
-            throw new NotImplementedException();
+            SuccessCount += CopyRowsFromSource("VoiceMail", rowIds);
+            using (SQLiteConnection con = OpenDatabase(sourceDbPath))
+            using (SQLiteCommand cmd = new SQLiteCommand("SELECT FileName FROM VoiceMail WHERE Id = @id", con))
+            {
+                SQLiteParameter id = cmd.Parameters.Add("@id", DbType.Int32);
+                foreach (int rowId in rowIds)
+                {
+                    id.Value = rowId;
+                    string fileName = cmd.ExecuteScalar() as string;
+                    if (!string.IsNullOrEmpty(fileName))
+                    {
+                        voiceMailAttaList.Add("~/Library/Voicemail/" + fileName);
+                    }
+                }
+            }
         }
     }
 }
