@@ -317,9 +317,8 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             {
                 foreach (var listPath in listAttach)
                 {
-                    // The last argument is true here, while the other paths pass false along with
-                    // the attachment path minus its first two characters.
-                    GetUniquePath(lstPath, listPath, true);
+                    // The path without its leading "~/", as the index records name it.
+                    GetUniquePath(lstPath, listPath.Substring(2), false);
                 }
             }
             catch (Exception ex)
