@@ -43,6 +43,14 @@ namespace SqliteDAO.DeviceData
         /// </summary>
         protected string sourceDbPath;
 
+        /// <summary>
+        /// The index of a backup from iOS 10 on: a row per file or folder, with the size and SHA-1
+        /// digest of the file in two plain columns.
+        /// </summary>
+        private const string ManifestSchemaSql = "CREATE TABLE IF NOT EXISTS Files (fileID TEXT PRIMARY KEY, domain TEXT, relativePath TEXT, flags INTEGER, file BLOB, size INTEGER, digest BLOB)";
+        private const int ManifestFileFlag = 1;
+        private const int ManifestDirectoryFlag = 2;
+
         /// <param name="currentBackupPath">The phone's current backup; null when the DAL only feeds
         /// an export.</param>
         /// <param name="domain">Domain of the database file in a backup.</param>
@@ -148,7 +156,14 @@ namespace SqliteDAO.DeviceData
         /// </summary>
         public void UpdateManifestDB(string backupPath, string dbKey, long size, byte[] hash)
         {
-            throw new NotImplementedException();
+            using (SQLiteConnection con = OpenManifestDB(backupPath))
+            using (SQLiteCommand cmd = new SQLiteCommand("UPDATE Files SET size = @size, digest = @digest WHERE fileID = @fileID", con))
+            {
+                cmd.Parameters.AddWithValue("@size", size);
+                cmd.Parameters.AddWithValue("@digest", hash);
+                cmd.Parameters.AddWithValue("@fileID", dbKey);
+                cmd.ExecuteNonQuery();
+            }
         }
 
         /// <summary>
@@ -156,7 +171,30 @@ namespace SqliteDAO.DeviceData
         /// </summary>
         public List<MBFileRecord> CreateManifestMBDBObject(string backupPath, string domain)
         {
-            throw new NotImplementedException();
+            List<MBFileRecord> records = new List<MBFileRecord>();
+            using (SQLiteConnection con = OpenManifestDB(backupPath))
+            using (SQLiteCommand cmd = new SQLiteCommand("SELECT fileID, relativePath, flags, size, digest FROM Files WHERE domain = @domain", con))
+            {
+                cmd.Parameters.AddWithValue("@domain", domain);
+                using (SQLiteDataReader reader = cmd.ExecuteReader())
+                {
+                    while (reader.Read())
+                    {
+                        MBFileRecord record = new MBFileRecord();
+                        record.key = reader.GetString(0);
+                        record.Domain = domain;
+                        record.Path = reader.GetString(1);
+                        if (!reader.IsDBNull(2) && reader.GetInt64(2) == ManifestDirectoryFlag)
+                        {
+                            record.Mode = 0x41ED;
+                        }
+                        record.FileLength = reader.IsDBNull(3) ? 0 : (ulong)reader.GetInt64(3);
+                        record.DataHash = reader.IsDBNull(4) ? null : Convert.ToHexString((byte[])reader[4]).ToLowerInvariant();
+                        records.Add(record);
+                    }
+                }
+            }
+            return records;
         }
 
         /// <summary>
@@ -164,7 +202,36 @@ namespace SqliteDAO.DeviceData
         /// </summary>
         public void InsertManifestDB(string backupPath, List<MBFileRecord> records)
         {
-            throw new NotImplementedException();
+            using (SQLiteConnection con = OpenManifestDB(backupPath))
+            using (SQLiteTransaction transaction = con.BeginTransaction())
+            using (SQLiteCommand cmd = new SQLiteCommand("INSERT OR REPLACE INTO Files (fileID, domain, relativePath, flags, size, digest) VALUES (@fileID, @domain, @relativePath, @flags, @size, @digest)", con, transaction))
+            {
+                foreach (MBFileRecord record in records)
+                {
+                    cmd.Parameters.Clear();
+                    cmd.Parameters.AddWithValue("@fileID", record.key);
+                    cmd.Parameters.AddWithValue("@domain", record.Domain);
+                    cmd.Parameters.AddWithValue("@relativePath", record.Path);
+                    cmd.Parameters.AddWithValue("@flags", record.IsDirectory ? ManifestDirectoryFlag : ManifestFileFlag);
+                    cmd.Parameters.AddWithValue("@size", (long)record.FileLength);
+                    cmd.Parameters.AddWithValue("@digest", string.IsNullOrEmpty(record.DataHash) ? null : Convert.FromHexString(record.DataHash));
+                    cmd.ExecuteNonQuery();
+                }
+                transaction.Commit();
+            }
+        }
+
+        /// <summary>
+        /// Opens the backup's Manifest.db, giving it the Files table where it lacks it.
+        /// </summary>
+        private static SQLiteConnection OpenManifestDB(string backupPath)
+        {
+            SQLiteConnection con = OpenDatabase(Path.Combine(backupPath, "Manifest.db"));
+            using (SQLiteCommand cmd = new SQLiteCommand(ManifestSchemaSql, con))
+            {
+                cmd.ExecuteNonQuery();
+            }
+            return con;
         }
     }
 }

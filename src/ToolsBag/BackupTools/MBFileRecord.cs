@@ -1,7 +1,10 @@
+using System.Collections.Generic;
+
 namespace ToolsBag.BackupTools
 {
     /// <summary>
-    /// One file of a backup as its index lists it.
+    /// One file of a backup as its index lists it: the fields of a Manifest.mbdb record, in their
+    /// order there.
     /// </summary>
     public class MBFileRecord
     {
@@ -11,6 +14,33 @@ namespace ToolsBag.BackupTools
         public string key;
         public string Domain;
         public string Path;
+        public string LinkTarget;
+        /// <summary>
+        /// Lower-case hex SHA-1 of the file's content; null when the index has none.
+        /// </summary>
         public string DataHash;
+        public byte[] EncryptionKey;
+        /// <summary>
+        /// Unix file type and permissions; a regular file with rw-r--r-- unless the index says
+        /// otherwise.
+        /// </summary>
+        public ushort Mode = 0x81A4;
+        public ulong Inode;
+        public uint UserId;
+        public uint GroupId;
+        public uint LastModified;
+        public uint LastAccessed;
+        public uint Created;
+        public ulong FileLength;
+        public byte ProtectionClass;
+        public List<KeyValuePair<string, string>> Properties = new List<KeyValuePair<string, string>>();
+
+        /// <summary>
+        /// Directories are listed with Unix file type 0x4000.
+        /// </summary>
+        public bool IsDirectory
+        {
+            get { return (Mode & 0xF000) == 0x4000; }
+        }
     }
 }
