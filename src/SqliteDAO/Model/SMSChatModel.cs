@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace SqliteDAO.Model
@@ -11,7 +12,10 @@ namespace SqliteDAO.Model
         public string ContactName { get; set; }
         public string ChatIdentifier { get; set; }
         public string HandleService { get; set; }
-        public string LastMsgDate { get; set; }
+        /// <summary>
+        /// A value, so that the message page can always print it, also when the caller leaves it unset.
+        /// </summary>
+        public DateTime LastMsgDate { get; set; }
         public List<MessageModel> MsgModelList { get; set; } = new List<MessageModel>();
     }
 
