@@ -1,0 +1,111 @@
+using RecoveryBLL.RecoveryData;
+using RecoveryBLL.Utility;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using Xunit;
+
+namespace RecoveryBLL.Tests;
+
+public class BookmarkExportTests
+{
+    private static string NewExportFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "bm-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        RecoveryCaches.CreateInstence().CleanCaches();
+        RecoveryCaches.CreateInstence().ViewSetExportPath = folder;
+        return folder;
+    }
+
+    private static BookmarkDataDAL FilledDal()
+    {
+        var dal = new BookmarkDataDAL(null);
+        dal.BookmarkList.Add(new BookmarkModel { Title = "News, daily", Url = "https://news.example/", IsSelected = true });
+        dal.BookmarkList.Add(new BookmarkModel { Title = "Private", Url = "https://private.example/", IsSelected = false });
+        dal.BookmarkList.Add(new BookmarkModel { Title = "Favorites", IsFolder = true, IsSelected = true });
+        dal.BookmarkList.Add(new BookmarkModel { Title = "", Url = "https://untitled.example/", IsSelected = true });
+        dal.BookmarkDelItemList.Add(new BookmarkModel { Title = "Deleted", Url = "https://deleted.example/", IsSelected = true, IsDeleteData = true });
+        return dal;
+    }
+
+    private static string ExportFile(string name)
+    {
+        return Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, "Bookmark", name);
+    }
+
+    [Fact]
+    public void Html_WritesTheSelectedBookmarksButNoFolders()
+    {
+        NewExportFolder();
+        var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.HTML) { SourceBackupPath = "backup" };
+        var progress = new List<double>();
+        recovery.RecoveryProgressEvent += p => progress.Add(p);
+
+        Assert.True(recovery.StartRecoveryData());
+
+        string html = File.ReadAllText(ExportFile("bookmarks.html"));
+        Assert.Contains("<title>Bookmark</title>", html);
+        Assert.Contains("Total Count:3", html);
+        Assert.Contains("<a href=\"https://news.example/\"", html);
+        Assert.Contains("https://untitled.example/", html);
+        Assert.Contains("https://deleted.example/", html);
+        Assert.DoesNotContain("Private", html);
+        Assert.DoesNotContain("Favorites", html);
+        Assert.Equal(3, recovery.SuccessCount);
+        Assert.Equal(0, recovery.FailureCount);
+        Assert.Equal(new[] { 33.33, 66.67, 100 }, progress);
+    }
+
+    [Fact]
+    public void Csv_WritesAHeadAndARowPerSelectedBookmark()
+    {
+        NewExportFolder();
+        var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
+
+        Assert.True(recovery.StartRecoveryData());
+
+        Assert.Equal(new[]
+        {
+            "Title,Url",
+            "News&iac; daily,https://news.example/",
+            "Unknown Title,https://untitled.example/",
+            "Deleted,https://deleted.example/",
+        }, File.ReadAllLines(ExportFile("bookmarks.csv")));
+        Assert.Equal(3, recovery.SuccessCount);
+        Assert.Equal(0, recovery.FailureCount);
+    }
+
+    [Fact]
+    public void Export_ReturnsFalse_WithoutSourceBackupExportFolderOrSelectedUrl()
+    {
+        NewExportFolder();
+        Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
+
+        RecoveryCaches.CreateInstence().CleanCaches();
+        Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" }.StartRecoveryData());
+
+        NewExportFolder();
+        var nothing = FilledDal();
+        nothing.BookmarkList.ForEach(b => b.IsSelected = false);
+        nothing.BookmarkDelItemList.ForEach(b => b.IsSelected = false);
+        Assert.False(new BookmarkRecovery(nothing, RecoveryFormat.HTML) { SourceBackupPath = "backup" }.StartRecoveryData());
+
+        var foldersOnly = FilledDal();
+        foldersOnly.BookmarkList.ForEach(b => b.IsSelected = b.IsFolder);
+        foldersOnly.BookmarkDelItemList.Clear();
+        Assert.False(new BookmarkRecovery(foldersOnly, RecoveryFormat.HTML) { SourceBackupPath = "backup" }.StartRecoveryData());
+        Assert.Empty(Directory.GetFiles(RecoveryCaches.CreateInstence().CurrTransferFolder, "*", SearchOption.AllDirectories));
+    }
+
+    [Fact]
+    public void Skip_SavesTheRowsGatheredSoFar()
+    {
+        NewExportFolder();
+        var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
+        recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
+
+        Assert.True(recovery.StartRecoveryData());
+
+        Assert.Equal(new[] { "Title,Url", "News&iac; daily,https://news.example/" }, File.ReadAllLines(ExportFile("bookmarks.csv")));
+    }
+}

@@ -1,0 +1,94 @@
+using RecoveryBLL.RecoveryData;
+using RecoveryBLL.Utility;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using Xunit;
+
+namespace RecoveryBLL.Tests;
+
+public class SafariHistoryExportTests
+{
+    private static void NewExportFolder()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "sh-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(folder);
+        RecoveryCaches.CreateInstence().CleanCaches();
+        RecoveryCaches.CreateInstence().ViewSetExportPath = folder;
+    }
+
+    private static SafariHistoryDataDAL FilledDal()
+    {
+        var dal = new SafariHistoryDataDAL(null);
+        dal.SafariHistoryList.Add(new SafariHistoryModel { Title = "Maps", RedirectDistinationUrl = "https://maps.example/", IsSelected = true });
+        dal.SafariHistoryList.Add(new SafariHistoryModel { Title = "Hidden", RedirectDistinationUrl = "https://hidden.example/" });
+        dal.SafariHistoryDelItemList.Add(new SafariHistoryModel { Title = "Gone", RedirectDistinationUrl = "https://gone.example/", IsSelected = true, IsDeleteData = true });
+        return dal;
+    }
+
+    private static string ExportFile(string name)
+    {
+        return Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, "SafariHistory", name);
+    }
+
+    [Fact]
+    public void Html_WritesTheSelectedLiveAndDeletedHistory()
+    {
+        NewExportFolder();
+        var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.HTML);
+        var progress = new List<double>();
+        recovery.RecoveryProgressEvent += p => progress.Add(p);
+
+        Assert.True(recovery.StartRecoveryData());
+
+        string html = File.ReadAllText(ExportFile("SafariHistory.html"));
+        Assert.Contains("<title>SafariHistory</title>", html);
+        Assert.Contains("<a href=\"https://maps.example/\"", html);
+        Assert.Contains("https://gone.example/", html);
+        Assert.DoesNotContain("Hidden", html);
+        Assert.Equal(2, recovery.SuccessCount);
+        Assert.Equal(0, recovery.FailureCount);
+        Assert.Equal(new[] { 50.0, 100 }, progress);
+    }
+
+    [Fact]
+    public void Csv_WritesAHeadAndARowPerSelectedEntry()
+    {
+        NewExportFolder();
+        var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
+
+        Assert.True(recovery.StartRecoveryData());
+
+        Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/", "Gone,https://gone.example/" },
+            File.ReadAllLines(ExportFile("SafariHistory.csv")));
+        Assert.Equal(2, recovery.SuccessCount);
+        Assert.Equal(0, recovery.FailureCount);
+    }
+
+    [Fact]
+    public void Export_ReturnsFalse_WithoutExportFolderOrSelection()
+    {
+        RecoveryCaches.CreateInstence().CleanCaches();
+        Assert.False(new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
+
+        NewExportFolder();
+        var dal = FilledDal();
+        dal.SafariHistoryList.ForEach(h => h.IsSelected = false);
+        dal.SafariHistoryDelItemList.ForEach(h => h.IsSelected = false);
+        Assert.False(new SafariHistoryRecovery(dal, RecoveryFormat.HTML).StartRecoveryData());
+        Assert.Empty(Directory.GetFiles(RecoveryCaches.CreateInstence().CurrTransferFolder, "*", SearchOption.AllDirectories));
+    }
+
+    [Fact]
+    public void Skip_SavesTheRowsSoFar_AndCountsTheRestAsFailed()
+    {
+        NewExportFolder();
+        var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
+        recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
+
+        Assert.True(recovery.StartRecoveryData());
+
+        Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/" }, File.ReadAllLines(ExportFile("SafariHistory.csv")));
+        Assert.Equal(1, recovery.SuccessCount);
+        Assert.Equal(1, recovery.FailureCount);
+    }
+}
