@@ -248,7 +248,7 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     if (infoHelp.BackupiOSVersion.Major >= 10)
                     {
                         string subName = _dataDal.dbKeyName.Substring(0, 2);
-                        sourceMBDBPath = Path.Combine(_currentBackupPath, subName);
+                        sourceMBDBPath = Path.Combine(_sourceBackupPath, subName);
                     }
                     else
                     {
