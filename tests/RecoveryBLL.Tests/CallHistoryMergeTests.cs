@@ -1,0 +1,58 @@
+using RecoveryBLL.RecoveryData;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using Xunit;
+using static RecoveryBLL.Tests.MergeTestHelper;
+
+namespace RecoveryBLL.Tests
+{
+    public class CallHistoryMergeTests
+    {
+        private const string Domain = "HomeDomain";
+        private const string DbPath = "Library/CallHistoryDB/CallHistory.storedata";
+        private const string Calls = "INSERT INTO CallRecord (Id, Name, Address) VALUES (1, 'Ann', '111'), (2, 'Bob', '222');";
+
+        [Fact]
+        public void MergeCopiesSelectedCallsAndWritesDeletedOnesAndLeavesTheSourceIndexTrue()
+        {
+            SetVersions(10, 10);
+            string source = BackupWithDb(true, b => new CallHistoryDataDAL(b), Domain, DbPath, Calls);
+            string current = BackupWithDb(true, b => new CallHistoryDataDAL(b), Domain, DbPath, "INSERT INTO CallRecord (Id, Name) VALUES (5, 'Cid');");
+            CallHistoryDataDAL dal = new CallHistoryDataDAL(current);
+            dal.AddCallHistoryItems.Add(new CallHistoryModel { RowId = 2, IsSelected = true });
+            dal.AddCallHistoryItems.Add(new CallHistoryModel { RowId = 1 });
+            dal.AddCallHistoryItems.Add(new CallHistoryModel { IsSelected = true, IsDeleteData = true, Name = "Dan", Address = "444", DurationText = "00:01:00" });
+
+            CallHistoryRecovery recovery = new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
+            recovery.StartRecoveryData();
+
+            string db = AssertIndexed(current, true, Domain, dal.dbKeyName);
+            Assert.Equal(new[] { "Bob|222", "Cid|", "Dan|444" }, Column(db, "SELECT Name || '|' || IFNULL(Address, '') FROM CallRecord ORDER BY Id"));
+            Assert.Equal(2, recovery.SuccessCount);
+            // The source backup's index still describes its own, unchanged database.
+            AssertIndexed(source, true, Domain, dal.dbKeyName);
+        }
+
+        [Fact]
+        public void DeletedCallsAreWrittenOnlyWhenTheSourceBackupHasTheDatabase()
+        {
+            SetVersions(9, 9);
+            string current = BackupWithDb(false, b => new CallHistoryDataDAL(b), Domain, DbPath, "");
+            CallHistoryRecovery Run(string source)
+            {
+                CallHistoryDataDAL dal = new CallHistoryDataDAL(current);
+                dal.CallHistoryDelItemList.Add(new CallHistoryModel { IsSelected = true, Name = "Dan", CallingType = "Missed" });
+                dal.CallHistoryDelItemList.Add(new CallHistoryModel { Name = "Not selected" });
+                CallHistoryRecovery recovery = new CallHistoryRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
+                recovery.StartRecoveryData();
+                return recovery;
+            }
+
+            Assert.Equal(0, Run(TestBackup.Create(false)).SuccessCount);
+            Assert.Equal(1, Run(BackupWithDb(false, b => new CallHistoryDataDAL(b), Domain, DbPath, Calls)).SuccessCount);
+
+            string db = AssertIndexed(current, false, Domain, new CallHistoryDataDAL(null).dbKeyName);
+            Assert.Equal(new[] { "Dan|Missed" }, Column(db, "SELECT Name || '|' || CallingType FROM CallRecord"));
+        }
+    }
+}
