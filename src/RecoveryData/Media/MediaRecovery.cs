@@ -153,9 +153,8 @@ namespace RecoveryBLL.RecoveryData.Media
             LogMessager.WriteInfo("-------Start Recovery Playlist--------");
             if (itemList == null || itemList.Count == 0 || iphone == null) return false;
             CurrCount = 0;
-            // TotalCount here counts playlists, not tracks, while CurrCount and SuccessCount
-            // advance per track, so progress can pass TotalCount.
-            TotalCount = itemList.FindAll(p => { return p.TrackList.Count > 0; }).Count();
+            // TotalCount counts the tracks with a FilePath, as CurrCount and SuccessCount do.
+            TotalCount = itemList.Sum(p => p.TrackList.FindAll(t => !string.IsNullOrEmpty(t.FilePath)).Count);
             RecoveryCaches cache = RecoveryCaches.CreateInstence();
             if (!cache.CreateRecoverExportPath(recoveryEnum)) return false;
 
@@ -223,7 +222,7 @@ namespace RecoveryBLL.RecoveryData.Media
                     }
                 }
             }
-            FailureCount = Convert.ToInt32(TotalCount) - FailureCount;
+            FailureCount = Convert.ToInt32(TotalCount) - SuccessCount;
             return true;
         }
 
