@@ -1,0 +1,124 @@
+using DeviceConnector;
+using ICSharpCode.SharpZipLib.Zip;
+using RecoveryBLL.RecoveryData;
+using RecoveryBLL.RecoveryData.Media;
+using SqliteDAO.Model.MediaModel;
+using Xunit;
+
+namespace RecoveryBLL.Tests
+{
+    public class MediaRecoveryTests
+    {
+        [Fact]
+        public void StartRecoveryRingtone_CopiesRingtonesWithAPath()
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            PhoneTestHelp.Put(phone, "/iTunes_Control/Ringtones/QWER.m4r", "tone");
+            var recovery = new MediaRecovery(null);
+            var progress = new List<double>();
+            recovery.RecoveryProgressEvent += p => progress.Add(p);
+            var items = new List<RingtoneModel>
+            {
+                new RingtoneModel { Name = "My Tone.m4r", FilePath = "/iTunes_Control/Ringtones/QWER.m4r" },
+                new RingtoneModel { Name = "No Path.m4r" },
+            };
+
+            Assert.True(recovery.StartRecoveryRingtone(new iPhone(phone), items, RecoveryDataEnum.Ringtone));
+
+            Assert.Equal("tone", File.ReadAllText(PhoneTestHelp.Exported("My Tone.m4r")));
+            Assert.Single(Directory.GetFiles(PhoneTestHelp.Exported()));
+            Assert.Equal((1, 1, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+            Assert.Equal(new[] { 100.0 }, progress);
+        }
+
+        [Fact]
+        public void StartRecoveryMedia_NamesTracksByTitleWithTheDeviceExtension()
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/ABCD.mp3", "song");
+            PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F01/EFGH.mp3", "song 2");
+            var recovery = new MediaRecovery(null);
+            var items = new List<TrackFromSqlite>
+            {
+                new TrackFromSqlite { Title = "Song", FilePath = "/iTunes_Control/Music/F00/ABCD.mp3" },
+                new TrackFromSqlite { Title = "Song", FilePath = "/iTunes_Control/Music/F01/EFGH.mp3" },
+                new TrackFromSqlite { Title = "Gone", FilePath = "/iTunes_Control/Music/F02/GONE.mp3" },
+            };
+
+            Assert.True(recovery.StartRecoveryMedia(new iPhone(phone), items, RecoveryDataEnum.Music));
+
+            Assert.EndsWith("Music", PhoneTestHelp.Exported());
+            Assert.Equal("song", File.ReadAllText(PhoneTestHelp.Exported("Song.mp3")));
+            Assert.Equal("song 2", File.ReadAllText(PhoneTestHelp.Exported("Song-1.mp3")));
+            // A path that is not on the phone copies nothing.
+            Assert.False(File.Exists(PhoneTestHelp.Exported("Gone.mp3")));
+            Assert.Equal(3, (int)recovery.TotalCount);
+        }
+
+        [Fact]
+        public void StartRecoveryPlaylist_CopiesEachPlaylistIntoItsOwnFolder()
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/A.m4a", "a");
+            PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/B.mp3", "b");
+            var recovery = new MediaRecovery(null);
+            var progress = new List<double>();
+            recovery.RecoveryProgressEvent += p => progress.Add(p);
+            var road = new PlaylistFromSqlite { Name = "Road" };
+            road.TrackList.Add(new TrackFromSqlite { Title = "First", FilePath = "/iTunes_Control/Music/F00/A.m4a" });
+            road.TrackList.Add(new TrackFromSqlite { Title = "Second", FilePath = "/iTunes_Control/Music/F00/B.mp3" });
+            var items = new List<PlaylistFromSqlite> { road, new PlaylistFromSqlite { Name = "Empty" } };
+
+            Assert.True(recovery.StartRecoveryPlaylist(new iPhone(phone), items, RecoveryDataEnum.Playlist));
+
+            Assert.Equal("a", File.ReadAllText(PhoneTestHelp.Exported("Road", "First.m4a")));
+            Assert.Equal("b", File.ReadAllText(PhoneTestHelp.Exported("Road", "Second.mp3")));
+            Assert.False(Directory.Exists(PhoneTestHelp.Exported("Empty")));
+            Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+            Assert.Equal(new[] { 50.0, 100.0 }, progress);
+        }
+
+        [Fact]
+        public void StartRecoveryiBook_ZipsAFolderBookAndCopiesAFileBook()
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            PhoneTestHelp.Put(phone, "/Books/1A2B.epub/mimetype", "application/epub+zip");
+            PhoneTestHelp.Put(phone, "/Books/1A2B.epub/OPS/ch1.html", "<p>one</p>");
+            PhoneTestHelp.Put(phone, "/Books/3C4D.pdf", "%PDF");
+            var recovery = new MediaRecovery(null);
+            var items = new List<BookDataModal>
+            {
+                new BookDataModal { BooksName = "Folder Book", BooksPath = "/Books/1A2B.epub" },
+                new BookDataModal { BooksName = "File Book.pdf", BooksPath = "/Books/3C4D.pdf" },
+                new BookDataModal { BooksName = "No Path" },
+            };
+
+            Assert.True(recovery.StartRecoveryiBook(new iPhone(phone), items, RecoveryDataEnum.iBook));
+
+            using (var zip = new ZipFile(PhoneTestHelp.Exported("Folder Book.epub")))
+            {
+                Assert.Equal(new[] { "OPS/ch1.html", "mimetype" }, zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
+            }
+            Assert.Equal("%PDF", File.ReadAllText(PhoneTestHelp.Exported("File Book.pdf")));
+            Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+        }
+
+        [Fact]
+        public void StartRecovery_WithoutPhoneOrItems_ReturnsFalse()
+        {
+            PhoneTestHelp.NewExportFolder();
+            var recovery = new MediaRecovery(null);
+            var phone = new iPhone(PhoneTestHelp.NewFolder());
+
+            Assert.False(recovery.StartRecoveryRingtone(null, new List<RingtoneModel> { new RingtoneModel() }, RecoveryDataEnum.Ringtone));
+            Assert.False(recovery.StartRecoveryMedia(null, new List<TrackFromSqlite> { new TrackFromSqlite() }, RecoveryDataEnum.Music));
+            Assert.False(recovery.StartRecoveryPlaylist(null, new List<PlaylistFromSqlite> { new PlaylistFromSqlite() }, RecoveryDataEnum.Playlist));
+            Assert.False(recovery.StartRecoveryiBook(null, new List<BookDataModal> { new BookDataModal() }, RecoveryDataEnum.iBook));
+            Assert.False(recovery.StartRecoveryMedia(phone, new List<TrackFromSqlite>(), RecoveryDataEnum.Video));
+        }
+    }
+}

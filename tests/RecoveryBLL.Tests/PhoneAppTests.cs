@@ -1,0 +1,36 @@
+using DeviceConnector;
+using RecoveryBLL.RecoveryData;
+using RecoveryBLL.RecoveryData.App;
+using SqliteDAO.Model.AppDataModel;
+using Xunit;
+
+namespace RecoveryBLL.Tests
+{
+    public class PhoneAppTests
+    {
+        [Fact]
+        public void StartRecoveryAppData_CopiesTheFilesOffThePhone()
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            PhoneTestHelp.Put(phone, "/Documents/report.pdf", "pdf");
+            PhoneTestHelp.Put(phone, "/Documents/sub/notes.txt", "txt");
+            var app = new AppModel { AppName = "Reader" };
+            app.FilesList.Add(new AppFileModel { FileName = "report.pdf", FilePath = "/Documents/report.pdf" });
+            app.FilesList.Add(new AppFileModel { FileName = "notes.txt", FilePath = "/Documents/sub/notes.txt" });
+            app.FilesList.Add(new AppFileModel { FileName = "gone.txt", FilePath = "/Documents/gone.txt" });
+            var recovery = new AppRecovery(null) { iphone = new iPhone(phone) };
+            var progress = new List<double>();
+            recovery.RecoveryProgressEvent += p => progress.Add(p);
+
+            Assert.True(recovery.StartRecoveryAppData(new List<AppModel> { app }, RecoveryDataEnum.AppDocument));
+
+            Assert.Equal("pdf", File.ReadAllText(PhoneTestHelp.Exported("Reader", "report.pdf")));
+            Assert.Equal("txt", File.ReadAllText(PhoneTestHelp.Exported("Reader", "notes.txt")));
+            // A path that is not on the phone copies nothing.
+            Assert.Equal(2, Directory.GetFiles(PhoneTestHelp.Exported("Reader")).Length);
+            Assert.Equal(3, (int)recovery.TotalCount);
+            Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
+        }
+    }
+}

@@ -1,0 +1,101 @@
+using DeviceConnector;
+using RecoveryBLL.RecoveryData.Photos;
+using SqliteDAO.Model;
+using Xunit;
+
+namespace RecoveryBLL.Tests
+{
+    public class PhonePhotosTests
+    {
+        private static readonly DateTime Taken = new DateTime(2019, 5, 4, 10, 30, 0);
+
+        private static List<PhotoModel> PhotosOnPhone(string phone)
+        {
+            PhoneTestHelp.Put(phone, "/DCIM/100APPLE/IMG_0001.JPG", "one");
+            PhoneTestHelp.Put(phone, "/DCIM/100APPLE/IMG_0002.PNG", "two");
+            return new List<PhotoModel>
+            {
+                new PhotoModel { Name = "IMG_0001.JPG", Type = PhotoType.UserAsset, BackupPath = "/DCIM/100APPLE/IMG_0001.JPG", CreateDateTime = Taken },
+                new PhotoModel { Name = "IMG_0002.PNG", Type = PhotoType.UserAsset, BackupPath = "/DCIM/100APPLE/IMG_0002.PNG", CreateDateTime = Taken },
+                new PhotoModel { Name = "IMG_0003.JPG", Type = PhotoType.UserAsset, BackupPath = "/DCIM/100APPLE/IMG_0003.JPG", CreateDateTime = Taken },
+                new PhotoModel { Name = "NoPath.JPG", Type = PhotoType.UserAsset },
+            };
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void StartRecoveryPhotos_CopiesUserAssetsOffThePhone(bool keepCreateDate)
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            var recovery = new PhotosRecovery(null);
+            var progress = new List<double>();
+            recovery.RecoveryProgressEvent += p => progress.Add(p);
+
+            Assert.True(recovery.StartRecoveryPhotos(new iPhone(phone), PhotosOnPhone(phone), keepCreateDate));
+
+            string first = PhoneTestHelp.Exported("IMG_0001.JPG");
+            Assert.Equal("one", File.ReadAllText(first));
+            Assert.Equal("two", File.ReadAllText(PhoneTestHelp.Exported("IMG_0002.PNG")));
+            Assert.False(File.Exists(PhoneTestHelp.Exported("IMG_0003.JPG")));
+            Assert.Equal(keepCreateDate, File.GetCreationTime(first) == Taken);
+            Assert.Equal(3, (int)recovery.TotalCount);
+            Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
+        }
+
+        [Fact]
+        public void StartRecoveryThumbnail_FallsBackToThePhoneWithoutAThumbnail()
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            PhoneTestHelp.Put(phone, "/DCIM/100APPLE/IMG_0001.JPG", "full size");
+            string thumb = PhoneTestHelp.Put(PhoneTestHelp.NewFolder(), "/thumbs/5003.JPG", "thumb");
+            var photos = new List<PhotoModel>
+            {
+                new PhotoModel { Name = "IMG_0001.JPG", BackupPath = "/DCIM/100APPLE/IMG_0001.JPG", BackupThumbnailPath = thumb + ".missing" },
+                new PhotoModel { Name = "IMG_0002.JPG", BackupPath = "/DCIM/100APPLE/IMG_0002.JPG", BackupThumbnailPath = thumb },
+            };
+            var recovery = new PhotosRecovery(null);
+
+            Assert.True(recovery.StartRecoveryThumbnail(new iPhone(phone), photos));
+
+            Assert.EndsWith("Thumbnail", PhoneTestHelp.Exported());
+            Assert.Equal("full size", File.ReadAllText(PhoneTestHelp.Exported("IMG_0001.JPG")));
+            Assert.Equal("thumb", File.ReadAllText(PhoneTestHelp.Exported("IMG_0002.JPG")));
+            Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+
+            // Without a phone the record without a thumbnail is not exported and counts as failed.
+            PhoneTestHelp.NewExportFolder();
+            recovery = new PhotosRecovery(null);
+            Assert.True(recovery.StartRecoveryThumbnail(null, photos));
+            Assert.Equal(new[] { "IMG_0002.JPG" }, Directory.GetFiles(PhoneTestHelp.Exported()).Select(Path.GetFileName));
+            Assert.Equal((1, 1), (recovery.SuccessCount, recovery.FailureCount));
+        }
+
+        [Theory]
+        [InlineData(false)]
+        [InlineData(true)]
+        public void StartRecoverySftpPhotos_DownloadsThroughTheClient(bool keepCreateDate)
+        {
+            PhoneTestHelp.NewExportFolder();
+            string phone = PhoneTestHelp.NewFolder();
+            var recovery = new PhotosRecovery(null);
+
+            Assert.True(recovery.StartRecoverySftpPhotos(new SFTPClient(phone), PhotosOnPhone(phone), keepCreateDate));
+
+            string first = PhoneTestHelp.Exported("IMG_0001.JPG");
+            Assert.Equal("one", File.ReadAllText(first));
+            Assert.Equal("two", File.ReadAllText(PhoneTestHelp.Exported("IMG_0002.PNG")));
+            Assert.Equal(keepCreateDate, File.GetCreationTime(first) == Taken);
+            // The file that is not on the phone counts as failed.
+            Assert.Equal((3, 2, 1), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+
+            PhoneTestHelp.NewExportFolder();
+            recovery = new PhotosRecovery(null);
+            Assert.True(recovery.StartRecoverySftpPhotos(null, PhotosOnPhone(phone), keepCreateDate));
+            Assert.Empty(Directory.GetFiles(PhoneTestHelp.Exported()));
+            Assert.Equal((0, 3), (recovery.SuccessCount, recovery.FailureCount));
+        }
+    }
+}
