@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 
 using SqliteDAO.Model;
+using SqliteDAO.Utility;
 using ToolsBag.Tool;
 
 using RecoveryBLL.Utility;
@@ -80,11 +81,10 @@ namespace RecoveryBLL.RecoveryData.Contact
                 sb.Append(CovertSpecialChar(item.Note));
                 sb.Append(",");
             }
-            // BirthDay is compared to 0 and then formatted as a date, so its type has to support
-            // both a numeric comparison and ToString with a format.
+            // BirthDay is seconds since 2001-01-01, as the address book keeps it; 0 means none.
             if(item.BirthDay!=0)
             {
-                sb.Append(CovertSpecialChar(item.BirthDay.ToString("MM-dd-yyyy")));
+                sb.Append(CovertSpecialChar(CommonTool.GetDateTimeFromTimeStamp2001(item.BirthDay).ToString("MM-dd-yyyy")));
                 sb.Append(",");
             }
             //Detail：phone
