@@ -1,17 +1,71 @@
 using System;
+using System.IO;
+using ImageMagick;
+using ToolsBag.SysLog;
 
 namespace ToolsBag.PhotoTool
 {
+    /// <summary>
+    /// Writes a JPEG beside an exported HEIC photo, so that the photo opens where HEIC does not.
+    /// </summary>
     public static class HEIFHelper
     {
+        /// <summary>
+        /// Writes saveFolder/fileName.jpg from the HEIC file at heicPath and gives it the creation
+        /// (and last write) time. extension is the photo's own extension, as the caller found it.
+        /// </summary>
         public static void Heic2Jpg(string extension, string heicPath, string fileName, DateTime createTime, string saveFolder)
         {
-            throw new NotImplementedException();
+            string jpgPath = WriteJpg(heicPath, fileName, saveFolder);
+            if (jpgPath == null)
+            {
+                return;
+            }
+            try
+            {
+                File.SetCreationTime(jpgPath, createTime);
+                File.SetLastWriteTime(jpgPath, createTime);
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("set jpg file time failed:" + ex.Message);
+            }
         }
 
+        /// <summary>
+        /// Writes saveFolder/fileName.jpg from the HEIC file at heicPath. extension is the photo's
+        /// own extension, as the caller found it.
+        /// </summary>
         public static void Heic2Jpg(string extension, string heicPath, string fileName, string saveFolder)
         {
-            throw new NotImplementedException();
+            WriteJpg(heicPath, fileName, saveFolder);
+        }
+
+        /// <summary>
+        /// Returns the JPEG's path, or null when the HEIC could not be read or the JPEG not
+        /// written. An existing file is kept: the JPEG then gets the first free name
+        /// "fileName-1.jpg", "fileName-2.jpg" and so on.
+        /// </summary>
+        private static string WriteJpg(string heicPath, string fileName, string saveFolder)
+        {
+            try
+            {
+                string jpgPath = Path.Combine(saveFolder, fileName + ".jpg");
+                for (int index = 1; File.Exists(jpgPath); index++)
+                {
+                    jpgPath = Path.Combine(saveFolder, fileName + "-" + index + ".jpg");
+                }
+                using (MagickImage image = new MagickImage(heicPath))
+                {
+                    image.Write(jpgPath, MagickFormat.Jpeg);
+                }
+                return jpgPath;
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("convert heic [" + heicPath + "] to jpg failed:" + ex.Message);
+                return null;
+            }
         }
     }
 }
