@@ -68,7 +68,7 @@ namespace RecoveryBLL.RecoveryData.App
 					{
 						if (string.IsNullOrEmpty(text3))
 						{
-							text2 += ".jpg";
+							text3 = ".jpg";
 						}
 						else
 						{
