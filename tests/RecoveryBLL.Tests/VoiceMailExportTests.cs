@@ -1,8 +1,8 @@
 using RecoveryBLL.RecoveryData;
-using RecoveryBLL.Utility;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using Xunit;
+using static RecoveryBLL.Tests.ExportScratch;
 
 namespace RecoveryBLL.Tests;
 
@@ -11,34 +11,21 @@ namespace RecoveryBLL.Tests;
 /// </summary>
 public class VoiceMailExportTests
 {
-    private static RecoveryCaches NewExport()
-    {
-        RecoveryCaches caches = RecoveryCaches.CreateInstence();
-        caches.CleanCaches();
-        caches.ViewSetExportPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-        return caches;
-    }
-
-    private static VoiceMailModel Mail(string backup, string name, string text, bool selected)
-    {
-        Directory.CreateDirectory(backup);
-        string path = Path.Combine(backup, Guid.NewGuid().ToString("N"));
-        File.WriteAllText(path, text);
-        return new VoiceMailModel { FileName = name, FilePath = path, IsSelected = selected };
-    }
+    private static VoiceMailModel Mail(string name, string path, bool selected = true) =>
+        new VoiceMailModel { FileName = name, FilePath = path, IsSelected = selected };
 
     [Fact]
     public void Selected_voicemails_are_copied_under_their_file_names()
     {
-        RecoveryCaches caches = NewExport();
-        string backup = Path.Combine(caches.ViewSetExportPath, "backup");
+        var caches = NewExport();
         var dal = new VoiceMailDataDAL(null);
-        dal.VoiceMailList.Add(Mail(backup, "5.amr", "five", true));
-        dal.VoiceMailList.Add(Mail(backup, "6.amr", "six", false));
-        dal.VoiceMailList.Add(Mail(backup, "5.amr", "other five", true));
+        dal.VoiceMailList.AddRange(new[]
+        {
+            Mail("5.amr", BackupFile("five")), Mail("6.amr", BackupFile("six"), false), Mail("5.amr", BackupFile("other five")),
+        });
         var recovery = new VoiceMailRecovery(dal, RecoveryFormat.File);
         var progress = new List<double>();
-        recovery.RecoveryProgressEvent += p => progress.Add(p);
+        recovery.RecoveryProgressEvent += progress.Add;
 
         Assert.True(recovery.StartRecoveryData());
 
@@ -54,17 +41,13 @@ public class VoiceMailExportTests
     [Fact]
     public void No_selection_copies_nothing_and_a_missing_file_or_a_skip_counts_as_failure()
     {
-        RecoveryCaches caches = NewExport();
-        string backup = Path.Combine(caches.ViewSetExportPath, "backup");
+        var caches = NewExport();
         var dal = new VoiceMailDataDAL(null);
-        dal.VoiceMailList.Add(Mail(backup, "1.amr", "one", false));
+        dal.VoiceMailList.Add(Mail("1.amr", BackupFile("one"), false));
         Assert.False(new VoiceMailRecovery(dal, RecoveryFormat.File).StartRecoveryData());
-        Assert.Null(caches.CurrTransferFolder);
+        Assert.False(Directory.Exists(caches.ViewSetExportPath));
 
-        dal.VoiceMailList.Clear();
-        dal.VoiceMailList.Add(new VoiceMailModel { FileName = "2.amr", FilePath = Path.Combine(backup, "gone"), IsSelected = true });
-        dal.VoiceMailList.Add(Mail(backup, "3.amr", "three", true));
-        dal.VoiceMailList.Add(Mail(backup, "4.amr", "four", true));
+        dal.VoiceMailList.AddRange(new[] { Mail("2.amr", BackupFile("") + "-gone"), Mail("3.amr", BackupFile("three")), Mail("4.amr", BackupFile("four")) });
         var recovery = new VoiceMailRecovery(dal, RecoveryFormat.File);
         recovery.RecoveryProgressEvent += p => recovery.IsSkip = p > 50;
         Assert.True(recovery.StartRecoveryData());

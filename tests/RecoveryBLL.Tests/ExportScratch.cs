@@ -1,0 +1,32 @@
+using RecoveryBLL.Utility;
+
+namespace RecoveryBLL.Tests;
+
+/// <summary>
+/// Scratch folders for the file export tests.
+/// </summary>
+internal static class ExportScratch
+{
+    /// <summary>
+    /// Points the export caches at a fresh temp folder, with no run folder yet.
+    /// </summary>
+    public static RecoveryCaches NewExport()
+    {
+        RecoveryCaches caches = RecoveryCaches.CreateInstence();
+        caches.CleanCaches();
+        caches.ViewSetExportPath = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+        return caches;
+    }
+
+    /// <summary>
+    /// A file holding the text, named as a backup names its files (no extension), outside the
+    /// export folder.
+    /// </summary>
+    public static string BackupFile(string text)
+    {
+        string path = Path.Combine(RecoveryCaches.CreateInstence().ViewSetExportPath + "-backup", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.GetDirectoryName(path));
+        File.WriteAllText(path, text);
+        return path;
+    }
+}
