@@ -5,7 +5,10 @@ namespace SqliteDAO.Model.AppDataModel
     public class LineChatModel
     {
         public string ZNAME { get; set; }
-        public string ZLastMessage { get; set; }
+        /// <summary>
+        /// The chat's last message.
+        /// </summary>
+        public string ZLastMessage { get; set; } = "";
         public List<LineMessageModel> MsgModelList { get; set; } = new List<LineMessageModel>();
     }
 
@@ -13,7 +16,8 @@ namespace SqliteDAO.Model.AppDataModel
     {
         public string ZID { get; set; }
         /// <summary>
-        /// Milliseconds since 1970-01-01, as the chat database keeps it.
+        /// Seconds since 2001-01-01, which the chat page reads it as (the text export also takes
+        /// seconds or milliseconds since 1970).
         /// </summary>
         public long ZTimeStamp { get; set; }
         public int ZSender { get; set; }

@@ -6,7 +6,10 @@ namespace SqliteDAO.Model.AppDataModel
     {
         public string ChatName { get; set; }
         public string ContactNames { get; set; }
-        public string LastMessageDate { get; set; }
+        /// <summary>
+        /// Seconds since 2001-01-01, as the chat database keeps it.
+        /// </summary>
+        public decimal LastMessageDate { get; set; }
         public ChatSessionType SessionType { get; set; }
         public List<WAMessageModel> MsgModelList { get; set; } = new List<WAMessageModel>();
     }
@@ -23,6 +26,9 @@ namespace SqliteDAO.Model.AppDataModel
         /// Seconds since 2001-01-01, as the chat database keeps it.
         /// </summary>
         public decimal MsgDate { get; set; }
+        /// <summary>
+        /// Seconds since 2001-01-01, as the chat database keeps it.
+        /// </summary>
         public double MsgSentDate { get; set; }
         public int IsFromMe { get; set; }
         public string MsgText { get; set; }
@@ -53,6 +59,10 @@ namespace SqliteDAO.Model.AppDataModel
     public class WAmessageAttachModel
     {
         public string AttachTitle { get; set; }
+        /// <summary>
+        /// The picture that the chat page shows for the attachment (e.g. its thumbnail), a file
+        /// on this machine.
+        /// </summary>
         public string RealPath { get; set; }
         /// <summary>
         /// Where the attachment's file sits in the backup.
