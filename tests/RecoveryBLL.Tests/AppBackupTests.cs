@@ -1,0 +1,82 @@
+using RecoveryBLL.RecoveryData;
+using RecoveryBLL.RecoveryData.App;
+using SqliteDAO.Model.AppDataModel;
+using Xunit;
+using static RecoveryBLL.Tests.ExportScratch;
+
+namespace RecoveryBLL.Tests;
+
+/// <summary>
+/// App documents, photos, audio and video copied out of a backup into a folder per app.
+/// </summary>
+public class AppBackupTests
+{
+    private static AppFileModel File(string name, string text) => new AppFileModel { FileName = name, FilePath = BackupFile(text) };
+
+    private static string Read(params string[] path) => System.IO.File.ReadAllText(Path.Combine(path));
+
+    [Fact]
+    public void App_documents_are_copied_into_a_folder_per_app()
+    {
+        var caches = NewExport();
+        var recovery = new AppRecovery(null);
+        var progress = new List<double>();
+        recovery.RecoveryProgressEvent += progress.Add;
+
+        Assert.True(recovery.StartRecoveryAppData(new List<AppModel>
+        {
+            new AppModel { AppName = "Notebook", FilesList = { File("a.txt", "A"), File("b.pdf", "B") } },
+            new AppModel { AppName = "Reader", FilesList = { File("c.epub", "C") } },
+        }, RecoveryDataEnum.AppDocument));
+
+        string folder = caches.SaveRecoveryPath;
+        Assert.Equal("AppDocument", Path.GetFileName(folder));
+        Assert.Equal("AB", Read(folder, "Notebook", "a.txt") + Read(folder, "Notebook", "b.pdf"));
+        Assert.Equal("C", Read(folder, "Reader", "c.epub"));
+        Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
+        Assert.Equal((3, 0), (recovery.SuccessCount, recovery.FailureCount));
+    }
+
+    [Fact]
+    public void App_photos_get_an_image_extension_and_unusable_files_count_as_failures()
+    {
+        var caches = NewExport();
+        var recovery = new AppRecovery(null);
+        var photos = new AppModel
+        {
+            FilesList =
+            {
+                File("plain", "1"), File("shot.PNG", "2"), File("live.heic", "3"), File("", "4"),
+                new AppFileModel { FileName = "nopath.jpg" },
+                new AppFileModel { FileName = "gone.jpg", FilePath = BackupFile("") + "-gone" },
+            },
+        };
+
+        Assert.True(recovery.StartRecoveryAppData(new List<AppModel> { photos }, RecoveryDataEnum.AppPhotos));
+
+        string folder = Path.Combine(caches.SaveRecoveryPath, "Unknown");
+        Assert.Equal(new[] { "live.jpg", "plain.jpg", "shot.png" }, Directory.GetFiles(folder).Select(Path.GetFileName).Order());
+        Assert.Equal("1", Read(folder, "plain.jpg"));
+        Assert.Equal((6.0, 3, 3), (recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+    }
+
+    [Fact]
+    public void An_empty_list_or_a_skip_copies_nothing()
+    {
+        var caches = NewExport();
+        var recovery = new AppRecovery(null);
+        Assert.False(recovery.StartRecoveryAppData(new List<AppModel>(), RecoveryDataEnum.AppVideo));
+        Assert.False(recovery.StartRecoveryAppData(null, RecoveryDataEnum.AppAudio));
+        Assert.False(Directory.Exists(caches.ViewSetExportPath));
+
+        recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
+        Assert.True(recovery.StartRecoveryAppData(new List<AppModel>
+        {
+            new AppModel { AppName = "Player", FilesList = { File("a.mp3", "A"), File("b.mp3", "B") } },
+            new AppModel { AppName = "Tuner", FilesList = { File("c.mp3", "C") } },
+        }, RecoveryDataEnum.AppAudio));
+        Assert.Equal(new[] { "Player" }, Directory.GetDirectories(caches.SaveRecoveryPath).Select(Path.GetFileName));
+        Assert.Equal(new[] { "a.mp3" }, Directory.GetFiles(Path.Combine(caches.SaveRecoveryPath, "Player")).Select(Path.GetFileName));
+        Assert.Equal((1, 2), (recovery.SuccessCount, recovery.FailureCount));
+    }
+}
