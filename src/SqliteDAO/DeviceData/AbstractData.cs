@@ -115,11 +115,16 @@ namespace SqliteDAO.DeviceData
         /// <summary>
         /// Copies the rows with the given row ids of a table from the source database (found by
         /// GetSourceBackupInfo) into the same table of the working copy. A row id that the working
-        /// copy already holds is left as it is. Returns the rows copied.
+        /// copy already holds is left as it is. Returns the rows copied; none when the source backup
+        /// has no such database (attaching it would create an empty one there).
         /// </summary>
         protected int CopyRowsFromSource(string table, IEnumerable<int> rowIds)
         {
             int count = 0;
+            if (!File.Exists(sourceDbPath))
+            {
+                return count;
+            }
             using (SQLiteConnection con = OpenDatabase(dbPath))
             {
                 using (SQLiteCommand attach = new SQLiteCommand("ATTACH DATABASE @source AS src", con))
