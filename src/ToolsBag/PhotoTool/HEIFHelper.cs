@@ -1,7 +1,8 @@
 using System;
-using System.IO;
 using ImageMagick;
+using RecoveryBLL.Utility;
 using ToolsBag.SysLog;
+using ToolsBag.Tool;
 
 namespace ToolsBag.PhotoTool
 {
@@ -17,18 +18,9 @@ namespace ToolsBag.PhotoTool
         public static void Heic2Jpg(string extension, string heicPath, string fileName, DateTime createTime, string saveFolder)
         {
             string jpgPath = WriteJpg(heicPath, fileName, saveFolder);
-            if (jpgPath == null)
+            if (jpgPath != null)
             {
-                return;
-            }
-            try
-            {
-                File.SetCreationTime(jpgPath, createTime);
-                File.SetLastWriteTime(jpgPath, createTime);
-            }
-            catch (Exception ex)
-            {
-                LogMessager.WriteInfo("set jpg file time failed:" + ex.Message);
+                Tools.TrySetCreateTime(jpgPath, createTime);
             }
         }
 
@@ -50,11 +42,7 @@ namespace ToolsBag.PhotoTool
         {
             try
             {
-                string jpgPath = Path.Combine(saveFolder, fileName + ".jpg");
-                for (int index = 1; File.Exists(jpgPath); index++)
-                {
-                    jpgPath = Path.Combine(saveFolder, fileName + "-" + index + ".jpg");
-                }
+                string jpgPath = RecoveryCaches.CreateInstence().CreatFilePath(saveFolder, fileName, ".jpg", true);
                 using (MagickImage image = new MagickImage(heicPath))
                 {
                     image.Write(jpgPath, MagickFormat.Jpeg);

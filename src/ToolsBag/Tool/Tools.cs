@@ -71,17 +71,25 @@ namespace ToolsBag.Tool
             int result = TryCopyFile(sourcePath, targetPath);
             if (result == 0)
             {
-                try
-                {
-                    File.SetCreationTime(targetPath, createTime);
-                    File.SetLastWriteTime(targetPath, createTime);
-                }
-                catch (Exception ex)
-                {
-                    LogMessager.WriteInfo("set file time failed:" + ex.Message);
-                }
+                TrySetCreateTime(targetPath, createTime);
             }
             return result;
+        }
+
+        /// <summary>
+        /// Gives the file the creation (and last write) time; a failure is only logged.
+        /// </summary>
+        public static void TrySetCreateTime(string filePath, DateTime createTime)
+        {
+            try
+            {
+                File.SetCreationTime(filePath, createTime);
+                File.SetLastWriteTime(filePath, createTime);
+            }
+            catch (Exception ex)
+            {
+                LogMessager.WriteInfo("set file time failed:" + ex.Message);
+            }
         }
 
         /// <summary>
