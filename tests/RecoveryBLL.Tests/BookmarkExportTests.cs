@@ -8,15 +8,6 @@ namespace RecoveryBLL.Tests;
 
 public class BookmarkExportTests
 {
-    private static string NewExportFolder()
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "bm-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        RecoveryCaches.CreateInstence().CleanCaches();
-        RecoveryCaches.CreateInstence().ViewSetExportPath = folder;
-        return folder;
-    }
-
     private static BookmarkDataDAL FilledDal()
     {
         var dal = new BookmarkDataDAL(null);
@@ -36,7 +27,7 @@ public class BookmarkExportTests
     [Fact]
     public void Html_WritesTheSelectedBookmarksButNoFolders()
     {
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.HTML) { SourceBackupPath = "backup" };
         var progress = new List<double>();
         recovery.RecoveryProgressEvent += p => progress.Add(p);
@@ -59,7 +50,7 @@ public class BookmarkExportTests
     [Fact]
     public void Csv_WritesAHeadAndARowPerSelectedBookmark()
     {
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
 
         Assert.True(recovery.StartRecoveryData());
@@ -78,13 +69,13 @@ public class BookmarkExportTests
     [Fact]
     public void Export_ReturnsFalse_WithoutSourceBackupExportFolderOrSelectedUrl()
     {
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
 
         RecoveryCaches.CreateInstence().CleanCaches();
         Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" }.StartRecoveryData());
 
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var nothing = FilledDal();
         nothing.BookmarkList.ForEach(b => b.IsSelected = false);
         nothing.BookmarkDelItemList.ForEach(b => b.IsSelected = false);
@@ -100,7 +91,7 @@ public class BookmarkExportTests
     [Fact]
     public void Skip_SavesTheRowsGatheredSoFar()
     {
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
         recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
 

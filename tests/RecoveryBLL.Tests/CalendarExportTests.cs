@@ -14,7 +14,7 @@ namespace RecoveryBLL.Tests
         [InlineData(true, RecoveryFormat.CSV, "Reminder.csv")]
         public void WritesOneFileOfTheSelectedItemsOfItsKind(bool reminders, RecoveryFormat format, string fileName)
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             List<CalendarModel> live = new List<CalendarModel>
             {
                 new CalendarModel { IsSelected = true, Summary = "Dentist", Location = "Main St", StartTimeText = "2020-03-01 09:00" },

@@ -17,7 +17,7 @@ namespace RecoveryBLL.Tests
         [InlineData(RecoveryFormat.TEXT, ".txt")]
         public void WritesAFilePerName(RecoveryFormat format, string extension)
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             CallHistoryDataDAL dal = new CallHistoryDataDAL(null);
             dal.CallHistoryList.Add(Call("Alice", "+1 555 0100", true));
             dal.CallHistoryList.Add(Call("Bob", "+1 555 0200", true));

@@ -30,7 +30,7 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void VcfWritesAVCardPerSelectedContact()
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             ContactRecovery recovery = new ContactRecovery(FillDal("call back\nafter 5; not before"), RecoveryFormat.VCF) { SourceBackupPath = export };
             List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
@@ -55,7 +55,7 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void CsvWritesOneFileWithTheBirthdayAsADate()
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             ContactRecovery recovery = new ContactRecovery(FillDal("call back"), RecoveryFormat.CSV) { SourceBackupPath = export };
 
             Assert.True(recovery.StartRecoveryData());

@@ -10,7 +10,7 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void CompressDeviceFolderFiles_ZipsTheFolderFilesUnderRelativeNames()
         {
-            string phone = PhoneTestHelp.NewFolder();
+            string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/Books/A1.epub/mimetype", "application/epub+zip");
             PhoneTestHelp.Put(phone, "/Books/A1.epub/OPS/ch1.html", "<p>one</p>");
             PhoneTestHelp.Put(phone, "/Books/A1.epub/empty.txt", "");
@@ -20,7 +20,7 @@ namespace RecoveryBLL.Tests
             int endMarks = 0;
             zipClass.CompressFileEvent += name => started.Add(name);
             zipClass.FileProcessValueEvent += (length, copied) => { bytes += copied; if (copied == 0) endMarks++; };
-            string zipPath = Path.Combine(PhoneTestHelp.NewFolder(), "book.zip");
+            string zipPath = Path.Combine(TestBackup.NewFolder(), "book.zip");
 
             zipClass.CompressDeviceFolderFiles("/Books/A1.epub", zipPath);
 
@@ -40,9 +40,9 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void CompressDeviceFolderFiles_WritesNothingWithoutPhoneOrFiles()
         {
-            string phone = PhoneTestHelp.NewFolder();
+            string phone = TestBackup.NewFolder();
             Directory.CreateDirectory(Path.Combine(phone, "Books", "Empty.epub"));
-            string zipPath = Path.Combine(PhoneTestHelp.NewFolder(), "book.zip");
+            string zipPath = Path.Combine(TestBackup.NewFolder(), "book.zip");
 
             new DeviceZipClass(null).CompressDeviceFolderFiles("/Books/Empty.epub", zipPath);
             new DeviceZipClass(new iPhone(phone)).CompressDeviceFolderFiles("/Books/Empty.epub", zipPath);
@@ -54,8 +54,8 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void DecompressFileToDevice_WritesEntriesIntoThePhoneFolderAndSkipsDotDot()
         {
-            string phone = PhoneTestHelp.NewFolder();
-            string zipPath = Path.Combine(PhoneTestHelp.NewFolder(), "in.zip");
+            string phone = TestBackup.NewFolder();
+            string zipPath = Path.Combine(TestBackup.NewFolder(), "in.zip");
             using (var zip = new ZipOutputStream(File.Create(zipPath)))
             {
                 foreach (var (name, text) in new[] { ("a.txt", "alpha"), ("d/e/b.txt", "beta"), ("../evil.txt", "evil") })

@@ -19,6 +19,16 @@ internal static class ExportScratch
     }
 
     /// <summary>
+    /// Points the export caches at a fresh temp folder that exists, and returns it.
+    /// </summary>
+    public static string NewExportFolder()
+    {
+        string folder = NewExport().ViewSetExportPath;
+        Directory.CreateDirectory(folder);
+        return folder;
+    }
+
+    /// <summary>
     /// A file holding the text, named as a backup names its files (no extension), outside the
     /// export folder.
     /// </summary>

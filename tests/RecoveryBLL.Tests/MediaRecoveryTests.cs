@@ -12,8 +12,8 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void StartRecoveryRingtone_CopiesRingtonesWithAPath()
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/iTunes_Control/Ringtones/QWER.m4r", "tone");
             var recovery = new MediaRecovery(null);
             var progress = new List<double>();
@@ -35,8 +35,8 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void StartRecoveryMedia_NamesTracksByTitleWithTheDeviceExtension()
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/ABCD.mp3", "song");
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F01/EFGH.mp3", "song 2");
             var recovery = new MediaRecovery(null);
@@ -60,8 +60,8 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void StartRecoveryPlaylist_CopiesEachPlaylistIntoItsOwnFolder()
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/A.m4a", "a");
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/B.mp3", "b");
             var recovery = new MediaRecovery(null);
@@ -84,8 +84,8 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void StartRecoveryiBook_ZipsAFolderBookAndCopiesAFileBook()
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/Books/1A2B.epub/mimetype", "application/epub+zip");
             PhoneTestHelp.Put(phone, "/Books/1A2B.epub/OPS/ch1.html", "<p>one</p>");
             PhoneTestHelp.Put(phone, "/Books/3C4D.pdf", "%PDF");
@@ -110,9 +110,9 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void StartRecovery_WithoutPhoneOrItems_ReturnsFalse()
         {
-            PhoneTestHelp.NewExportFolder();
+            ExportScratch.NewExportFolder();
             var recovery = new MediaRecovery(null);
-            var phone = new iPhone(PhoneTestHelp.NewFolder());
+            var phone = new iPhone(TestBackup.NewFolder());
 
             Assert.False(recovery.StartRecoveryRingtone(null, new List<RingtoneModel> { new RingtoneModel() }, RecoveryDataEnum.Ringtone));
             Assert.False(recovery.StartRecoveryMedia(null, new List<TrackFromSqlite> { new TrackFromSqlite() }, RecoveryDataEnum.Music));

@@ -8,15 +8,6 @@ namespace RecoveryBLL.Tests;
 
 public class MessageExportTests
 {
-    private static string NewExportFolder()
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "msg-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        RecoveryCaches.CreateInstence().CleanCaches();
-        RecoveryCaches.CreateInstence().ViewSetExportPath = folder;
-        return folder;
-    }
-
     private static MessageModel Msg(string text, bool selected, string attachPath = null)
     {
         var msg = new MessageModel
@@ -57,7 +48,7 @@ public class MessageExportTests
     [InlineData(RecoveryFormat.TEXT, ".txt")]
     public void Export_WritesAFilePerConversationWithItsSelectedMessages_ThenTheAttachments(RecoveryFormat format, string extension)
     {
-        string folder = NewExportFolder();
+        string folder = ExportScratch.NewExportFolder();
         var recovery = new SMSRecovery(FilledDal(folder), format);
         var progress = new List<double>();
         recovery.RecoveryProgressEvent += p => progress.Add(p);
@@ -88,11 +79,11 @@ public class MessageExportTests
     [Fact]
     public void Export_ReturnsFalseAndWritesNothing_WithoutExportFolderOrSelection()
     {
-        string folder = NewExportFolder();
+        string folder = ExportScratch.NewExportFolder();
         RecoveryCaches.CreateInstence().ViewSetExportPath = null;
         Assert.False(new SMSRecovery(FilledDal(folder), RecoveryFormat.TEXT).StartRecoveryData());
 
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var dal = FilledDal(folder);
         // Selected conversations whose messages are all unselected, and an unselected one.
         dal.SMSItemList[0].MsgModelList.ForEach(m => m.IsSelected = false);
@@ -106,7 +97,7 @@ public class MessageExportTests
     [Fact]
     public void Skip_StopsAfterTheCurrentConversation_AndLeavesTheAttachments()
     {
-        string folder = NewExportFolder();
+        string folder = ExportScratch.NewExportFolder();
         var recovery = new SMSRecovery(FilledDal(folder), RecoveryFormat.TEXT);
         recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
 
@@ -122,7 +113,7 @@ public class MessageExportTests
     [Fact]
     public void Attachments_SameNamesAreKeptApart_AndAMissingFileIsPassedOver()
     {
-        string folder = NewExportFolder();
+        string folder = ExportScratch.NewExportFolder();
         Directory.CreateDirectory(Path.Combine(folder, "a"));
         File.WriteAllText(Path.Combine(folder, "a", "voice.caf"), "first");
         File.WriteAllText(Path.Combine(folder, "voice.caf"), "second");

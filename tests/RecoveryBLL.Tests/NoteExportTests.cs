@@ -27,7 +27,7 @@ namespace RecoveryBLL.Tests
         [InlineData(RecoveryFormat.TEXT, ".txt", "Shopping\t2020-01-02\tmilk & eggs")]
         public void WritesAFilePerSelectedNoteThenTheAttachments(RecoveryFormat format, string extension, string expected)
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             string attachment = Path.Combine(export, "backup-file");
             File.WriteAllText(attachment, "jpeg bytes");
             NoteRecovery recovery = new NoteRecovery(FillDal(attachment), format);

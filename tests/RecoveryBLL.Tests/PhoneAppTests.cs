@@ -11,8 +11,8 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void StartRecoveryAppData_CopiesTheFilesOffThePhone()
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/Documents/report.pdf", "pdf");
             PhoneTestHelp.Put(phone, "/Documents/sub/notes.txt", "txt");
             var app = new AppModel { AppName = "Reader" };

@@ -27,8 +27,8 @@ namespace RecoveryBLL.Tests
         [InlineData(true)]
         public void StartRecoveryPhotos_CopiesUserAssetsOffThePhone(bool keepCreateDate)
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             var recovery = new PhotosRecovery(null);
             var progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
@@ -47,10 +47,10 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void StartRecoveryThumbnail_FallsBackToThePhoneWithoutAThumbnail()
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/DCIM/100APPLE/IMG_0001.JPG", "full size");
-            string thumb = PhoneTestHelp.Put(PhoneTestHelp.NewFolder(), "/thumbs/5003.JPG", "thumb");
+            string thumb = PhoneTestHelp.Put(TestBackup.NewFolder(), "/thumbs/5003.JPG", "thumb");
             var photos = new List<PhotoModel>
             {
                 new PhotoModel { Name = "IMG_0001.JPG", BackupPath = "/DCIM/100APPLE/IMG_0001.JPG", BackupThumbnailPath = thumb + ".missing" },
@@ -66,7 +66,7 @@ namespace RecoveryBLL.Tests
             Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
 
             // Without a phone the record without a thumbnail is not exported and counts as failed.
-            PhoneTestHelp.NewExportFolder();
+            ExportScratch.NewExportFolder();
             recovery = new PhotosRecovery(null);
             Assert.True(recovery.StartRecoveryThumbnail(null, photos));
             Assert.Equal(new[] { "IMG_0002.JPG" }, Directory.GetFiles(PhoneTestHelp.Exported()).Select(Path.GetFileName));
@@ -78,8 +78,8 @@ namespace RecoveryBLL.Tests
         [InlineData(true)]
         public void StartRecoverySftpPhotos_DownloadsThroughTheClient(bool keepCreateDate)
         {
-            PhoneTestHelp.NewExportFolder();
-            string phone = PhoneTestHelp.NewFolder();
+            ExportScratch.NewExportFolder();
+            string phone = TestBackup.NewFolder();
             var recovery = new PhotosRecovery(null);
 
             Assert.True(recovery.StartRecoverySftpPhotos(new SFTPClient(phone), PhotosOnPhone(phone), keepCreateDate));
@@ -91,7 +91,7 @@ namespace RecoveryBLL.Tests
             // The file that is not on the phone counts as failed.
             Assert.Equal((3, 2, 1), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
 
-            PhoneTestHelp.NewExportFolder();
+            ExportScratch.NewExportFolder();
             recovery = new PhotosRecovery(null);
             Assert.True(recovery.StartRecoverySftpPhotos(null, PhotosOnPhone(phone), keepCreateDate));
             Assert.Empty(Directory.GetFiles(PhoneTestHelp.Exported()));

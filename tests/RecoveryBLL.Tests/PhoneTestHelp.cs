@@ -3,18 +3,10 @@ using RecoveryBLL.Utility;
 namespace RecoveryBLL.Tests
 {
     /// <summary>
-    /// Scratch folders for the phone tests: the folder that plays the phone, files put on it, and
-    /// a fresh export folder.
+    /// Files put on the folder that plays the phone, and what an export wrote.
     /// </summary>
     internal static class PhoneTestHelp
     {
-        public static string NewFolder()
-        {
-            string folder = Path.Combine(Path.GetTempPath(), "rbll-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            return folder;
-        }
-
         /// <summary>
         /// Writes a file at a device path under the phone folder and returns its local path.
         /// </summary>
@@ -24,16 +16,6 @@ namespace RecoveryBLL.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(localPath));
             File.WriteAllText(localPath, text);
             return localPath;
-        }
-
-        /// <summary>
-        /// Starts a new export run in a fresh temp folder.
-        /// </summary>
-        public static void NewExportFolder()
-        {
-            RecoveryCaches caches = RecoveryCaches.CreateInstence();
-            caches.CleanCaches();
-            caches.ViewSetExportPath = NewFolder();
         }
 
         /// <summary>

@@ -8,14 +8,6 @@ namespace RecoveryBLL.Tests;
 
 public class SafariHistoryExportTests
 {
-    private static void NewExportFolder()
-    {
-        string folder = Path.Combine(Path.GetTempPath(), "sh-" + Guid.NewGuid().ToString("N"));
-        Directory.CreateDirectory(folder);
-        RecoveryCaches.CreateInstence().CleanCaches();
-        RecoveryCaches.CreateInstence().ViewSetExportPath = folder;
-    }
-
     private static SafariHistoryDataDAL FilledDal()
     {
         var dal = new SafariHistoryDataDAL(null);
@@ -33,7 +25,7 @@ public class SafariHistoryExportTests
     [Fact]
     public void Html_WritesTheSelectedLiveAndDeletedHistory()
     {
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.HTML);
         var progress = new List<double>();
         recovery.RecoveryProgressEvent += p => progress.Add(p);
@@ -53,7 +45,7 @@ public class SafariHistoryExportTests
     [Fact]
     public void Csv_WritesAHeadAndARowPerSelectedEntry()
     {
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
 
         Assert.True(recovery.StartRecoveryData());
@@ -70,7 +62,7 @@ public class SafariHistoryExportTests
         RecoveryCaches.CreateInstence().CleanCaches();
         Assert.False(new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
 
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var dal = FilledDal();
         dal.SafariHistoryList.ForEach(h => h.IsSelected = false);
         dal.SafariHistoryDelItemList.ForEach(h => h.IsSelected = false);
@@ -81,7 +73,7 @@ public class SafariHistoryExportTests
     [Fact]
     public void Skip_SavesTheRowsSoFar_AndCountsTheRestAsFailed()
     {
-        NewExportFolder();
+        ExportScratch.NewExportFolder();
         var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
         recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
 

@@ -22,7 +22,7 @@ namespace RecoveryBLL.Tests
             {
                 Assert.Equal(112, new IOException("full", 28).HResultPublic());
             }
-            string folder = ExportFolder.Reset();
+            string folder = ExportScratch.NewExportFolder();
             string source = Path.Combine(folder, "a.txt");
             File.WriteAllText(source, "data");
             Assert.Equal(0, Tools.TryCopyFile(source, Path.Combine(folder, "sub", "b.txt")));
@@ -38,7 +38,7 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void SameNamesGetNumberedFiles()
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             string attachment = Path.Combine(export, "backup-file");
             File.WriteAllText(attachment, "jpeg bytes");
             NoteDataDAL dal = NoteExportTests.FillDal(attachment);
@@ -55,7 +55,7 @@ namespace RecoveryBLL.Tests
         [Fact]
         public void SkipStopsAfterTheCurrentRecordAndCountsTheRestAsFailures()
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             string attachment = Path.Combine(export, "backup-file");
             File.WriteAllText(attachment, "jpeg bytes");
             NoteRecovery recovery = new NoteRecovery(NoteExportTests.FillDal(attachment), RecoveryFormat.TEXT);
@@ -97,7 +97,7 @@ namespace RecoveryBLL.Tests
         [InlineData("reminder")]
         public void NothingSelectedOrNoExportFolderWritesNothing(string job)
         {
-            string export = ExportFolder.Reset();
+            string export = ExportScratch.NewExportFolder();
             RecoveryCaches.CreateInstence().ViewSetExportPath = null;
             Assert.False(CreateJob(job, export).StartRecoveryData());
             Assert.Null(RecoveryCaches.CreateInstence().CurrTransferFolder);
@@ -109,20 +109,10 @@ namespace RecoveryBLL.Tests
     }
 
     /// <summary>
-    /// Points the export singleton at a fresh folder and finds what an export wrote there.
+    /// Finds what an export wrote in the export folder.
     /// </summary>
     internal static class ExportFolder
     {
-        public static string Reset()
-        {
-            RecoveryCaches caches = RecoveryCaches.CreateInstence();
-            caches.CleanCaches();
-            string folder = Path.Combine(Path.GetTempPath(), "RecoveryBLL.Tests-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
-            caches.ViewSetExportPath = folder;
-            return folder;
-        }
-
         public static string TypeFolder(RecoveryDataEnum type)
         {
             return Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, type.ToString());
