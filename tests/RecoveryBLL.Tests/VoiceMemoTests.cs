@@ -1,0 +1,57 @@
+using RecoveryBLL.RecoveryData.VoiceMemo;
+using SqliteDAO.Model;
+using Xunit;
+using static RecoveryBLL.Tests.ExportScratch;
+
+namespace RecoveryBLL.Tests;
+
+/// <summary>
+/// Voice memos copied out of a backup.
+/// </summary>
+public class VoiceMemoTests
+{
+    private static VoiceMemoModel Memo(string name, string path, string realPath) =>
+        new VoiceMemoModel { Name = name, Path = "Media/Recordings/" + path, RealPath = realPath };
+
+    [Fact]
+    public void Memos_are_named_by_their_label_with_the_extension_of_their_phone_path()
+    {
+        var caches = NewExport();
+        var recovery = new VoiceMemoRecovery(null);
+        var progress = new List<double>();
+        recovery.RecoveryProgressEvent += progress.Add;
+
+        Assert.True(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>
+        {
+            Memo("Meeting", "20150302 101010.m4a", BackupFile("meeting")),
+            Memo("Song idea", "20150303 090000.m4a", BackupFile("song")),
+        }));
+
+        string folder = caches.SaveRecoveryPath;
+        Assert.Equal("VoiceMemo", Path.GetFileName(folder));
+        Assert.Equal("meeting", File.ReadAllText(Path.Combine(folder, "Meeting.m4a")));
+        Assert.Equal("song", File.ReadAllText(Path.Combine(folder, "Song idea.m4a")));
+        Assert.Equal(new[] { 50.0, 100.0 }, progress);
+        Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
+    }
+
+    [Fact]
+    public void An_empty_list_copies_nothing_and_missing_files_count_as_the_code_says()
+    {
+        var caches = NewExport();
+        var recovery = new VoiceMemoRecovery(null);
+        Assert.False(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>()));
+        Assert.False(recovery.StartRecoveryPhotos(null));
+        Assert.False(Directory.Exists(caches.ViewSetExportPath));
+
+        Assert.True(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>
+        {
+            Memo("Kept", "1.m4a", BackupFile("kept")),
+            Memo("Gone", "2.m4a", BackupFile("") + "-gone"),
+            // no file in the backup: left out of the total, though still tried
+            Memo("Unknown", "3.m4a", null),
+        }));
+        Assert.Equal(new[] { "Kept.m4a" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
+        Assert.Equal((2.0, 1, 1), (recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+    }
+}
