@@ -1,0 +1,111 @@
+using RecoveryBLL.RecoveryData;
+using SqliteDAO.DeviceData;
+using SqliteDAO.Model;
+using Xunit;
+using static RecoveryBLL.Tests.MergeTestHelper;
+
+namespace RecoveryBLL.Tests
+{
+    public class MessageMergeTests
+    {
+        private const string Domain = "HomeDomain";
+        private const string DbPath = "Library/SMS/sms.db";
+        private const string Attach1 = "Library/SMS/Attachments/ab/01/IMG_1.jpg";
+        private const string Attach2 = "Library/SMS/Attachments/cd/02/IMG_2.jpg";
+        private const string Messages = "SELECT c.chat_identifier || '|' || m.text || '|' || h.id FROM message m JOIN chat_message_join j ON j.message_id = m.ROWID " +
+            "JOIN chat c ON c.ROWID = j.chat_id LEFT JOIN handle h ON h.ROWID = m.handle_id ORDER BY m.text";
+
+        /// <summary>
+        /// A backup with one conversation with +100: "live one" with an attachment, and "not
+        /// selected".
+        /// </summary>
+        private static string BackupWithChat(bool overTen)
+        {
+            return BackupWithDb(overTen, b => new SMSDataDAL(b), Domain, DbPath,
+                "INSERT INTO handle VALUES (1, '+100', 'SMS'); INSERT INTO chat VALUES (1, '+100', 'SMS', ''); " +
+                "INSERT INTO message VALUES (1, 'live one', 1, 100, 1, 0, 1), (2, 'not selected', 1, 200, 1, 0, 0); " +
+                "INSERT INTO attachment VALUES (1, '~/" + Attach1 + "', 'IMG_1.jpg'); INSERT INTO message_attachment_join VALUES (1, 1); " +
+                "INSERT INTO chat_message_join VALUES (1, 1), (1, 2); INSERT INTO chat_handle_join VALUES (1, 1);");
+        }
+
+        [Theory]
+        [InlineData(false, false)]
+        [InlineData(false, true)]
+        [InlineData(true, false)]
+        [InlineData(true, true)]
+        public void MergeCopiesSelectedMessagesWithHandlesAndAttachments(bool sourceOverTen, bool currentOverTen)
+        {
+            SetVersions(sourceOverTen ? 10 : 9, currentOverTen ? 10 : 9);
+            string source = BackupWithChat(sourceOverTen);
+            string key1 = TestBackup.AddFile(source, sourceOverTen, "MediaDomain", Attach1, FileWith("one"));
+            string key2 = TestBackup.AddFile(source, sourceOverTen, "MediaDomain", Attach2, FileWith("two"));
+            string current = BackupWithDb(currentOverTen, b => new SMSDataDAL(b), Domain, DbPath, "");
+            var dal = new SMSDataDAL(current);
+            var chat = new SMSChatModel { RowId = 1, IsSelected = true, ChatIdentifier = "+100", HandleService = "SMS" };
+            chat.MsgModelList.Add(new MessageModel { RowId = 1, IsSelected = true });
+            chat.MsgModelList.Add(new MessageModel { RowId = 2 });
+            chat.MsgModelList.Add(new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "deleted one", PhoneNumber = "+100" });
+            // A conversation whose messages are all deleted; its message's file is still in the
+            // source backup.
+            var gone = new SMSChatModel { IsSelected = true, IsDeleteData = true, ChatIdentifier = "+200", HandleService = "SMS" };
+            var lost = new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "gone chat", PhoneNumber = "+200", IsAttachments = true };
+            lost.AttachmentList.Add(new AttachmentModel());
+            lost.AttachmentList[0].AttachDetailList.Add(new AttachDetailModel { FileName = "IMG_2.jpg", BackUpFilePath = AbstractData.GetBackupFilePath(source, key2, sourceOverTen) });
+            gone.MsgModelList.Add(lost);
+            dal.AddSMSItemList.Add(chat);
+            dal.AddSMSItemList.Add(gone);
+            var recovery = new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
+
+            Assert.True(recovery.StartRecoveryData());
+
+            Assert.Equal(3, recovery.SuccessCount);
+            string db = AssertIndexed(current, currentOverTen, Domain, dal.dbKeyName);
+            Assert.Equal(new[] { "+100|deleted one|+100", "+200|gone chat|+200", "+100|live one|+100" }, Column(db, Messages));
+            Assert.Equal(new[] { "live one|~/" + Attach1, "gone chat|~/" + Attach2 }, Column(db,
+                "SELECT m.text || '|' || a.filename FROM attachment a JOIN message_attachment_join j ON j.attachment_id = a.ROWID JOIN message m ON m.ROWID = j.message_id ORDER BY a.filename"));
+            Assert.Equal("one", File.ReadAllText(AssertIndexed(current, currentOverTen, "MediaDomain", key1)));
+            Assert.Equal("two", File.ReadAllText(AssertIndexed(current, currentOverTen, "MediaDomain", key2)));
+        }
+
+        [Fact]
+        public void DeletedMessagesAreWrittenIntoTheirConversation()
+        {
+            SetVersions(9, 9);
+            string current = BackupWithChat(false);
+            var dal = new SMSDataDAL(current);
+            var chat = new SMSChatModel { RowId = 1, IsSelected = true, IsDeleteData = true, ChatIdentifier = "+100", HandleService = "SMS" };
+            chat.MsgModelList.Add(new MessageModel { RowId = 1, IsSelected = true });
+            chat.MsgModelList.Add(new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "lost", PhoneNumber = "+300", MsgDate = 300.5, IsRead = 1, IsSent = 1 });
+            var recovery = new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = current, CurrentBackupPath = current };
+
+            Assert.True(recovery.StartRecoveryData());
+
+            Assert.Equal(1, recovery.SuccessCount);
+            string db = AssertIndexed(current, false, Domain, dal.dbKeyName);
+            Assert.Equal(new[] { "+100|live one|+100", "+100|lost|+300", "+100|not selected|+100" }, Column(db, Messages));
+            Assert.Equal(new[] { "300.5|1|1|0" }, Column(db, "SELECT date || '|' || is_read || '|' || is_from_me || '|' || cache_has_attachments FROM message WHERE text = 'lost'"));
+        }
+
+        [Fact]
+        public void MergeWritesNothingWithoutTheSourceDatabaseOrBackupPaths()
+        {
+            SetVersions(10, 10);
+            string current = BackupWithDb(true, b => new SMSDataDAL(b), Domain, DbPath, "");
+            string source = TestBackup.Create(true);
+            var dal = new SMSDataDAL(current);
+            var chat = new SMSChatModel { RowId = 1, IsSelected = true };
+            chat.MsgModelList.Add(new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "lost" });
+            dal.AddSMSItemList.Add(chat);
+
+            Assert.False(new SMSRecovery(dal, RecoveryFormat.CTDevice) { CurrentBackupPath = current }.StartRecoveryData());
+            Assert.False(new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source }.StartRecoveryData());
+            Assert.False(new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = source }.StartRecoveryData());
+            var recovery = new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
+            recovery.StartRecoveryData();
+
+            Assert.Equal(0, recovery.SuccessCount);
+            Assert.Empty(Column(AbstractData.GetBackupFilePath(current, dal.dbKeyName, true), "SELECT * FROM message"));
+            Assert.Equal(new[] { "Manifest.db" }, Directory.GetFileSystemEntries(source).Select(Path.GetFileName));
+        }
+    }
+}
