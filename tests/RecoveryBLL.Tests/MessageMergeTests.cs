@@ -76,6 +76,7 @@ namespace RecoveryBLL.Tests
             var chat = new SMSChatModel { RowId = 1, IsSelected = true, IsDeleteData = true, ChatIdentifier = "+100", HandleService = "SMS" };
             chat.MsgModelList.Add(new MessageModel { RowId = 1, IsSelected = true });
             chat.MsgModelList.Add(new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "lost", PhoneNumber = "+300", MsgDate = 300.5, IsRead = 1, IsSent = 1 });
+            dal.SMSItemList.Add(chat);
             var recovery = new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = current, CurrentBackupPath = current };
 
             Assert.True(recovery.StartRecoveryData());
