@@ -146,6 +146,30 @@ namespace SqliteDAO.DeviceData
         }
 
         /// <summary>
+        /// The first column, as text, that the query gives for each row id (bound to @id) in the
+        /// source database; nothing when the source backup has no such database.
+        /// </summary>
+        protected List<string> ReadSourceText(string sql, IEnumerable<int> rowIds)
+        {
+            List<string> values = new List<string>();
+            if (!File.Exists(sourceDbPath))
+            {
+                return values;
+            }
+            using (SQLiteConnection con = OpenDatabase(sourceDbPath))
+            using (SQLiteCommand cmd = new SQLiteCommand(sql, con))
+            {
+                SQLiteParameter id = cmd.Parameters.Add("@id", System.Data.DbType.Int32);
+                foreach (int rowId in rowIds)
+                {
+                    id.Value = rowId;
+                    values.Add(cmd.ExecuteScalar() as string);
+                }
+            }
+            return values;
+        }
+
+        /// <summary>
         /// Finds the source backup's database file for dbKeyName in the layout of the given iOS
         /// version, and keeps it for the inserts. False when the source backup lacks it.
         /// </summary>

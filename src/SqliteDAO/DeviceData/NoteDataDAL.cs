@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
 using System.Data.SQLite;
 using SqliteDAO.Model;
 using ToolsBag.BackupTools;
@@ -47,18 +46,11 @@ namespace SqliteDAO.DeviceData
         public void InsertRecoverData(List<int> rowIds)
         {
             SuccessCount += CopyRowsFromSource("NoteObject", rowIds);
-            using (SQLiteConnection con = OpenDatabase(sourceDbPath))
-            using (SQLiteCommand cmd = new SQLiteCommand("SELECT FilePath FROM NoteObject WHERE Id = @id", con))
+            foreach (string filePath in ReadSourceText("SELECT FilePath FROM NoteObject WHERE Id = @id", rowIds))
             {
-                SQLiteParameter id = cmd.Parameters.Add("@id", DbType.Int32);
-                foreach (int rowId in rowIds)
+                if (!string.IsNullOrEmpty(filePath) && !attachmentIdentifierList.Contains(filePath))
                 {
-                    id.Value = rowId;
-                    string filePath = cmd.ExecuteScalar() as string;
-                    if (!string.IsNullOrEmpty(filePath) && !attachmentIdentifierList.Contains(filePath))
-                    {
-                        attachmentIdentifierList.Add(filePath);
-                    }
+                    attachmentIdentifierList.Add(filePath);
                 }
             }
         }

@@ -99,10 +99,15 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// Copies live messages by row id, with the handles and attachments that the source
-        /// database ties to them, and joins them to the conversation.
+        /// database ties to them, and joins them to the conversation; nothing when the source backup
+        /// has no such database.
         /// </summary>
         private void CopyMessages(long chatId, List<MessageModel> messages)
         {
+            if (!File.Exists(sourceDbPath))
+            {
+                return;
+            }
             var handleIds = new List<int>();
             var attachmentIds = new List<int[]>();
             using (SQLiteConnection con = OpenDatabase(sourceDbPath))

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SQLite;
 using SqliteDAO.Model;
 
 namespace SqliteDAO.DeviceData
@@ -32,18 +30,11 @@ namespace SqliteDAO.DeviceData
         public void InsertRecoverData(List<int> rowIds)
         {
             SuccessCount += CopyRowsFromSource("VoiceMail", rowIds);
-            using (SQLiteConnection con = OpenDatabase(sourceDbPath))
-            using (SQLiteCommand cmd = new SQLiteCommand("SELECT FileName FROM VoiceMail WHERE Id = @id", con))
+            foreach (string fileName in ReadSourceText("SELECT FileName FROM VoiceMail WHERE Id = @id", rowIds))
             {
-                SQLiteParameter id = cmd.Parameters.Add("@id", DbType.Int32);
-                foreach (int rowId in rowIds)
+                if (!string.IsNullOrEmpty(fileName))
                 {
-                    id.Value = rowId;
-                    string fileName = cmd.ExecuteScalar() as string;
-                    if (!string.IsNullOrEmpty(fileName))
-                    {
-                        voiceMailAttaList.Add("~/Library/Voicemail/" + fileName);
-                    }
+                    voiceMailAttaList.Add("~/Library/Voicemail/" + fileName);
                 }
             }
         }
