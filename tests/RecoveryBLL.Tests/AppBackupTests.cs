@@ -16,7 +16,7 @@ public class AppBackupTests
     private static string Read(params string[] path) => System.IO.File.ReadAllText(Path.Combine(path));
 
     [Fact]
-    public void App_documents_are_copied_into_a_folder_per_app()
+    public void AppDocumentsAreCopiedIntoAFolderPerApp()
     {
         var caches = NewExport();
         var recovery = new AppRecovery(null);
@@ -38,7 +38,7 @@ public class AppBackupTests
     }
 
     [Fact]
-    public void App_photos_get_an_image_extension_and_unusable_files_count_as_failures()
+    public void AppPhotosGetAnImageExtensionAndUnusableFilesCountAsFailures()
     {
         var caches = NewExport();
         var recovery = new AppRecovery(null);
@@ -61,7 +61,7 @@ public class AppBackupTests
     }
 
     [Fact]
-    public void An_empty_list_or_a_skip_copies_nothing()
+    public void AnEmptyListOrASkipCopiesNothing()
     {
         var caches = NewExport();
         var recovery = new AppRecovery(null);

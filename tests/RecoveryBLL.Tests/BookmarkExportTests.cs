@@ -25,7 +25,7 @@ public class BookmarkExportTests
     }
 
     [Fact]
-    public void Html_WritesTheSelectedBookmarksButNoFolders()
+    public void HtmlWritesTheSelectedBookmarksButNoFolders()
     {
         ExportScratch.NewExportFolder();
         var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.HTML) { SourceBackupPath = "backup" };
@@ -48,7 +48,7 @@ public class BookmarkExportTests
     }
 
     [Fact]
-    public void Csv_WritesAHeadAndARowPerSelectedBookmark()
+    public void CsvWritesAHeadAndARowPerSelectedBookmark()
     {
         ExportScratch.NewExportFolder();
         var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
@@ -67,7 +67,7 @@ public class BookmarkExportTests
     }
 
     [Fact]
-    public void Export_ReturnsFalse_WithoutSourceBackupExportFolderOrSelectedUrl()
+    public void ExportReturnsFalseWithoutSourceBackupExportFolderOrSelectedUrl()
     {
         ExportScratch.NewExportFolder();
         Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
@@ -89,7 +89,7 @@ public class BookmarkExportTests
     }
 
     [Fact]
-    public void Skip_SavesTheRowsGatheredSoFar()
+    public void SkipSavesTheRowsGatheredSoFar()
     {
         ExportScratch.NewExportFolder();
         var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };

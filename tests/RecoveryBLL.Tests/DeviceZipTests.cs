@@ -8,7 +8,7 @@ namespace RecoveryBLL.Tests
     public class DeviceZipTests
     {
         [Fact]
-        public void CompressDeviceFolderFiles_ZipsTheFolderFilesUnderRelativeNames()
+        public void CompressDeviceFolderFilesZipsTheFolderFilesUnderRelativeNames()
         {
             string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/Books/A1.epub/mimetype", "application/epub+zip");
@@ -38,7 +38,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void CompressDeviceFolderFiles_WritesNothingWithoutPhoneOrFiles()
+        public void CompressDeviceFolderFilesWritesNothingWithoutPhoneOrFiles()
         {
             string phone = TestBackup.NewFolder();
             Directory.CreateDirectory(Path.Combine(phone, "Books", "Empty.epub"));
@@ -52,7 +52,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void DecompressFileToDevice_WritesEntriesIntoThePhoneFolderAndSkipsDotDot()
+        public void DecompressFileToDeviceWritesEntriesIntoThePhoneFolderAndSkipsDotDot()
         {
             string phone = TestBackup.NewFolder();
             string zipPath = Path.Combine(TestBackup.NewFolder(), "in.zip");

@@ -27,7 +27,7 @@ public class LineTests
     }
 
     [Fact]
-    public void Chats_are_written_as_pages_with_their_images_and_attachments()
+    public void ChatsAreWrittenAsPagesWithTheirImagesAndAttachments()
     {
         var caches = NewExport();
         var recovery = new LineRecovery(null, RecoveryFormat.HTML);
@@ -51,7 +51,7 @@ public class LineTests
     }
 
     [Fact]
-    public void Chats_are_written_as_text_files()
+    public void ChatsAreWrittenAsTextFiles()
     {
         var caches = NewExport();
         var recovery = new LineRecovery(null, RecoveryFormat.TEXT);
@@ -67,7 +67,7 @@ public class LineTests
     }
 
     [Fact]
-    public void Attachments_are_copied_under_their_titles_until_a_skip_and_failed_copies_count()
+    public void AttachmentsAreCopiedUnderTheirTitlesUntilASkipAndFailedCopiesCount()
     {
         var caches = NewExport();
         var recovery = new LineRecovery(null, RecoveryFormat.HTML);

@@ -10,7 +10,7 @@ namespace RecoveryBLL.Tests
     public class MediaRecoveryTests
     {
         [Fact]
-        public void StartRecoveryRingtone_CopiesRingtonesWithAPath()
+        public void StartRecoveryRingtoneCopiesRingtonesWithAPath()
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
@@ -33,7 +33,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void StartRecoveryMedia_NamesTracksByTitleWithTheDeviceExtension()
+        public void StartRecoveryMediaNamesTracksByTitleWithTheDeviceExtension()
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
@@ -58,7 +58,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void StartRecoveryPlaylist_CopiesEachPlaylistIntoItsOwnFolder()
+        public void StartRecoveryPlaylistCopiesEachPlaylistIntoItsOwnFolder()
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
@@ -82,7 +82,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void StartRecoveryiBook_ZipsAFolderBookAndCopiesAFileBook()
+        public void StartRecoveryiBookZipsAFolderBookAndCopiesAFileBook()
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
@@ -108,7 +108,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void StartRecovery_WithoutPhoneOrItems_ReturnsFalse()
+        public void StartRecoveryWithoutPhoneOrItemsReturnsFalse()
         {
             ExportScratch.NewExportFolder();
             var recovery = new MediaRecovery(null);

@@ -46,7 +46,7 @@ public class MessageExportTests
     [Theory]
     [InlineData(RecoveryFormat.HTML, ".html")]
     [InlineData(RecoveryFormat.TEXT, ".txt")]
-    public void Export_WritesAFilePerConversationWithItsSelectedMessages_ThenTheAttachments(RecoveryFormat format, string extension)
+    public void ExportWritesAFilePerConversationWithItsSelectedMessagesThenTheAttachments(RecoveryFormat format, string extension)
     {
         string folder = ExportScratch.NewExportFolder();
         var recovery = new SMSRecovery(FilledDal(folder), format);
@@ -77,7 +77,7 @@ public class MessageExportTests
     }
 
     [Fact]
-    public void Export_ReturnsFalseAndWritesNothing_WithoutExportFolderOrSelection()
+    public void ExportReturnsFalseAndWritesNothingWithoutExportFolderOrSelection()
     {
         string folder = ExportScratch.NewExportFolder();
         RecoveryCaches.CreateInstence().ViewSetExportPath = null;
@@ -95,7 +95,7 @@ public class MessageExportTests
     }
 
     [Fact]
-    public void Skip_StopsAfterTheCurrentConversation_AndLeavesTheAttachments()
+    public void SkipStopsAfterTheCurrentConversationAndLeavesTheAttachments()
     {
         string folder = ExportScratch.NewExportFolder();
         var recovery = new SMSRecovery(FilledDal(folder), RecoveryFormat.TEXT);
@@ -111,7 +111,7 @@ public class MessageExportTests
     }
 
     [Fact]
-    public void Attachments_SameNamesAreKeptApart_AndAMissingFileIsPassedOver()
+    public void AttachmentsSameNamesAreKeptApartAndAMissingFileIsPassedOver()
     {
         string folder = ExportScratch.NewExportFolder();
         Directory.CreateDirectory(Path.Combine(folder, "a"));

@@ -9,7 +9,7 @@ namespace RecoveryBLL.Tests
     public class PhoneAppTests
     {
         [Fact]
-        public void StartRecoveryAppData_CopiesTheFilesOffThePhone()
+        public void StartRecoveryAppDataCopiesTheFilesOffThePhone()
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();

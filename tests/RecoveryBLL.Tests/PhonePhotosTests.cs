@@ -25,7 +25,7 @@ namespace RecoveryBLL.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void StartRecoveryPhotos_CopiesUserAssetsOffThePhone(bool keepCreateDate)
+        public void StartRecoveryPhotosCopiesUserAssetsOffThePhone(bool keepCreateDate)
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
@@ -45,7 +45,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void StartRecoveryThumbnail_FallsBackToThePhoneWithoutAThumbnail()
+        public void StartRecoveryThumbnailFallsBackToThePhoneWithoutAThumbnail()
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
@@ -76,7 +76,7 @@ namespace RecoveryBLL.Tests
         [Theory]
         [InlineData(false)]
         [InlineData(true)]
-        public void StartRecoverySftpPhotos_DownloadsThroughTheClient(bool keepCreateDate)
+        public void StartRecoverySftpPhotosDownloadsThroughTheClient(bool keepCreateDate)
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();

@@ -14,7 +14,7 @@ public class PhotosBackupTests
     private static readonly string Heic = Path.Combine(AppContext.BaseDirectory, "data", "photo16.heic");
 
     [Fact]
-    public void Photos_are_copied_and_a_heic_also_gives_a_jpeg()
+    public void PhotosAreCopiedAndAHeicAlsoGivesAJpeg()
     {
         var caches = NewExport();
         var recovery = new PhotosRecovery(null);
@@ -38,7 +38,7 @@ public class PhotosBackupTests
     }
 
     [Fact]
-    public void Keeping_the_date_dates_copy_and_jpeg_and_a_missing_file_falls_back_to_the_thumbnail()
+    public void KeepingTheDateDatesCopyAndJpegAndAMissingFileFallsBackToTheThumbnail()
     {
         var caches = NewExport();
         DateTime taken = new DateTime(2019, 5, 4, 3, 2, 1);
@@ -65,7 +65,7 @@ public class PhotosBackupTests
     }
 
     [Fact]
-    public void Thumbnails_and_photo_videos_are_copied_and_missing_files_count_as_failures()
+    public void ThumbnailsAndPhotoVideosAreCopiedAndMissingFilesCountAsFailures()
     {
         var caches = NewExport();
         var thumbs = new PhotosRecovery(null);
@@ -87,7 +87,7 @@ public class PhotosBackupTests
     }
 
     [Fact]
-    public void An_empty_list_copies_nothing()
+    public void AnEmptyListCopiesNothing()
     {
         var caches = NewExport();
         var recovery = new PhotosRecovery(null);

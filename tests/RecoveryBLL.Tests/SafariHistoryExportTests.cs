@@ -23,7 +23,7 @@ public class SafariHistoryExportTests
     }
 
     [Fact]
-    public void Html_WritesTheSelectedLiveAndDeletedHistory()
+    public void HtmlWritesTheSelectedLiveAndDeletedHistory()
     {
         ExportScratch.NewExportFolder();
         var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.HTML);
@@ -43,7 +43,7 @@ public class SafariHistoryExportTests
     }
 
     [Fact]
-    public void Csv_WritesAHeadAndARowPerSelectedEntry()
+    public void CsvWritesAHeadAndARowPerSelectedEntry()
     {
         ExportScratch.NewExportFolder();
         var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
@@ -57,7 +57,7 @@ public class SafariHistoryExportTests
     }
 
     [Fact]
-    public void Export_ReturnsFalse_WithoutExportFolderOrSelection()
+    public void ExportReturnsFalseWithoutExportFolderOrSelection()
     {
         RecoveryCaches.CreateInstence().CleanCaches();
         Assert.False(new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
@@ -71,7 +71,7 @@ public class SafariHistoryExportTests
     }
 
     [Fact]
-    public void Skip_SavesTheRowsSoFar_AndCountsTheRestAsFailed()
+    public void SkipSavesTheRowsSoFarAndCountsTheRestAsFailed()
     {
         ExportScratch.NewExportFolder();
         var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);

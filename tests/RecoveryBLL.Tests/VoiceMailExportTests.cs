@@ -15,7 +15,7 @@ public class VoiceMailExportTests
         new VoiceMailModel { FileName = name, FilePath = path, IsSelected = selected };
 
     [Fact]
-    public void Selected_voicemails_are_copied_under_their_file_names()
+    public void SelectedVoicemailsAreCopiedUnderTheirFileNames()
     {
         var caches = NewExport();
         var dal = new VoiceMailDataDAL(null);
@@ -39,7 +39,7 @@ public class VoiceMailExportTests
     }
 
     [Fact]
-    public void No_selection_copies_nothing_and_a_missing_file_or_a_skip_counts_as_failure()
+    public void NoSelectionCopiesNothingAndAMissingFileOrASkipCountsAsFailure()
     {
         var caches = NewExport();
         var dal = new VoiceMailDataDAL(null);

@@ -14,7 +14,7 @@ public class VoiceMemoTests
         new VoiceMemoModel { Name = name, Path = "Media/Recordings/" + path, RealPath = realPath };
 
     [Fact]
-    public void Memos_are_named_by_their_label_with_the_extension_of_their_phone_path()
+    public void MemosAreNamedByTheirLabelWithTheExtensionOfTheirPhonePath()
     {
         var caches = NewExport();
         var recovery = new VoiceMemoRecovery(null);
@@ -36,7 +36,7 @@ public class VoiceMemoTests
     }
 
     [Fact]
-    public void An_empty_list_copies_nothing_and_missing_files_count_as_the_code_says()
+    public void AnEmptyListCopiesNothingAndMissingFilesCountAsTheCodeSays()
     {
         var caches = NewExport();
         var recovery = new VoiceMemoRecovery(null);

@@ -35,7 +35,7 @@ public class WhatsAppTests
     }
 
     [Fact]
-    public void Chats_are_written_as_pages_with_their_images_and_attachments()
+    public void ChatsAreWrittenAsPagesWithTheirImagesAndAttachments()
     {
         var caches = NewExport();
         var recovery = new WhatsAppRecovery(null, RecoveryFormat.HTML);
@@ -61,7 +61,7 @@ public class WhatsAppTests
     }
 
     [Fact]
-    public void Chats_are_written_as_text_files()
+    public void ChatsAreWrittenAsTextFiles()
     {
         var caches = NewExport();
         var recovery = new WhatsAppRecovery(null, RecoveryFormat.TEXT);
@@ -78,7 +78,7 @@ public class WhatsAppTests
     }
 
     [Fact]
-    public void Attachments_are_copied_under_their_titles_and_missing_files_are_not_counted()
+    public void AttachmentsAreCopiedUnderTheirTitlesAndMissingFilesAreNotCounted()
     {
         var caches = NewExport();
         var recovery = new WhatsAppRecovery(null, RecoveryFormat.HTML);
