@@ -36,12 +36,17 @@ namespace RecoveryBLL.Tests
                 EncryptionKey = new byte[] { 1, 2, 3 }, Inode = 1234567890123, UserId = 501, GroupId = 501,
                 LastModified = 1400000000, LastAccessed = 1400000001, Created = 1400000002, FileLength = 5000000000, ProtectionClass = 4,
             };
-            file.Properties.Add(new KeyValuePair<string, string>("com.apple.assetsd.UUID", "ABC"));
+            file.Properties.Add(new KeyValuePair<string, byte[]>("com.apple.assetsd.customCreationDate", Convert.FromHexString("41BF032E80000000")));
             MBFileRecord folder = new MBFileRecord { key = mbdb.GetFileKey("MediaDomain", "Library/SMS/Attachments"), Domain = "MediaDomain", Path = "Library/SMS/Attachments", Mode = 0x41ED, LinkTarget = "" };
 
             Assert.True(mbdb.WriteMBDB(new List<MBFileRecord> { file, folder }, null, Path.Combine(backup, "Manifest.mbdb")));
             // The file has every field set, the folder has an empty link target and neither hash nor key.
-            Assert.Equivalent(new[] { file, folder }, mbdb.ReadMBDB(backup), strict: true);
+            List<MBFileRecord> read = mbdb.ReadMBDB(backup);
+            Assert.Equivalent(new[] { file, folder }, read, strict: true);
+            // Written back, the index is the same byte for byte, the value that is not UTF-8 text included.
+            string again = Path.Combine(TestBackup.NewFolder(), "Manifest.mbdb");
+            Assert.True(mbdb.WriteMBDB(read, null, again));
+            Assert.Equal(File.ReadAllBytes(Path.Combine(backup, "Manifest.mbdb")), File.ReadAllBytes(again));
         }
 
         [Fact]

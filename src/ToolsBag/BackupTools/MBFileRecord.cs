@@ -33,7 +33,10 @@ namespace ToolsBag.BackupTools
         public uint Created;
         public ulong FileLength;
         public byte ProtectionClass;
-        public List<KeyValuePair<string, string>> Properties = new List<KeyValuePair<string, string>>();
+        /// <summary>
+        /// Named values as the index holds them: the names are text, the values bytes.
+        /// </summary>
+        public List<KeyValuePair<string, byte[]>> Properties = new List<KeyValuePair<string, byte[]>>();
 
         /// <summary>
         /// Directories are listed with Unix file type 0x4000.

@@ -65,7 +65,7 @@ namespace ToolsBag.BackupTools
                     for (int i = 0; i < propertyCount; i++)
                     {
                         string name = ReadText(data, ref pos);
-                        record.Properties.Add(new KeyValuePair<string, string>(name, ReadText(data, ref pos)));
+                        record.Properties.Add(new KeyValuePair<string, byte[]>(name, ReadBytes(data, ref pos)));
                     }
                     record.key = GetFileKey(record.Domain, record.Path);
                     records.Add(record);
@@ -95,7 +95,7 @@ namespace ToolsBag.BackupTools
                         WriteBytes(writer, record.Domain == null ? null : Encoding.UTF8.GetBytes(record.Domain));
                         WriteBytes(writer, record.Path == null ? null : Encoding.UTF8.GetBytes(record.Path));
                         WriteBytes(writer, record.LinkTarget == null ? null : Encoding.UTF8.GetBytes(record.LinkTarget));
-                        WriteBytes(writer, string.IsNullOrEmpty(record.DataHash) ? null : Convert.FromHexString(record.DataHash));
+                        WriteBytes(writer, record.DataHash == null ? null : Convert.FromHexString(record.DataHash));
                         WriteBytes(writer, record.EncryptionKey);
                         WriteNumber(writer, record.Mode, 2);
                         WriteNumber(writer, record.Inode, 8);
@@ -107,10 +107,10 @@ namespace ToolsBag.BackupTools
                         WriteNumber(writer, record.FileLength, 8);
                         WriteNumber(writer, record.ProtectionClass, 1);
                         WriteNumber(writer, (ulong)record.Properties.Count, 1);
-                        foreach (KeyValuePair<string, string> property in record.Properties)
+                        foreach (KeyValuePair<string, byte[]> property in record.Properties)
                         {
                             WriteBytes(writer, Encoding.UTF8.GetBytes(property.Key));
-                            WriteBytes(writer, Encoding.UTF8.GetBytes(property.Value));
+                            WriteBytes(writer, property.Value);
                         }
                     }
                 }
