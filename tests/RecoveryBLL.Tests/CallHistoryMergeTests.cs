@@ -48,6 +48,7 @@ namespace RecoveryBLL.Tests
                 return recovery;
             }
 
+            Assert.Equal(0, Run(null).SuccessCount);
             Assert.Equal(0, Run(TestBackup.Create(false)).SuccessCount);
             Assert.Equal(1, Run(BackupWithDb(false, b => new CallHistoryDataDAL(b), Domain, DbPath, Calls)).SuccessCount);
 

@@ -171,12 +171,13 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// Finds the source backup's database file for dbKeyName in the layout of the given iOS
-        /// version, and keeps it for the inserts. False when the source backup lacks it.
+        /// version, and keeps it for the inserts. False when there is no source backup or it lacks
+        /// the file.
         /// </summary>
         public bool GetSourceBackupInfo(Version backupiOSVersion, string sourceBackupPath)
         {
             _sourceVersion = backupiOSVersion;
-            sourceDbPath = GetBackupFilePath(sourceBackupPath, dbKeyName, backupiOSVersion.Major >= 10);
+            sourceDbPath = string.IsNullOrEmpty(sourceBackupPath) ? null : GetBackupFilePath(sourceBackupPath, dbKeyName, backupiOSVersion.Major >= 10);
             return File.Exists(sourceDbPath);
         }
 
