@@ -33,8 +33,8 @@ namespace RecoveryBLL.Tests
             NoteRecovery recovery = new NoteRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
             Assert.True(recovery.StartRecoveryData());
 
-            // Rows 1 to 3 (the note, its attachment and media rows) and the deleted note.
-            Assert.Equal(4, recovery.SuccessCount);
+            // The selected note (copied with its attachment and media rows) and the deleted note.
+            Assert.Equal(2, recovery.SuccessCount);
             string db = AssertIndexed(current, true, Domain, dal.dbKeyName);
             Assert.Equal(new[] { "Shopping", "", "", "On the phone", "Gone" }, Column(db, "SELECT IFNULL(Title, '') FROM NoteObject ORDER BY Id"));
             Assert.Equal("jpeg", File.ReadAllText(AssertIndexed(current, true, Domain, mediaKey)));

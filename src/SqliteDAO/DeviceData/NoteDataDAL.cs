@@ -41,11 +41,19 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// Copies the rows with the given ids (notes and their attachment, media and preview rows)
-        /// from the source database, and lists the files those rows name.
+        /// from the source database, and lists the files those rows name. Counts the notes copied,
+        /// the rows with no parent.
         /// </summary>
         public void InsertRecoverData(List<int> rowIds)
         {
-            SuccessCount += CopyRowsFromSource("NoteObject", rowIds);
+            foreach (int rowId in rowIds)
+            {
+                if (CopyRowsFromSource("NoteObject", new[] { rowId }) > 0
+                    && ReadSourceText("SELECT 'note' FROM NoteObject WHERE Id = @id AND ParentId IS NULL", new[] { rowId })[0] != null)
+                {
+                    SuccessCount++;
+                }
+            }
             foreach (string filePath in ReadSourceText("SELECT FilePath FROM NoteObject WHERE Id = @id", rowIds))
             {
                 if (!string.IsNullOrEmpty(filePath) && !attachmentIdentifierList.Contains(filePath))
