@@ -16,16 +16,27 @@ namespace RecoveryBLL.Tests
             "JOIN chat c ON c.ROWID = j.chat_id LEFT JOIN handle h ON h.ROWID = m.handle_id ORDER BY m.text";
 
         /// <summary>
-        /// A backup with one conversation with +100: "live one" with an attachment, and "not
-        /// selected".
+        /// A backup with a conversation with +100, "live one" with an attachment and "not
+        /// selected", and a later one with +300, whose "later one" has an attachment too.
         /// </summary>
         private static string BackupWithChat(bool overTen)
         {
             return BackupWithDb(overTen, b => new SMSDataDAL(b), Domain, DbPath,
-                "INSERT INTO handle VALUES (1, '+100', 'SMS'); INSERT INTO chat VALUES (1, '+100', 'SMS', ''); " +
-                "INSERT INTO message VALUES (1, 'live one', 1, 100, 1, 0, 1), (2, 'not selected', 1, 200, 1, 0, 0); " +
-                "INSERT INTO attachment VALUES (1, '~/" + Attach1 + "', 'IMG_1.jpg'); INSERT INTO message_attachment_join VALUES (1, 1); " +
-                "INSERT INTO chat_message_join VALUES (1, 1), (1, 2); INSERT INTO chat_handle_join VALUES (1, 1);");
+                "INSERT INTO handle VALUES (1, '+100', 'SMS'), (2, '+300', 'SMS'); INSERT INTO chat VALUES (1, '+100', 'SMS', ''), (2, '+300', 'SMS', ''); " +
+                "INSERT INTO message VALUES (1, 'live one', 1, 100, 1, 0, 1), (2, 'later one', 2, 150, 1, 0, 1), (3, 'not selected', 1, 200, 1, 0, 0); " +
+                "INSERT INTO attachment VALUES (1, '~/" + Attach1 + "', 'IMG_1.jpg'), (2, '~/" + Attach2 + "', 'IMG_2.jpg'); INSERT INTO message_attachment_join VALUES (1, 1), (2, 2); " +
+                "INSERT INTO chat_message_join VALUES (1, 1), (2, 2), (1, 3); INSERT INTO chat_handle_join VALUES (1, 1), (2, 2);");
+        }
+
+        /// <summary>
+        /// A selected deleted message with an attachment whose file is at backupFilePath.
+        /// </summary>
+        private static MessageModel DeletedMessage(string text, string address, string fileName, string backupFilePath)
+        {
+            MessageModel message = new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = text, PhoneNumber = address, IsAttachments = true };
+            message.AttachmentList.Add(new AttachmentModel());
+            message.AttachmentList[0].AttachDetailList.Add(new AttachDetailModel { FileName = fileName, BackUpFilePath = backupFilePath });
+            return message;
         }
 
         [Theory]
@@ -40,29 +51,31 @@ namespace RecoveryBLL.Tests
             string key1 = TestBackup.AddFile(source, sourceOverTen, "MediaDomain", Attach1, FileWith("one"));
             string key2 = TestBackup.AddFile(source, sourceOverTen, "MediaDomain", Attach2, FileWith("two"));
             string current = BackupWithDb(currentOverTen, b => new SMSDataDAL(b), Domain, DbPath, "");
-            var dal = new SMSDataDAL(current);
-            var chat = new SMSChatModel { RowId = 1, IsSelected = true, ChatIdentifier = "+100", HandleService = "SMS" };
+            SMSDataDAL dal = new SMSDataDAL(current);
+            // The deleted message, with a new address and an attachment, is written after the later
+            // conversation's rows are copied, so its new rows don't take their ids.
+            SMSChatModel chat = new SMSChatModel { RowId = 1, IsSelected = true, ChatIdentifier = "+100", HandleService = "SMS" };
             chat.MsgModelList.Add(new MessageModel { RowId = 1, IsSelected = true });
-            chat.MsgModelList.Add(new MessageModel { RowId = 2 });
-            chat.MsgModelList.Add(new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "deleted one", PhoneNumber = "+100" });
+            chat.MsgModelList.Add(new MessageModel { RowId = 3 });
+            chat.MsgModelList.Add(DeletedMessage("deleted one", "+500", "IMG_1.jpg", AbstractData.GetBackupFilePath(source, key1, sourceOverTen)));
+            SMSChatModel later = new SMSChatModel { RowId = 2, IsSelected = true, ChatIdentifier = "+300", HandleService = "SMS" };
+            later.MsgModelList.Add(new MessageModel { RowId = 2, IsSelected = true });
             // A conversation whose messages are all deleted; its message's file is still in the
             // source backup.
-            var gone = new SMSChatModel { IsSelected = true, IsDeleteData = true, ChatIdentifier = "+200", HandleService = "SMS" };
-            var lost = new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "gone chat", PhoneNumber = "+200", IsAttachments = true };
-            lost.AttachmentList.Add(new AttachmentModel());
-            lost.AttachmentList[0].AttachDetailList.Add(new AttachDetailModel { FileName = "IMG_2.jpg", BackUpFilePath = AbstractData.GetBackupFilePath(source, key2, sourceOverTen) });
-            gone.MsgModelList.Add(lost);
+            SMSChatModel gone = new SMSChatModel { IsSelected = true, IsDeleteData = true, ChatIdentifier = "+200", HandleService = "SMS" };
+            gone.MsgModelList.Add(DeletedMessage("gone chat", "+200", "IMG_2.jpg", AbstractData.GetBackupFilePath(source, key2, sourceOverTen)));
             dal.AddSMSItemList.Add(chat);
+            dal.AddSMSItemList.Add(later);
             dal.AddSMSItemList.Add(gone);
-            var recovery = new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
+            SMSRecovery recovery = new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
 
             Assert.True(recovery.StartRecoveryData());
 
-            Assert.Equal(3, recovery.SuccessCount);
+            Assert.Equal(4, recovery.SuccessCount);
             string db = AssertIndexed(current, currentOverTen, Domain, dal.dbKeyName);
-            Assert.Equal(new[] { "+100|deleted one|+100", "+200|gone chat|+200", "+100|live one|+100" }, Column(db, Messages));
-            Assert.Equal(new[] { "live one|~/" + Attach1, "gone chat|~/" + Attach2 }, Column(db,
-                "SELECT m.text || '|' || a.filename FROM attachment a JOIN message_attachment_join j ON j.attachment_id = a.ROWID JOIN message m ON m.ROWID = j.message_id ORDER BY a.filename"));
+            Assert.Equal(new[] { "+100|deleted one|+500", "+200|gone chat|+200", "+300|later one|+300", "+100|live one|+100" }, Column(db, Messages));
+            Assert.Equal(new[] { "deleted one|~/" + Attach1, "live one|~/" + Attach1, "gone chat|~/" + Attach2, "later one|~/" + Attach2 }, Column(db,
+                "SELECT m.text || '|' || a.filename FROM attachment a JOIN message_attachment_join j ON j.attachment_id = a.ROWID JOIN message m ON m.ROWID = j.message_id ORDER BY a.filename, m.text"));
             Assert.Equal("one", File.ReadAllText(AssertIndexed(current, currentOverTen, "MediaDomain", key1)));
             Assert.Equal("two", File.ReadAllText(AssertIndexed(current, currentOverTen, "MediaDomain", key2)));
         }
@@ -72,18 +85,18 @@ namespace RecoveryBLL.Tests
         {
             SetVersions(9, 9);
             string current = BackupWithChat(false);
-            var dal = new SMSDataDAL(current);
-            var chat = new SMSChatModel { RowId = 1, IsSelected = true, IsDeleteData = true, ChatIdentifier = "+100", HandleService = "SMS" };
+            SMSDataDAL dal = new SMSDataDAL(current);
+            SMSChatModel chat = new SMSChatModel { RowId = 1, IsSelected = true, IsDeleteData = true, ChatIdentifier = "+100", HandleService = "SMS" };
             chat.MsgModelList.Add(new MessageModel { RowId = 1, IsSelected = true });
             chat.MsgModelList.Add(new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "lost", PhoneNumber = "+300", MsgDate = 300.5, IsRead = 1, IsSent = 1 });
             dal.SMSItemList.Add(chat);
-            var recovery = new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = current, CurrentBackupPath = current };
+            SMSRecovery recovery = new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = current, CurrentBackupPath = current };
 
             Assert.True(recovery.StartRecoveryData());
 
             Assert.Equal(1, recovery.SuccessCount);
             string db = AssertIndexed(current, false, Domain, dal.dbKeyName);
-            Assert.Equal(new[] { "+100|live one|+100", "+100|lost|+300", "+100|not selected|+100" }, Column(db, Messages));
+            Assert.Equal(new[] { "+300|later one|+300", "+100|live one|+100", "+100|lost|+300", "+100|not selected|+100" }, Column(db, Messages));
             Assert.Equal(new[] { "300.5|1|1|0" }, Column(db, "SELECT date || '|' || is_read || '|' || is_from_me || '|' || cache_has_attachments FROM message WHERE text = 'lost'"));
         }
 
@@ -93,18 +106,21 @@ namespace RecoveryBLL.Tests
             SetVersions(10, 10);
             string current = BackupWithDb(true, b => new SMSDataDAL(b), Domain, DbPath, "");
             string source = TestBackup.Create(true);
-            var dal = new SMSDataDAL(current);
-            var chat = new SMSChatModel { RowId = 1, IsSelected = true };
+            SMSDataDAL dal = new SMSDataDAL(current);
+            SMSChatModel chat = new SMSChatModel { RowId = 1, IsSelected = true };
             chat.MsgModelList.Add(new MessageModel { IsSelected = true, IsDeleteData = true, MsgText = "lost" });
             dal.AddSMSItemList.Add(chat);
 
             Assert.False(new SMSRecovery(dal, RecoveryFormat.CTDevice) { CurrentBackupPath = current }.StartRecoveryData());
             Assert.False(new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source }.StartRecoveryData());
             Assert.False(new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = source }.StartRecoveryData());
-            var recovery = new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
+            SMSRecovery recovery = new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
             recovery.StartRecoveryData();
+            dal.SMSItemList.Add(chat);
+            SMSRecovery noSource = new SMSRecovery(dal, RecoveryFormat.DDTDevice) { CurrentBackupPath = current };
+            noSource.StartRecoveryData();
 
-            Assert.Equal(0, recovery.SuccessCount);
+            Assert.Equal(0, recovery.SuccessCount + noSource.SuccessCount);
             Assert.Empty(Column(AbstractData.GetBackupFilePath(current, dal.dbKeyName, true), "SELECT * FROM message"));
             Assert.Equal(new[] { "Manifest.db" }, Directory.GetFileSystemEntries(source).Select(Path.GetFileName));
         }

@@ -50,18 +50,24 @@ namespace SqliteDAO.DeviceData
         /// <summary>
         /// Copies the conversations' selected messages, with their conversation, handle and
         /// attachments, from the source backup's database into the working copy; their selected
-        /// deleted messages are written as new rows.
+        /// deleted messages are written as new rows. Every row is copied by its source id before
+        /// any new row is written, so that no new row takes an id that a later copy needs.
         /// </summary>
         public void InsertRecoverData(List<SMSChatModel> list)
         {
+            Dictionary<SMSChatModel, List<int[]>> copied = new Dictionary<SMSChatModel, List<int[]>>();
+            foreach (SMSChatModel chat in list)
+            {
+                if (!chat.IsDeleteData)
+                {
+                    WriteChat(chat);
+                }
+                copied[chat] = CopyMessages(chat.MsgModelList.FindAll(m => m.IsSelected && !m.IsDeleteData));
+            }
             foreach (SMSChatModel chat in list)
             {
                 long chatId = WriteChat(chat);
-                List<MessageModel> messages = chat.MsgModelList.FindAll(m => m.IsSelected && !m.IsDeleteData);
-                if (messages.Count > 0)
-                {
-                    CopyMessages(chatId, messages);
-                }
+                JoinMessages(chatId, copied[chat]);
                 WriteDeletedMessages(chatId, chat);
             }
         }
@@ -99,17 +105,16 @@ namespace SqliteDAO.DeviceData
 
         /// <summary>
         /// Copies live messages by row id, with the handles and attachments that the source
-        /// database ties to them, and joins them to the conversation; nothing when the source backup
-        /// has no such database.
+        /// database ties to them. Returns each message's id, handle id and attachment id (0 for
+        /// none) as the source joins them; nothing when the source backup has no such database.
         /// </summary>
-        private void CopyMessages(long chatId, List<MessageModel> messages)
+        private List<int[]> CopyMessages(List<MessageModel> messages)
         {
-            if (!File.Exists(sourceDbPath))
+            List<int[]> rows = new List<int[]>();
+            if (messages.Count == 0 || !File.Exists(sourceDbPath))
             {
-                return;
+                return rows;
             }
-            var handleIds = new List<int>();
-            var attachmentIds = new List<int[]>();
             using (SQLiteConnection con = OpenDatabase(sourceDbPath))
             using (SQLiteCommand cmd = new SQLiteCommand("SELECT m.handle_id, a.ROWID, a.filename FROM message m " +
                 "LEFT JOIN message_attachment_join j ON j.message_id = m.ROWID LEFT JOIN attachment a ON a.ROWID = j.attachment_id " +
@@ -123,10 +128,9 @@ namespace SqliteDAO.DeviceData
                     {
                         while (reader.Read())
                         {
-                            handleIds.Add(reader.IsDBNull(0) ? 0 : reader.GetInt32(0));
+                            rows.Add(new[] { message.RowId, reader.IsDBNull(0) ? 0 : reader.GetInt32(0), reader.IsDBNull(1) ? 0 : reader.GetInt32(1) });
                             if (!reader.IsDBNull(1))
                             {
-                                attachmentIds.Add(new[] { message.RowId, reader.GetInt32(1) });
                                 AddAttachmentFile(reader.IsDBNull(2) ? null : reader.GetString(2));
                             }
                         }
@@ -134,22 +138,30 @@ namespace SqliteDAO.DeviceData
                 }
             }
             SuccessCount += CopyRowsFromSource("message", messages.Select(m => m.RowId));
-            CopyRowsFromSource("handle", handleIds.Distinct());
-            CopyRowsFromSource("attachment", attachmentIds.Select(a => a[1]));
-            foreach (MessageModel message in messages)
+            CopyRowsFromSource("handle", rows.Select(r => r[1]).Distinct());
+            CopyRowsFromSource("attachment", rows.Where(r => r[2] != 0).Select(r => r[2]));
+            return rows;
+        }
+
+        /// <summary>
+        /// Joins the copied messages, their handles and their attachments to the conversation.
+        /// </summary>
+        private void JoinMessages(long chatId, List<int[]> rows)
+        {
+            foreach (int messageId in rows.Select(r => r[0]).Distinct())
             {
                 ExecuteNonQuery("INSERT OR IGNORE INTO chat_message_join (chat_id, message_id) VALUES (@chat, @message)",
-                    new SQLiteParameter("@chat", chatId), new SQLiteParameter("@message", message.RowId));
+                    new SQLiteParameter("@chat", chatId), new SQLiteParameter("@message", messageId));
             }
-            foreach (int handleId in handleIds.Distinct().Where(h => h != 0))
+            foreach (int handleId in rows.Select(r => r[1]).Distinct().Where(h => h != 0))
             {
                 ExecuteNonQuery("INSERT OR IGNORE INTO chat_handle_join (chat_id, handle_id) VALUES (@chat, @handle)",
                     new SQLiteParameter("@chat", chatId), new SQLiteParameter("@handle", handleId));
             }
-            foreach (int[] pair in attachmentIds)
+            foreach (int[] row in rows.Where(r => r[2] != 0))
             {
                 ExecuteNonQuery("INSERT OR IGNORE INTO message_attachment_join (message_id, attachment_id) VALUES (@message, @attachment)",
-                    new SQLiteParameter("@message", pair[0]), new SQLiteParameter("@attachment", pair[1]));
+                    new SQLiteParameter("@message", row[0]), new SQLiteParameter("@attachment", row[2]));
             }
         }
 
