@@ -83,12 +83,15 @@ public class WhatsAppTests
         var caches = NewExport();
         var recovery = new WhatsAppRecovery(null, RecoveryFormat.HTML);
         Assert.False(recovery.StartRecoveryAttachment(new List<WAmessageAttachModel>(), false));
+        var progress = new List<double>();
+        recovery.RecoveryProgressEvent += progress.Add;
+        // an attachment without a local path is passed over: it neither copies nor moves the progress
+        Assert.True(recovery.StartRecoveryAttachment(new List<WAmessageAttachModel> { new WAmessageAttachModel { AttachTitle = "no file" } }, false));
 
         Assert.True(recovery.StartRecoveryAttachment(new List<WAmessageAttachModel>
         {
             new WAmessageAttachModel { AttachTitle = "beach.jpg", RealAttachLocalPath = BackupFile("photo") },
             new WAmessageAttachModel { AttachTitle = "gone.jpg", RealAttachLocalPath = BackupFile("") + "-gone" },
-            new WAmessageAttachModel { AttachTitle = "no file" },
             new WAmessageAttachModel { AttachTitle = "", RealAttachLocalPath = BackupFile("untitled") },
         }, false));
 
@@ -97,6 +100,7 @@ public class WhatsAppTests
         Assert.Equal("photo", File.ReadAllText(Path.Combine(folder, "beach.jpg")));
         string untitled = Assert.Single(Directory.GetFiles(folder), f => !f.EndsWith("beach.jpg"));
         Assert.Matches(@"^\d{14}$", Path.GetFileName(untitled));
+        Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
         Assert.Equal(2, recovery.SuccessCount);
     }
 }

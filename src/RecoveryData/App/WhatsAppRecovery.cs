@@ -74,6 +74,7 @@ namespace RecoveryBLL.RecoveryData.App
                 return false;
             }
           
+            TotalCount = smsAttachList.Count;
             CurrCount = 0;
             SuccessCount = 0;
             DateTime cuttime = DateTime.Now;
