@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using ToolsBag.Tool;
 using ToolsBag.SysLog;
+using SqliteDAO;
 using SqliteDAO.Model;
 using SqliteDAO.Model.AppDataModel;
 using SqliteDAO.DeviceData;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using ToolsBag;
 using ToolsBag.SysLog;
 using ToolsBag.Tool;
 using SqliteDAO.DeviceData;
