@@ -19,11 +19,6 @@ public class BookmarkExportTests
         return dal;
     }
 
-    private static string ExportFile(string name)
-    {
-        return Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, "Bookmark", name);
-    }
-
     [Fact]
     public void HtmlWritesTheSelectedBookmarksButNoFolders()
     {
@@ -34,7 +29,7 @@ public class BookmarkExportTests
 
         Assert.True(recovery.StartRecoveryData());
 
-        string html = File.ReadAllText(ExportFile("bookmarks.html"));
+        string html = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.html"));
         Assert.Contains("<title>Bookmark</title>", html);
         Assert.Contains("Total Count:3", html);
         Assert.Contains("<a href=\"https://news.example/\"", html);
@@ -61,7 +56,7 @@ public class BookmarkExportTests
             "News&iac; daily,https://news.example/",
             "Unknown Title,https://untitled.example/",
             "Deleted,https://deleted.example/",
-        }, File.ReadAllLines(ExportFile("bookmarks.csv")));
+        }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.csv")));
         Assert.Equal(3, recovery.SuccessCount);
         Assert.Equal(0, recovery.FailureCount);
     }
@@ -97,6 +92,6 @@ public class BookmarkExportTests
 
         Assert.True(recovery.StartRecoveryData());
 
-        Assert.Equal(new[] { "Title,Url", "News&iac; daily,https://news.example/" }, File.ReadAllLines(ExportFile("bookmarks.csv")));
+        Assert.Equal(new[] { "Title,Url", "News&iac; daily,https://news.example/" }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.csv")));
     }
 }

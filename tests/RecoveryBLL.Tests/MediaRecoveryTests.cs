@@ -26,8 +26,8 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryRingtone(new iPhone(phone), items, RecoveryDataEnum.Ringtone));
 
-            Assert.Equal("tone", File.ReadAllText(PhoneTestHelp.Exported("My Tone.m4r")));
-            Assert.Single(Directory.GetFiles(PhoneTestHelp.Exported()));
+            Assert.Equal("tone", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Ringtone, "My Tone.m4r")));
+            Assert.Single(Directory.GetFiles(ExportFolder.TypeFolder(RecoveryDataEnum.Ringtone)));
             Assert.Equal((1, 1, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
             Assert.Equal(new[] { 100.0 }, progress);
         }
@@ -49,11 +49,10 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryMedia(new iPhone(phone), items, RecoveryDataEnum.Music));
 
-            Assert.EndsWith("Music", PhoneTestHelp.Exported());
-            Assert.Equal("song", File.ReadAllText(PhoneTestHelp.Exported("Song.mp3")));
-            Assert.Equal("song 2", File.ReadAllText(PhoneTestHelp.Exported("Song-1.mp3")));
+            Assert.Equal("song", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Music, "Song.mp3")));
+            Assert.Equal("song 2", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Music, "Song-1.mp3")));
             // A path that is not on the phone copies nothing.
-            Assert.False(File.Exists(PhoneTestHelp.Exported("Gone.mp3")));
+            Assert.False(File.Exists(ExportFolder.TypeFolder(RecoveryDataEnum.Music, "Gone.mp3")));
             Assert.Equal(3, (int)recovery.TotalCount);
         }
 
@@ -74,9 +73,9 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryPlaylist(new iPhone(phone), items, RecoveryDataEnum.Playlist));
 
-            Assert.Equal("a", File.ReadAllText(PhoneTestHelp.Exported("Road", "First.m4a")));
-            Assert.Equal("b", File.ReadAllText(PhoneTestHelp.Exported("Road", "Second.mp3")));
-            Assert.False(Directory.Exists(PhoneTestHelp.Exported("Empty")));
+            Assert.Equal("a", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Playlist, "Road", "First.m4a")));
+            Assert.Equal("b", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Playlist, "Road", "Second.mp3")));
+            Assert.False(Directory.Exists(ExportFolder.TypeFolder(RecoveryDataEnum.Playlist, "Empty")));
             Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
             Assert.Equal(new[] { 50.0, 100.0 }, progress);
         }
@@ -99,11 +98,11 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryiBook(new iPhone(phone), items, RecoveryDataEnum.iBook));
 
-            using (var zip = new ZipFile(PhoneTestHelp.Exported("Folder Book.epub")))
+            using (var zip = new ZipFile(ExportFolder.TypeFolder(RecoveryDataEnum.iBook, "Folder Book.epub")))
             {
                 Assert.Equal(new[] { "OPS/ch1.html", "mimetype" }, zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
             }
-            Assert.Equal("%PDF", File.ReadAllText(PhoneTestHelp.Exported("File Book.pdf")));
+            Assert.Equal("%PDF", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.iBook, "File Book.pdf")));
             Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
         }
 

@@ -55,7 +55,7 @@ public class MessageExportTests
 
         Assert.True(recovery.StartRecoveryData());
 
-        string messageFolder = Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, "Message");
+        string messageFolder = ExportFolder.TypeFolder(RecoveryDataEnum.Message);
         Assert.Equal(new[] { "Anna" + extension, "Ben" + extension },
             Directory.GetFiles(messageFolder).Select(Path.GetFileName).OrderBy(n => n));
         string anna = File.ReadAllText(Path.Combine(messageFolder, "Anna" + extension));
@@ -103,7 +103,7 @@ public class MessageExportTests
 
         Assert.True(recovery.StartRecoveryData());
 
-        string messageFolder = Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, "Message");
+        string messageFolder = ExportFolder.TypeFolder(RecoveryDataEnum.Message);
         Assert.Equal(new[] { "Anna.txt" }, Directory.GetFiles(messageFolder).Select(Path.GetFileName));
         Assert.False(Directory.Exists(Path.Combine(messageFolder, "MessageAttach")));
         Assert.Equal(2, recovery.SuccessCount);
@@ -129,7 +129,7 @@ public class MessageExportTests
 
         Assert.True(new SMSRecovery(dal, RecoveryFormat.HTML).StartRecoveryData());
 
-        string attachFolder = Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, "Message", "MessageAttach");
+        string attachFolder = ExportFolder.TypeFolder(RecoveryDataEnum.Message, "MessageAttach");
         Assert.Equal(new[] { "voice-1.caf", "voice.caf" }, Directory.GetFiles(attachFolder).Select(Path.GetFileName).OrderBy(n => n));
         Assert.Equal("first", File.ReadAllText(Path.Combine(attachFolder, "voice.caf")));
         Assert.Equal("second", File.ReadAllText(Path.Combine(attachFolder, "voice-1.caf")));

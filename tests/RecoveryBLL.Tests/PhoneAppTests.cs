@@ -25,10 +25,10 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryAppData(new List<AppModel> { app }, RecoveryDataEnum.AppDocument));
 
-            Assert.Equal("pdf", File.ReadAllText(PhoneTestHelp.Exported("Reader", "report.pdf")));
-            Assert.Equal("txt", File.ReadAllText(PhoneTestHelp.Exported("Reader", "notes.txt")));
+            Assert.Equal("pdf", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.AppDocument, "Reader", "report.pdf")));
+            Assert.Equal("txt", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.AppDocument, "Reader", "notes.txt")));
             // A path that is not on the phone copies nothing.
-            Assert.Equal(2, Directory.GetFiles(PhoneTestHelp.Exported("Reader")).Length);
+            Assert.Equal(2, Directory.GetFiles(ExportFolder.TypeFolder(RecoveryDataEnum.AppDocument, "Reader")).Length);
             Assert.Equal(3, (int)recovery.TotalCount);
             Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
         }

@@ -1,4 +1,5 @@
 using DeviceConnector;
+using RecoveryBLL.RecoveryData;
 using RecoveryBLL.RecoveryData.Photos;
 using SqliteDAO.Model;
 using Xunit;
@@ -35,10 +36,10 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryPhotos(new iPhone(phone), PhotosOnPhone(phone), keepCreateDate));
 
-            string first = PhoneTestHelp.Exported("IMG_0001.JPG");
+            string first = ExportFolder.TypeFolder(RecoveryDataEnum.Photos, "IMG_0001.JPG");
             Assert.Equal("one", File.ReadAllText(first));
-            Assert.Equal("two", File.ReadAllText(PhoneTestHelp.Exported("IMG_0002.PNG")));
-            Assert.False(File.Exists(PhoneTestHelp.Exported("IMG_0003.JPG")));
+            Assert.Equal("two", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Photos, "IMG_0002.PNG")));
+            Assert.False(File.Exists(ExportFolder.TypeFolder(RecoveryDataEnum.Photos, "IMG_0003.JPG")));
             Assert.Equal(keepCreateDate, File.GetCreationTime(first) == Taken);
             Assert.Equal(3, (int)recovery.TotalCount);
             Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
@@ -60,16 +61,15 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryThumbnail(new iPhone(phone), photos));
 
-            Assert.EndsWith("Thumbnail", PhoneTestHelp.Exported());
-            Assert.Equal("full size", File.ReadAllText(PhoneTestHelp.Exported("IMG_0001.JPG")));
-            Assert.Equal("thumb", File.ReadAllText(PhoneTestHelp.Exported("IMG_0002.JPG")));
+            Assert.Equal("full size", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Thumbnail, "IMG_0001.JPG")));
+            Assert.Equal("thumb", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Thumbnail, "IMG_0002.JPG")));
             Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
 
             // Without a phone the record without a thumbnail is not exported and counts as failed.
             ExportScratch.NewExportFolder();
             recovery = new PhotosRecovery(null);
             Assert.True(recovery.StartRecoveryThumbnail(null, photos));
-            Assert.Equal(new[] { "IMG_0002.JPG" }, Directory.GetFiles(PhoneTestHelp.Exported()).Select(Path.GetFileName));
+            Assert.Equal(new[] { "IMG_0002.JPG" }, Directory.GetFiles(ExportFolder.TypeFolder(RecoveryDataEnum.Thumbnail)).Select(Path.GetFileName));
             Assert.Equal((1, 1), (recovery.SuccessCount, recovery.FailureCount));
         }
 
@@ -84,9 +84,9 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoverySftpPhotos(new SFTPClient(phone), PhotosOnPhone(phone), keepCreateDate));
 
-            string first = PhoneTestHelp.Exported("IMG_0001.JPG");
+            string first = ExportFolder.TypeFolder(RecoveryDataEnum.Photos, "IMG_0001.JPG");
             Assert.Equal("one", File.ReadAllText(first));
-            Assert.Equal("two", File.ReadAllText(PhoneTestHelp.Exported("IMG_0002.PNG")));
+            Assert.Equal("two", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Photos, "IMG_0002.PNG")));
             Assert.Equal(keepCreateDate, File.GetCreationTime(first) == Taken);
             // The file that is not on the phone counts as failed.
             Assert.Equal((3, 2, 1), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
@@ -94,7 +94,7 @@ namespace RecoveryBLL.Tests
             ExportScratch.NewExportFolder();
             recovery = new PhotosRecovery(null);
             Assert.True(recovery.StartRecoverySftpPhotos(null, PhotosOnPhone(phone), keepCreateDate));
-            Assert.Empty(Directory.GetFiles(PhoneTestHelp.Exported()));
+            Assert.Empty(Directory.GetFiles(ExportFolder.TypeFolder(RecoveryDataEnum.Photos)));
             Assert.Equal((0, 3), (recovery.SuccessCount, recovery.FailureCount));
         }
     }

@@ -1,9 +1,7 @@
-using RecoveryBLL.Utility;
-
 namespace RecoveryBLL.Tests
 {
     /// <summary>
-    /// Files put on the folder that plays the phone, and what an export wrote.
+    /// Files put on the folder that plays the phone.
     /// </summary>
     internal static class PhoneTestHelp
     {
@@ -16,14 +14,6 @@ namespace RecoveryBLL.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(localPath));
             File.WriteAllText(localPath, text);
             return localPath;
-        }
-
-        /// <summary>
-        /// The export folder of the last Start call.
-        /// </summary>
-        public static string Exported(params string[] names)
-        {
-            return Path.Combine(new[] { RecoveryCaches.CreateInstence().SaveRecoveryPath }.Concat(names).ToArray());
         }
     }
 }

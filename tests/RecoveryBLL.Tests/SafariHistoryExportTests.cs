@@ -17,11 +17,6 @@ public class SafariHistoryExportTests
         return dal;
     }
 
-    private static string ExportFile(string name)
-    {
-        return Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, "SafariHistory", name);
-    }
-
     [Fact]
     public void HtmlWritesTheSelectedLiveAndDeletedHistory()
     {
@@ -32,7 +27,7 @@ public class SafariHistoryExportTests
 
         Assert.True(recovery.StartRecoveryData());
 
-        string html = File.ReadAllText(ExportFile("SafariHistory.html"));
+        string html = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.html"));
         Assert.Contains("<title>SafariHistory</title>", html);
         Assert.Contains("<a href=\"https://maps.example/\"", html);
         Assert.Contains("https://gone.example/", html);
@@ -51,7 +46,7 @@ public class SafariHistoryExportTests
         Assert.True(recovery.StartRecoveryData());
 
         Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/", "Gone,https://gone.example/" },
-            File.ReadAllLines(ExportFile("SafariHistory.csv")));
+            File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.csv")));
         Assert.Equal(2, recovery.SuccessCount);
         Assert.Equal(0, recovery.FailureCount);
     }
@@ -79,7 +74,7 @@ public class SafariHistoryExportTests
 
         Assert.True(recovery.StartRecoveryData());
 
-        Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/" }, File.ReadAllLines(ExportFile("SafariHistory.csv")));
+        Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/" }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.csv")));
         Assert.Equal(1, recovery.SuccessCount);
         Assert.Equal(1, recovery.FailureCount);
     }

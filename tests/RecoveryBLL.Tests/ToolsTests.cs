@@ -107,23 +107,4 @@ namespace RecoveryBLL.Tests
             Assert.Empty(Directory.GetFiles(export, "*", SearchOption.AllDirectories));
         }
     }
-
-    /// <summary>
-    /// Finds what an export wrote in the export folder.
-    /// </summary>
-    internal static class ExportFolder
-    {
-        public static string TypeFolder(RecoveryDataEnum type)
-        {
-            return Path.Combine(RecoveryCaches.CreateInstence().CurrTransferFolder, type.ToString());
-        }
-
-        /// <summary>
-        /// Names of the files in a data type's folder, in ordinal order.
-        /// </summary>
-        public static string[] Files(RecoveryDataEnum type)
-        {
-            return Directory.GetFiles(TypeFolder(type)).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal).ToArray();
-        }
-    }
 }
