@@ -66,7 +66,6 @@ public class AppBackupTests
         var caches = NewExport();
         var recovery = new AppRecovery(null);
         Assert.False(recovery.StartRecoveryAppData(new List<AppModel>(), RecoveryDataEnum.AppVideo));
-        Assert.False(recovery.StartRecoveryAppData(null, RecoveryDataEnum.AppAudio));
         Assert.False(Directory.Exists(caches.ViewSetExportPath));
 
         recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;

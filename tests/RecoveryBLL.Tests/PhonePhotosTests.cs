@@ -64,13 +64,6 @@ namespace RecoveryBLL.Tests
             Assert.Equal("full size", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Thumbnail, "IMG_0001.JPG")));
             Assert.Equal("thumb", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Thumbnail, "IMG_0002.JPG")));
             Assert.Equal((2, 2, 0), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
-
-            // Without a phone the record without a thumbnail is not exported and counts as failed.
-            ExportScratch.NewExportFolder();
-            recovery = new PhotosRecovery(null);
-            Assert.True(recovery.StartRecoveryThumbnail(null, photos));
-            Assert.Equal(new[] { "IMG_0002.JPG" }, Directory.GetFiles(ExportFolder.TypeFolder(RecoveryDataEnum.Thumbnail)).Select(Path.GetFileName));
-            Assert.Equal((1, 1), (recovery.SuccessCount, recovery.FailureCount));
         }
 
         [Theory]

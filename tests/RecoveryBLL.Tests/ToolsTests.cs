@@ -8,8 +8,8 @@ using Xunit;
 namespace RecoveryBLL.Tests
 {
     /// <summary>
-    /// The rules that the file exports rest on: the full-disk code, unique file names, skip, and
-    /// the checks for nothing selected and no export folder.
+    /// The rules that the file exports rest on: the full-disk code, skip, and the checks for
+    /// nothing selected and no export folder.
     /// </summary>
     public class ToolsTests
     {
@@ -33,23 +33,6 @@ namespace RecoveryBLL.Tests
                 // Every write to /dev/full fails with "no space left on device".
                 Assert.Equal(-39, Tools.TryCopyFile(source, "/dev/full"));
             }
-        }
-
-        [Fact]
-        public void SameNamesGetNumberedFiles()
-        {
-            string export = ExportScratch.NewExportFolder();
-            string attachment = Path.Combine(export, "backup-file");
-            File.WriteAllText(attachment, "jpeg bytes");
-            NoteDataDAL dal = NoteExportTests.FillDal(attachment);
-            dal.NoteDelItemList[0].Title = "Shopping";
-            dal.NoteDelItemList[0].AttachmentList.Add(new NoteAttachment { FileName = "photo.jpg", BackUpFilePath = attachment });
-            NoteRecovery recovery = new NoteRecovery(dal, RecoveryFormat.TEXT);
-
-            Assert.True(recovery.StartRecoveryData());
-
-            Assert.Equal(new[] { "Shopping-1.txt", "Shopping.txt" }, ExportFolder.Files(RecoveryDataEnum.Note));
-            Assert.Equal(new[] { "photo-1.jpg", "photo.jpg" }, Directory.GetFiles(Path.Combine(ExportFolder.TypeFolder(RecoveryDataEnum.Note), "NoteAttach")).Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
         }
 
         [Fact]

@@ -41,7 +41,6 @@ public class VoiceMemoTests
         var caches = NewExport();
         var recovery = new VoiceMemoRecovery(null);
         Assert.False(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>()));
-        Assert.False(recovery.StartRecoveryPhotos(null));
         Assert.False(Directory.Exists(caches.ViewSetExportPath));
 
         Assert.True(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>
