@@ -11,9 +11,9 @@ namespace RecoveryBLL.Tests;
 /// </summary>
 public class AppBackupTests
 {
-    private static AppFileModel File(string name, string text) => new AppFileModel { FileName = name, FilePath = BackupFile(text) };
+    private static AppFileModel AppFile(string name, string text) => new AppFileModel { FileName = name, FilePath = BackupFile(text) };
 
-    private static string Read(params string[] path) => System.IO.File.ReadAllText(Path.Combine(path));
+    private static string Read(params string[] path) => File.ReadAllText(Path.Combine(path));
 
     [Fact]
     public void AppDocumentsAreCopiedIntoAFolderPerApp()
@@ -25,8 +25,8 @@ public class AppBackupTests
 
         Assert.True(recovery.StartRecoveryAppData(new List<AppModel>
         {
-            new AppModel { AppName = "Notebook", FilesList = { File("a.txt", "A"), File("b.pdf", "B") } },
-            new AppModel { AppName = "Reader", FilesList = { File("c.epub", "C") } },
+            new AppModel { AppName = "Notebook", FilesList = { AppFile("a.txt", "A"), AppFile("b.pdf", "B") } },
+            new AppModel { AppName = "Reader", FilesList = { AppFile("c.epub", "C") } },
         }, RecoveryDataEnum.AppDocument));
 
         string folder = caches.SaveRecoveryPath;
@@ -46,7 +46,7 @@ public class AppBackupTests
         {
             FilesList =
             {
-                File("plain", "1"), File("shot.PNG", "2"), File("live.heic", "3"), File("", "4"),
+                AppFile("plain", "1"), AppFile("shot.PNG", "2"), AppFile("live.heic", "3"), AppFile("", "4"),
                 new AppFileModel { FileName = "nopath.jpg" },
                 new AppFileModel { FileName = "gone.jpg", FilePath = BackupFile("") + "-gone" },
             },
@@ -71,8 +71,8 @@ public class AppBackupTests
         recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
         Assert.True(recovery.StartRecoveryAppData(new List<AppModel>
         {
-            new AppModel { AppName = "Player", FilesList = { File("a.mp3", "A"), File("b.mp3", "B") } },
-            new AppModel { AppName = "Tuner", FilesList = { File("c.mp3", "C") } },
+            new AppModel { AppName = "Player", FilesList = { AppFile("a.mp3", "A"), AppFile("b.mp3", "B") } },
+            new AppModel { AppName = "Tuner", FilesList = { AppFile("c.mp3", "C") } },
         }, RecoveryDataEnum.AppAudio));
         Assert.Equal(new[] { "Player" }, Directory.GetDirectories(caches.SaveRecoveryPath).Select(Path.GetFileName));
         Assert.Equal(new[] { "a.mp3" }, Directory.GetFiles(Path.Combine(caches.SaveRecoveryPath, "Player")).Select(Path.GetFileName));
