@@ -4,94 +4,95 @@ using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using Xunit;
 
-namespace RecoveryBLL.Tests;
-
-public class BookmarkExportTests
+namespace RecoveryBLL.Tests
 {
-    private static BookmarkDataDAL FilledDal()
+    public class BookmarkExportTests
     {
-        var dal = new BookmarkDataDAL(null);
-        dal.BookmarkList.Add(new BookmarkModel { Title = "News, daily", Url = "https://news.example/", IsSelected = true });
-        dal.BookmarkList.Add(new BookmarkModel { Title = "Private", Url = "https://private.example/", IsSelected = false });
-        dal.BookmarkList.Add(new BookmarkModel { Title = "Favorites", IsFolder = true, IsSelected = true });
-        dal.BookmarkList.Add(new BookmarkModel { Title = "", Url = "https://untitled.example/", IsSelected = true });
-        dal.BookmarkDelItemList.Add(new BookmarkModel { Title = "Deleted", Url = "https://deleted.example/", IsSelected = true, IsDeleteData = true });
-        return dal;
-    }
-
-    [Fact]
-    public void HtmlWritesTheSelectedBookmarksButNoFolders()
-    {
-        ExportScratch.NewExportFolder();
-        var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.HTML) { SourceBackupPath = "backup" };
-        var progress = new List<double>();
-        recovery.RecoveryProgressEvent += p => progress.Add(p);
-
-        Assert.True(recovery.StartRecoveryData());
-
-        string html = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.html"));
-        Assert.Contains("<title>Bookmark</title>", html);
-        Assert.Contains("Total Count:3", html);
-        Assert.Contains("<a href=\"https://news.example/\"", html);
-        Assert.Contains("https://untitled.example/", html);
-        Assert.Contains("https://deleted.example/", html);
-        Assert.DoesNotContain("Private", html);
-        Assert.DoesNotContain("Favorites", html);
-        Assert.Equal(3, recovery.SuccessCount);
-        Assert.Equal(0, recovery.FailureCount);
-        Assert.Equal(new[] { 33.33, 66.67, 100 }, progress);
-    }
-
-    [Fact]
-    public void CsvWritesAHeadAndARowPerSelectedBookmark()
-    {
-        ExportScratch.NewExportFolder();
-        var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
-
-        Assert.True(recovery.StartRecoveryData());
-
-        Assert.Equal(new[]
+        private static BookmarkDataDAL FilledDal()
         {
-            "Title,Url",
-            "News&iac; daily,https://news.example/",
-            "Unknown Title,https://untitled.example/",
-            "Deleted,https://deleted.example/",
-        }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.csv")));
-        Assert.Equal(3, recovery.SuccessCount);
-        Assert.Equal(0, recovery.FailureCount);
-    }
+            BookmarkDataDAL dal = new BookmarkDataDAL(null);
+            dal.BookmarkList.Add(new BookmarkModel { Title = "News, daily", Url = "https://news.example/", IsSelected = true });
+            dal.BookmarkList.Add(new BookmarkModel { Title = "Private", Url = "https://private.example/", IsSelected = false });
+            dal.BookmarkList.Add(new BookmarkModel { Title = "Favorites", IsFolder = true, IsSelected = true });
+            dal.BookmarkList.Add(new BookmarkModel { Title = "", Url = "https://untitled.example/", IsSelected = true });
+            dal.BookmarkDelItemList.Add(new BookmarkModel { Title = "Deleted", Url = "https://deleted.example/", IsSelected = true, IsDeleteData = true });
+            return dal;
+        }
 
-    [Fact]
-    public void ExportReturnsFalseWithoutSourceBackupExportFolderOrSelectedUrl()
-    {
-        ExportScratch.NewExportFolder();
-        Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
+        [Fact]
+        public void HtmlWritesTheSelectedBookmarksButNoFolders()
+        {
+            ExportScratch.NewExportFolder();
+            BookmarkRecovery recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.HTML) { SourceBackupPath = "backup" };
+            List<double> progress = new List<double>();
+            recovery.RecoveryProgressEvent += p => progress.Add(p);
 
-        RecoveryCaches.CreateInstence().CleanCaches();
-        Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" }.StartRecoveryData());
+            Assert.True(recovery.StartRecoveryData());
 
-        ExportScratch.NewExportFolder();
-        var nothing = FilledDal();
-        nothing.BookmarkList.ForEach(b => b.IsSelected = false);
-        nothing.BookmarkDelItemList.ForEach(b => b.IsSelected = false);
-        Assert.False(new BookmarkRecovery(nothing, RecoveryFormat.HTML) { SourceBackupPath = "backup" }.StartRecoveryData());
+            string html = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.html"));
+            Assert.Contains("<title>Bookmark</title>", html);
+            Assert.Contains("Total Count:3", html);
+            Assert.Contains("<a href=\"https://news.example/\"", html);
+            Assert.Contains("https://untitled.example/", html);
+            Assert.Contains("https://deleted.example/", html);
+            Assert.DoesNotContain("Private", html);
+            Assert.DoesNotContain("Favorites", html);
+            Assert.Equal(3, recovery.SuccessCount);
+            Assert.Equal(0, recovery.FailureCount);
+            Assert.Equal(new[] { 33.33, 66.67, 100 }, progress);
+        }
 
-        var foldersOnly = FilledDal();
-        foldersOnly.BookmarkList.ForEach(b => b.IsSelected = b.IsFolder);
-        foldersOnly.BookmarkDelItemList.Clear();
-        Assert.False(new BookmarkRecovery(foldersOnly, RecoveryFormat.HTML) { SourceBackupPath = "backup" }.StartRecoveryData());
-        Assert.Empty(Directory.GetFiles(RecoveryCaches.CreateInstence().CurrTransferFolder, "*", SearchOption.AllDirectories));
-    }
+        [Fact]
+        public void CsvWritesAHeadAndARowPerSelectedBookmark()
+        {
+            ExportScratch.NewExportFolder();
+            BookmarkRecovery recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
 
-    [Fact]
-    public void SkipSavesTheRowsGatheredSoFar()
-    {
-        ExportScratch.NewExportFolder();
-        var recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
-        recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
+            Assert.True(recovery.StartRecoveryData());
 
-        Assert.True(recovery.StartRecoveryData());
+            Assert.Equal(new[]
+            {
+                "Title,Url",
+                "News&iac; daily,https://news.example/",
+                "Unknown Title,https://untitled.example/",
+                "Deleted,https://deleted.example/",
+            }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.csv")));
+            Assert.Equal(3, recovery.SuccessCount);
+            Assert.Equal(0, recovery.FailureCount);
+        }
 
-        Assert.Equal(new[] { "Title,Url", "News&iac; daily,https://news.example/" }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.csv")));
+        [Fact]
+        public void ExportReturnsFalseWithoutSourceBackupExportFolderOrSelectedUrl()
+        {
+            ExportScratch.NewExportFolder();
+            Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
+
+            RecoveryCaches.CreateInstence().CleanCaches();
+            Assert.False(new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" }.StartRecoveryData());
+
+            ExportScratch.NewExportFolder();
+            BookmarkDataDAL nothing = FilledDal();
+            nothing.BookmarkList.ForEach(b => b.IsSelected = false);
+            nothing.BookmarkDelItemList.ForEach(b => b.IsSelected = false);
+            Assert.False(new BookmarkRecovery(nothing, RecoveryFormat.HTML) { SourceBackupPath = "backup" }.StartRecoveryData());
+
+            BookmarkDataDAL foldersOnly = FilledDal();
+            foldersOnly.BookmarkList.ForEach(b => b.IsSelected = b.IsFolder);
+            foldersOnly.BookmarkDelItemList.Clear();
+            Assert.False(new BookmarkRecovery(foldersOnly, RecoveryFormat.HTML) { SourceBackupPath = "backup" }.StartRecoveryData());
+            Assert.Empty(Directory.GetFiles(RecoveryCaches.CreateInstence().CurrTransferFolder, "*", SearchOption.AllDirectories));
+        }
+
+        [Fact]
+        public void SkipSavesTheRowsGatheredSoFar()
+        {
+            ExportScratch.NewExportFolder();
+            BookmarkRecovery recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.CSV) { SourceBackupPath = "backup" };
+            recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
+
+            Assert.True(recovery.StartRecoveryData());
+
+            Assert.Equal(new[] { "Title,Url", "News&iac; daily,https://news.example/" }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.csv")));
+        }
     }
 }

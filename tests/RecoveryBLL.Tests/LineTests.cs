@@ -1,92 +1,96 @@
 using RecoveryBLL.RecoveryData;
 using RecoveryBLL.RecoveryData.App;
+using RecoveryBLL.Utility;
 using SqliteDAO.Model.AppDataModel;
 using Xunit;
 using static RecoveryBLL.Tests.ExportScratch;
 
-namespace RecoveryBLL.Tests;
-
-/// <summary>
-/// Line chats written as a page or a text file per chat, and their attachments copied.
-/// </summary>
-public class LineTests
+namespace RecoveryBLL.Tests
 {
-    private static LineMessageModel Msg(int sender, int type, string text, LineAttachModel attach = null) =>
-        new LineMessageModel { ZID = "771", ZTimeStamp = WhatsAppTests.Stamp, ZSender = sender, ZSendStatus = 1, ZContentType = type, MsgText = text, MsgAttachment = attach };
-
-    private static List<LineChatModel> Chats()
+    /// <summary>
+    /// Line chats written as a page or a text file per chat, and their attachments copied.
+    /// </summary>
+    public class LineTests
     {
-        var dan = new LineChatModel { ZNAME = "Dan" };
-        dan.MsgModelList.AddRange(new[]
+        private static LineMessageModel Msg(int sender, int type, string text, LineAttachModel attach = null)
         {
-            Msg(0, 0, "Morning"), Msg(1, 0, "Hi"),
-            Msg(1, 1, null, new LineAttachModel { AttachTitle = "pic.jpg", AttachLocalPath = BackupFile("picture") }),
-            Msg(1, 13, "Bob"), Msg(1, 3, null, new LineAttachModel()),
-        });
-        return new List<LineChatModel> { dan, new LineChatModel { ZNAME = "Dan", MsgModelList = null } };
-    }
+            return new LineMessageModel { ZID = "771", ZTimeStamp = WhatsAppTests.Stamp, ZSender = sender, ZSendStatus = 1, ZContentType = type, MsgText = text, MsgAttachment = attach };
+        }
 
-    [Fact]
-    public void ChatsAreWrittenAsPagesWithTheirImagesAndAttachments()
-    {
-        var caches = NewExport();
-        var recovery = new LineRecovery(null, RecoveryFormat.HTML);
-        var progress = new List<double>();
-        recovery.RecoveryProgressEvent += progress.Add;
-
-        Assert.True(recovery.StartRecoveryLineData(Chats()));
-
-        string folder = caches.SaveRecoveryPath;
-        Assert.Equal("Line", Path.GetFileName(folder));
-        Assert.Equal(17, Directory.GetFiles(Path.Combine(folder, "img"), "*.png").Length);
-        string dan = File.ReadAllText(Path.Combine(folder, "Dan.html"));
-        Assert.Contains("<p class=\"date\">14:05:06</p>", dan);
-        Assert.Contains("maxwidth=\"330\">Morning</td>", dan);
-        Assert.Contains("<img src=\"img/contact.png\" /><span>Bob</span>", dan);
-        Assert.Contains("<img src=\"img/voice.png\" /><span>771</span>", dan);
-        Assert.Equal("picture", File.ReadAllText(Path.Combine(folder, "Attachment", "pic.jpg")));
-        Assert.Equal(new[] { "Dan.html" }, Directory.GetFiles(folder).Select(Path.GetFileName));
-        Assert.Equal(new[] { 50.0, 100.0 }, progress);
-        Assert.Equal(5, recovery.SuccessCount);
-    }
-
-    [Fact]
-    public void ChatsAreWrittenAsTextFiles()
-    {
-        var caches = NewExport();
-        var recovery = new LineRecovery(null, RecoveryFormat.TEXT);
-        Assert.False(recovery.StartRecoveryLineData(null));
-
-        Assert.True(recovery.StartRecoveryLineData(Chats()));
-
-        string[] dan = File.ReadAllLines(Path.Combine(caches.SaveRecoveryPath, "Dan.txt"));
-        Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tMorning", dan[3]);
-        Assert.StartsWith("2015-03-02 14\t\tRead\t\t\tHi", dan[4]);
-        Assert.Equal(new[] { "Dan.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
-        Assert.Equal(5, recovery.SuccessCount);
-    }
-
-    [Fact]
-    public void AttachmentsAreCopiedUnderTheirTitlesUntilASkipAndFailedCopiesCount()
-    {
-        var caches = NewExport();
-        var recovery = new LineRecovery(null, RecoveryFormat.HTML);
-        Assert.False(recovery.StartRecoveryAttachment(new List<LineAttachModel>(), false));
-        var progress = new List<double>();
-        recovery.RecoveryProgressEvent += p => { progress.Add(p); recovery.IsSkip = p > 60; };
-
-        Assert.True(recovery.StartRecoveryAttachment(new List<LineAttachModel>
+        private static List<LineChatModel> Chats()
         {
-            new LineAttachModel { AttachTitle = "pic.jpg", AttachLocalPath = BackupFile("picture") },
-            new LineAttachModel { AttachTitle = "gone.jpg", AttachLocalPath = BackupFile("") + "-gone" },
-            new LineAttachModel { AttachTitle = "late.jpg", AttachLocalPath = BackupFile("late") },
-        }, false));
+            LineChatModel dan = new LineChatModel { ZNAME = "Dan" };
+            dan.MsgModelList.AddRange(new[]
+            {
+                Msg(0, 0, "Morning"), Msg(1, 0, "Hi"),
+                Msg(1, 1, null, new LineAttachModel { AttachTitle = "pic.jpg", AttachLocalPath = BackupFile("picture") }),
+                Msg(1, 13, "Bob"), Msg(1, 3, null, new LineAttachModel()),
+            });
+            return new List<LineChatModel> { dan, new LineChatModel { ZNAME = "Dan", MsgModelList = null } };
+        }
 
-        string folder = caches.SaveRecoveryPath;
-        Assert.Equal("LineAttach", Path.GetFileName(folder));
-        Assert.Equal("picture", File.ReadAllText(Assert.Single(Directory.GetFiles(folder))));
-        // the failed copy of gone.jpg still counts as a success, as the code says
-        Assert.Equal(new[] { 33.33, 66.67 }, progress);
-        Assert.Equal(2, recovery.SuccessCount);
+        [Fact]
+        public void ChatsAreWrittenAsPagesWithTheirImagesAndAttachments()
+        {
+            RecoveryCaches caches = NewExport();
+            LineRecovery recovery = new LineRecovery(null, RecoveryFormat.HTML);
+            List<double> progress = new List<double>();
+            recovery.RecoveryProgressEvent += progress.Add;
+
+            Assert.True(recovery.StartRecoveryLineData(Chats()));
+
+            string folder = caches.SaveRecoveryPath;
+            Assert.Equal("Line", Path.GetFileName(folder));
+            Assert.Equal(17, Directory.GetFiles(Path.Combine(folder, "img"), "*.png").Length);
+            string dan = File.ReadAllText(Path.Combine(folder, "Dan.html"));
+            Assert.Contains("<p class=\"date\">14:05:06</p>", dan);
+            Assert.Contains("maxwidth=\"330\">Morning</td>", dan);
+            Assert.Contains("<img src=\"img/contact.png\" /><span>Bob</span>", dan);
+            Assert.Contains("<img src=\"img/voice.png\" /><span>771</span>", dan);
+            Assert.Equal("picture", File.ReadAllText(Path.Combine(folder, "Attachment", "pic.jpg")));
+            Assert.Equal(new[] { "Dan.html" }, Directory.GetFiles(folder).Select(Path.GetFileName));
+            Assert.Equal(new[] { 50.0, 100.0 }, progress);
+            Assert.Equal(5, recovery.SuccessCount);
+        }
+
+        [Fact]
+        public void ChatsAreWrittenAsTextFiles()
+        {
+            RecoveryCaches caches = NewExport();
+            LineRecovery recovery = new LineRecovery(null, RecoveryFormat.TEXT);
+            Assert.False(recovery.StartRecoveryLineData(null));
+
+            Assert.True(recovery.StartRecoveryLineData(Chats()));
+
+            string[] dan = File.ReadAllLines(Path.Combine(caches.SaveRecoveryPath, "Dan.txt"));
+            Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tMorning", dan[3]);
+            Assert.StartsWith("2015-03-02 14\t\tRead\t\t\tHi", dan[4]);
+            Assert.Equal(new[] { "Dan.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
+            Assert.Equal(5, recovery.SuccessCount);
+        }
+
+        [Fact]
+        public void AttachmentsAreCopiedUnderTheirTitlesUntilASkipAndFailedCopiesCount()
+        {
+            RecoveryCaches caches = NewExport();
+            LineRecovery recovery = new LineRecovery(null, RecoveryFormat.HTML);
+            Assert.False(recovery.StartRecoveryAttachment(new List<LineAttachModel>(), false));
+            List<double> progress = new List<double>();
+            recovery.RecoveryProgressEvent += p => { progress.Add(p); recovery.IsSkip = p > 60; };
+
+            Assert.True(recovery.StartRecoveryAttachment(new List<LineAttachModel>
+            {
+                new LineAttachModel { AttachTitle = "pic.jpg", AttachLocalPath = BackupFile("picture") },
+                new LineAttachModel { AttachTitle = "gone.jpg", AttachLocalPath = BackupFile("") + "-gone" },
+                new LineAttachModel { AttachTitle = "late.jpg", AttachLocalPath = BackupFile("late") },
+            }, false));
+
+            string folder = caches.SaveRecoveryPath;
+            Assert.Equal("LineAttach", Path.GetFileName(folder));
+            Assert.Equal("picture", File.ReadAllText(Assert.Single(Directory.GetFiles(folder))));
+            // The failed copy of gone.jpg still counts as a success, as the code says.
+            Assert.Equal(new[] { 33.33, 66.67 }, progress);
+            Assert.Equal(2, recovery.SuccessCount);
+        }
     }
 }

@@ -4,78 +4,79 @@ using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
 using Xunit;
 
-namespace RecoveryBLL.Tests;
-
-public class SafariHistoryExportTests
+namespace RecoveryBLL.Tests
 {
-    private static SafariHistoryDataDAL FilledDal()
+    public class SafariHistoryExportTests
     {
-        var dal = new SafariHistoryDataDAL(null);
-        dal.SafariHistoryList.Add(new SafariHistoryModel { Title = "Maps", RedirectDistinationUrl = "https://maps.example/", IsSelected = true });
-        dal.SafariHistoryList.Add(new SafariHistoryModel { Title = "Hidden", RedirectDistinationUrl = "https://hidden.example/" });
-        dal.SafariHistoryDelItemList.Add(new SafariHistoryModel { Title = "Gone", RedirectDistinationUrl = "https://gone.example/", IsSelected = true, IsDeleteData = true });
-        return dal;
-    }
+        private static SafariHistoryDataDAL FilledDal()
+        {
+            SafariHistoryDataDAL dal = new SafariHistoryDataDAL(null);
+            dal.SafariHistoryList.Add(new SafariHistoryModel { Title = "Maps", RedirectDistinationUrl = "https://maps.example/", IsSelected = true });
+            dal.SafariHistoryList.Add(new SafariHistoryModel { Title = "Hidden", RedirectDistinationUrl = "https://hidden.example/" });
+            dal.SafariHistoryDelItemList.Add(new SafariHistoryModel { Title = "Gone", RedirectDistinationUrl = "https://gone.example/", IsSelected = true, IsDeleteData = true });
+            return dal;
+        }
 
-    [Fact]
-    public void HtmlWritesTheSelectedLiveAndDeletedHistory()
-    {
-        ExportScratch.NewExportFolder();
-        var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.HTML);
-        var progress = new List<double>();
-        recovery.RecoveryProgressEvent += p => progress.Add(p);
+        [Fact]
+        public void HtmlWritesTheSelectedLiveAndDeletedHistory()
+        {
+            ExportScratch.NewExportFolder();
+            SafariHistoryRecovery recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.HTML);
+            List<double> progress = new List<double>();
+            recovery.RecoveryProgressEvent += p => progress.Add(p);
 
-        Assert.True(recovery.StartRecoveryData());
+            Assert.True(recovery.StartRecoveryData());
 
-        string html = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.html"));
-        Assert.Contains("<title>SafariHistory</title>", html);
-        Assert.Contains("<a href=\"https://maps.example/\"", html);
-        Assert.Contains("https://gone.example/", html);
-        Assert.DoesNotContain("Hidden", html);
-        Assert.Equal(2, recovery.SuccessCount);
-        Assert.Equal(0, recovery.FailureCount);
-        Assert.Equal(new[] { 50.0, 100 }, progress);
-    }
+            string html = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.html"));
+            Assert.Contains("<title>SafariHistory</title>", html);
+            Assert.Contains("<a href=\"https://maps.example/\"", html);
+            Assert.Contains("https://gone.example/", html);
+            Assert.DoesNotContain("Hidden", html);
+            Assert.Equal(2, recovery.SuccessCount);
+            Assert.Equal(0, recovery.FailureCount);
+            Assert.Equal(new[] { 50.0, 100 }, progress);
+        }
 
-    [Fact]
-    public void CsvWritesAHeadAndARowPerSelectedEntry()
-    {
-        ExportScratch.NewExportFolder();
-        var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
+        [Fact]
+        public void CsvWritesAHeadAndARowPerSelectedEntry()
+        {
+            ExportScratch.NewExportFolder();
+            SafariHistoryRecovery recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
 
-        Assert.True(recovery.StartRecoveryData());
+            Assert.True(recovery.StartRecoveryData());
 
-        Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/", "Gone,https://gone.example/" },
-            File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.csv")));
-        Assert.Equal(2, recovery.SuccessCount);
-        Assert.Equal(0, recovery.FailureCount);
-    }
+            Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/", "Gone,https://gone.example/" },
+                File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.csv")));
+            Assert.Equal(2, recovery.SuccessCount);
+            Assert.Equal(0, recovery.FailureCount);
+        }
 
-    [Fact]
-    public void ExportReturnsFalseWithoutExportFolderOrSelection()
-    {
-        RecoveryCaches.CreateInstence().CleanCaches();
-        Assert.False(new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
+        [Fact]
+        public void ExportReturnsFalseWithoutExportFolderOrSelection()
+        {
+            RecoveryCaches.CreateInstence().CleanCaches();
+            Assert.False(new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV).StartRecoveryData());
 
-        ExportScratch.NewExportFolder();
-        var dal = FilledDal();
-        dal.SafariHistoryList.ForEach(h => h.IsSelected = false);
-        dal.SafariHistoryDelItemList.ForEach(h => h.IsSelected = false);
-        Assert.False(new SafariHistoryRecovery(dal, RecoveryFormat.HTML).StartRecoveryData());
-        Assert.Empty(Directory.GetFiles(RecoveryCaches.CreateInstence().CurrTransferFolder, "*", SearchOption.AllDirectories));
-    }
+            ExportScratch.NewExportFolder();
+            SafariHistoryDataDAL dal = FilledDal();
+            dal.SafariHistoryList.ForEach(h => h.IsSelected = false);
+            dal.SafariHistoryDelItemList.ForEach(h => h.IsSelected = false);
+            Assert.False(new SafariHistoryRecovery(dal, RecoveryFormat.HTML).StartRecoveryData());
+            Assert.Empty(Directory.GetFiles(RecoveryCaches.CreateInstence().CurrTransferFolder, "*", SearchOption.AllDirectories));
+        }
 
-    [Fact]
-    public void SkipSavesTheRowsSoFarAndCountsTheRestAsFailed()
-    {
-        ExportScratch.NewExportFolder();
-        var recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
-        recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
+        [Fact]
+        public void SkipSavesTheRowsSoFarAndCountsTheRestAsFailed()
+        {
+            ExportScratch.NewExportFolder();
+            SafariHistoryRecovery recovery = new SafariHistoryRecovery(FilledDal(), RecoveryFormat.CSV);
+            recovery.RecoveryProgressEvent += p => recovery.IsSkip = true;
 
-        Assert.True(recovery.StartRecoveryData());
+            Assert.True(recovery.StartRecoveryData());
 
-        Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/" }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.csv")));
-        Assert.Equal(1, recovery.SuccessCount);
-        Assert.Equal(1, recovery.FailureCount);
+            Assert.Equal(new[] { "Title,Url", "Maps,https://maps.example/" }, File.ReadAllLines(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, "SafariHistory.csv")));
+            Assert.Equal(1, recovery.SuccessCount);
+            Assert.Equal(1, recovery.FailureCount);
+        }
     }
 }

@@ -1,56 +1,60 @@
 using RecoveryBLL.RecoveryData.VoiceMemo;
+using RecoveryBLL.Utility;
 using SqliteDAO.Model;
 using Xunit;
 using static RecoveryBLL.Tests.ExportScratch;
 
-namespace RecoveryBLL.Tests;
-
-/// <summary>
-/// Voice memos copied out of a backup.
-/// </summary>
-public class VoiceMemoTests
+namespace RecoveryBLL.Tests
 {
-    private static VoiceMemoModel Memo(string name, string path, string realPath) =>
-        new VoiceMemoModel { Name = name, Path = "Media/Recordings/" + path, RealPath = realPath };
-
-    [Fact]
-    public void MemosAreNamedByTheirLabelWithTheExtensionOfTheirPhonePath()
+    /// <summary>
+    /// Voice memos copied out of a backup.
+    /// </summary>
+    public class VoiceMemoTests
     {
-        var caches = NewExport();
-        var recovery = new VoiceMemoRecovery(null);
-        var progress = new List<double>();
-        recovery.RecoveryProgressEvent += progress.Add;
-
-        Assert.True(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>
+        private static VoiceMemoModel Memo(string name, string path, string realPath)
         {
-            Memo("Meeting", "20150302 101010.m4a", BackupFile("meeting")),
-            Memo("Song idea", "20150303 090000.m4a", BackupFile("song")),
-        }));
+            return new VoiceMemoModel { Name = name, Path = "Media/Recordings/" + path, RealPath = realPath };
+        }
 
-        string folder = caches.SaveRecoveryPath;
-        Assert.Equal("VoiceMemo", Path.GetFileName(folder));
-        Assert.Equal("meeting", File.ReadAllText(Path.Combine(folder, "Meeting.m4a")));
-        Assert.Equal("song", File.ReadAllText(Path.Combine(folder, "Song idea.m4a")));
-        Assert.Equal(new[] { 50.0, 100.0 }, progress);
-        Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
-    }
-
-    [Fact]
-    public void AnEmptyListCopiesNothingAndMissingFilesCountAsTheCodeSays()
-    {
-        var caches = NewExport();
-        var recovery = new VoiceMemoRecovery(null);
-        Assert.False(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>()));
-        Assert.False(Directory.Exists(caches.ViewSetExportPath));
-
-        Assert.True(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>
+        [Fact]
+        public void MemosAreNamedByTheirLabelWithTheExtensionOfTheirPhonePath()
         {
-            Memo("Kept", "1.m4a", BackupFile("kept")),
-            Memo("Gone", "2.m4a", BackupFile("") + "-gone"),
-            // no file in the backup: left out of the total, though still tried
-            Memo("Unknown", "3.m4a", null),
-        }));
-        Assert.Equal(new[] { "Kept.m4a" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
-        Assert.Equal((2.0, 1, 1), (recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+            RecoveryCaches caches = NewExport();
+            VoiceMemoRecovery recovery = new VoiceMemoRecovery(null);
+            List<double> progress = new List<double>();
+            recovery.RecoveryProgressEvent += progress.Add;
+
+            Assert.True(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>
+            {
+                Memo("Meeting", "20150302 101010.m4a", BackupFile("meeting")),
+                Memo("Song idea", "20150303 090000.m4a", BackupFile("song")),
+            }));
+
+            string folder = caches.SaveRecoveryPath;
+            Assert.Equal("VoiceMemo", Path.GetFileName(folder));
+            Assert.Equal("meeting", File.ReadAllText(Path.Combine(folder, "Meeting.m4a")));
+            Assert.Equal("song", File.ReadAllText(Path.Combine(folder, "Song idea.m4a")));
+            Assert.Equal(new[] { 50.0, 100.0 }, progress);
+            Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
+        }
+
+        [Fact]
+        public void AnEmptyListCopiesNothingAndMissingFilesCountAsTheCodeSays()
+        {
+            RecoveryCaches caches = NewExport();
+            VoiceMemoRecovery recovery = new VoiceMemoRecovery(null);
+            Assert.False(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>()));
+            Assert.False(Directory.Exists(caches.ViewSetExportPath));
+
+            Assert.True(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>
+            {
+                Memo("Kept", "1.m4a", BackupFile("kept")),
+                Memo("Gone", "2.m4a", BackupFile("") + "-gone"),
+                // No file in the backup: left out of the total, though still tried.
+                Memo("Unknown", "3.m4a", null),
+            }));
+            Assert.Equal(new[] { "Kept.m4a" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
+            Assert.Equal((2.0, 1, 1), (recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+        }
     }
 }
