@@ -4,6 +4,7 @@ using System.Linq;
 using System.IO;
 using ToolsBag.Tool;
 using ToolsBag.SysLog;
+using SqliteDAO;
 using SqliteDAO.Model;
 using SqliteDAO.Model.AppDataModel;
 using SqliteDAO.DeviceData;
@@ -74,6 +75,7 @@ namespace RecoveryBLL.RecoveryData.App
                 return false;
             }
           
+            TotalCount = smsAttachList.Count;
             CurrCount = 0;
             SuccessCount = 0;
             DateTime cuttime = DateTime.Now;
