@@ -14,8 +14,8 @@ namespace RecoveryBLL.Tests
             PhoneTestHelp.Put(phone, "/Books/A1.epub/mimetype", "application/epub+zip");
             PhoneTestHelp.Put(phone, "/Books/A1.epub/OPS/ch1.html", "<p>one</p>");
             PhoneTestHelp.Put(phone, "/Books/A1.epub/empty.txt", "");
-            var zipClass = new DeviceZipClass(new iPhone(phone));
-            var started = new List<string>();
+            DeviceZipClass zipClass = new DeviceZipClass(new iPhone(phone));
+            List<string> started = new List<string>();
             long bytes = 0;
             int endMarks = 0;
             zipClass.CompressFileEvent += name => started.Add(name);
@@ -24,9 +24,9 @@ namespace RecoveryBLL.Tests
 
             zipClass.CompressDeviceFolderFiles("/Books/A1.epub", zipPath);
 
-            using (var zip = new ZipFile(zipPath))
+            using (ZipFile zip = new ZipFile(zipPath))
             {
-                var entries = zip.Cast<ZipEntry>().ToDictionary(e => e.Name, e => new StreamReader(zip.GetInputStream(e)).ReadToEnd());
+                Dictionary<string, string> entries = zip.Cast<ZipEntry>().ToDictionary(e => e.Name, e => new StreamReader(zip.GetInputStream(e)).ReadToEnd());
                 Assert.Equal(new[] { "OPS/ch1.html", "mimetype" }, entries.Keys.OrderBy(k => k, StringComparer.Ordinal));
                 Assert.Equal("<p>one</p>", entries["OPS/ch1.html"]);
                 Assert.Equal("application/epub+zip", entries["mimetype"]);
@@ -56,16 +56,16 @@ namespace RecoveryBLL.Tests
         {
             string phone = TestBackup.NewFolder();
             string zipPath = Path.Combine(TestBackup.NewFolder(), "in.zip");
-            using (var zip = new ZipOutputStream(File.Create(zipPath)))
+            using (ZipOutputStream zip = new ZipOutputStream(File.Create(zipPath)))
             {
-                foreach (var (name, text) in new[] { ("a.txt", "alpha"), ("d/e/b.txt", "beta"), ("../evil.txt", "evil") })
+                foreach ((string name, string text) in new[] { ("a.txt", "alpha"), ("d/e/b.txt", "beta"), ("../evil.txt", "evil") })
                 {
                     zip.PutNextEntry(new ZipEntry(name));
                     byte[] data = System.Text.Encoding.UTF8.GetBytes(text);
                     zip.Write(data, 0, data.Length);
                 }
             }
-            var zipClass = new DeviceZipClass(new iPhone(phone));
+            DeviceZipClass zipClass = new DeviceZipClass(new iPhone(phone));
 
             zipClass.DecompressFileToDevice("/Restore/Out", zipPath);
 

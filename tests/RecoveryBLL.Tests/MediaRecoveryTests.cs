@@ -15,10 +15,10 @@ namespace RecoveryBLL.Tests
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/iTunes_Control/Ringtones/QWER.m4r", "tone");
-            var recovery = new MediaRecovery(null);
-            var progress = new List<double>();
+            MediaRecovery recovery = new MediaRecovery(null);
+            List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
-            var items = new List<RingtoneModel>
+            List<RingtoneModel> items = new List<RingtoneModel>
             {
                 new RingtoneModel { Name = "My Tone.m4r", FilePath = "/iTunes_Control/Ringtones/QWER.m4r" },
                 new RingtoneModel { Name = "No Path.m4r" },
@@ -39,8 +39,8 @@ namespace RecoveryBLL.Tests
             string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/ABCD.mp3", "song");
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F01/EFGH.mp3", "song 2");
-            var recovery = new MediaRecovery(null);
-            var items = new List<TrackFromSqlite>
+            MediaRecovery recovery = new MediaRecovery(null);
+            List<TrackFromSqlite> items = new List<TrackFromSqlite>
             {
                 new TrackFromSqlite { Title = "Song", FilePath = "/iTunes_Control/Music/F00/ABCD.mp3" },
                 new TrackFromSqlite { Title = "Song", FilePath = "/iTunes_Control/Music/F01/EFGH.mp3" },
@@ -63,13 +63,13 @@ namespace RecoveryBLL.Tests
             string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/A.m4a", "a");
             PhoneTestHelp.Put(phone, "/iTunes_Control/Music/F00/B.mp3", "b");
-            var recovery = new MediaRecovery(null);
-            var progress = new List<double>();
+            MediaRecovery recovery = new MediaRecovery(null);
+            List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
-            var road = new PlaylistFromSqlite { Name = "Road" };
+            PlaylistFromSqlite road = new PlaylistFromSqlite { Name = "Road" };
             road.TrackList.Add(new TrackFromSqlite { Title = "First", FilePath = "/iTunes_Control/Music/F00/A.m4a" });
             road.TrackList.Add(new TrackFromSqlite { Title = "Second", FilePath = "/iTunes_Control/Music/F00/B.mp3" });
-            var items = new List<PlaylistFromSqlite> { road, new PlaylistFromSqlite { Name = "Empty" } };
+            List<PlaylistFromSqlite> items = new List<PlaylistFromSqlite> { road, new PlaylistFromSqlite { Name = "Empty" } };
 
             Assert.True(recovery.StartRecoveryPlaylist(new iPhone(phone), items, RecoveryDataEnum.Playlist));
 
@@ -88,8 +88,8 @@ namespace RecoveryBLL.Tests
             PhoneTestHelp.Put(phone, "/Books/1A2B.epub/mimetype", "application/epub+zip");
             PhoneTestHelp.Put(phone, "/Books/1A2B.epub/OPS/ch1.html", "<p>one</p>");
             PhoneTestHelp.Put(phone, "/Books/3C4D.pdf", "%PDF");
-            var recovery = new MediaRecovery(null);
-            var items = new List<BookDataModal>
+            MediaRecovery recovery = new MediaRecovery(null);
+            List<BookDataModal> items = new List<BookDataModal>
             {
                 new BookDataModal { BooksName = "Folder Book", BooksPath = "/Books/1A2B.epub" },
                 new BookDataModal { BooksName = "File Book.pdf", BooksPath = "/Books/3C4D.pdf" },
@@ -98,7 +98,7 @@ namespace RecoveryBLL.Tests
 
             Assert.True(recovery.StartRecoveryiBook(new iPhone(phone), items, RecoveryDataEnum.iBook));
 
-            using (var zip = new ZipFile(ExportFolder.TypeFolder(RecoveryDataEnum.iBook, "Folder Book.epub")))
+            using (ZipFile zip = new ZipFile(ExportFolder.TypeFolder(RecoveryDataEnum.iBook, "Folder Book.epub")))
             {
                 Assert.Equal(new[] { "OPS/ch1.html", "mimetype" }, zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
             }
@@ -110,8 +110,8 @@ namespace RecoveryBLL.Tests
         public void StartRecoveryWithoutPhoneOrItemsReturnsFalse()
         {
             ExportScratch.NewExportFolder();
-            var recovery = new MediaRecovery(null);
-            var phone = new iPhone(TestBackup.NewFolder());
+            MediaRecovery recovery = new MediaRecovery(null);
+            iPhone phone = new iPhone(TestBackup.NewFolder());
 
             Assert.False(recovery.StartRecoveryRingtone(null, new List<RingtoneModel> { new RingtoneModel() }, RecoveryDataEnum.Ringtone));
             Assert.False(recovery.StartRecoveryMedia(null, new List<TrackFromSqlite> { new TrackFromSqlite() }, RecoveryDataEnum.Music));

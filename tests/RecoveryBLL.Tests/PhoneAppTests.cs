@@ -15,12 +15,12 @@ namespace RecoveryBLL.Tests
             string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/Documents/report.pdf", "pdf");
             PhoneTestHelp.Put(phone, "/Documents/sub/notes.txt", "txt");
-            var app = new AppModel { AppName = "Reader" };
+            AppModel app = new AppModel { AppName = "Reader" };
             app.FilesList.Add(new AppFileModel { FileName = "report.pdf", FilePath = "/Documents/report.pdf" });
             app.FilesList.Add(new AppFileModel { FileName = "notes.txt", FilePath = "/Documents/sub/notes.txt" });
             app.FilesList.Add(new AppFileModel { FileName = "gone.txt", FilePath = "/Documents/gone.txt" });
-            var recovery = new AppRecovery(null) { iphone = new iPhone(phone) };
-            var progress = new List<double>();
+            AppRecovery recovery = new AppRecovery(null) { iphone = new iPhone(phone) };
+            List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
 
             Assert.True(recovery.StartRecoveryAppData(new List<AppModel> { app }, RecoveryDataEnum.AppDocument));

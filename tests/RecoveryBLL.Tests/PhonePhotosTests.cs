@@ -30,8 +30,8 @@ namespace RecoveryBLL.Tests
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
-            var recovery = new PhotosRecovery(null);
-            var progress = new List<double>();
+            PhotosRecovery recovery = new PhotosRecovery(null);
+            List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
 
             Assert.True(recovery.StartRecoveryPhotos(new iPhone(phone), PhotosOnPhone(phone), keepCreateDate));
@@ -52,12 +52,12 @@ namespace RecoveryBLL.Tests
             string phone = TestBackup.NewFolder();
             PhoneTestHelp.Put(phone, "/DCIM/100APPLE/IMG_0001.JPG", "full size");
             string thumb = PhoneTestHelp.Put(TestBackup.NewFolder(), "/thumbs/5003.JPG", "thumb");
-            var photos = new List<PhotoModel>
+            List<PhotoModel> photos = new List<PhotoModel>
             {
                 new PhotoModel { Name = "IMG_0001.JPG", BackupPath = "/DCIM/100APPLE/IMG_0001.JPG", BackupThumbnailPath = thumb + ".missing" },
                 new PhotoModel { Name = "IMG_0002.JPG", BackupPath = "/DCIM/100APPLE/IMG_0002.JPG", BackupThumbnailPath = thumb },
             };
-            var recovery = new PhotosRecovery(null);
+            PhotosRecovery recovery = new PhotosRecovery(null);
 
             Assert.True(recovery.StartRecoveryThumbnail(new iPhone(phone), photos));
 
@@ -73,7 +73,7 @@ namespace RecoveryBLL.Tests
         {
             ExportScratch.NewExportFolder();
             string phone = TestBackup.NewFolder();
-            var recovery = new PhotosRecovery(null);
+            PhotosRecovery recovery = new PhotosRecovery(null);
 
             Assert.True(recovery.StartRecoverySftpPhotos(new SFTPClient(phone), PhotosOnPhone(phone), keepCreateDate));
 
