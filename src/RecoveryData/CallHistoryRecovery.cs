@@ -60,19 +60,17 @@ namespace RecoveryBLL.RecoveryData
                 if (string.IsNullOrEmpty(SourceBackupPath)) return false;
                 if (string.IsNullOrEmpty(CurrentBackupPath)) return false;
                 CallHistoryDataDAL callHistoryDataDal = (CallHistoryDataDAL)RecoverDataDal;
-                // The insert result is only logged; result stays false, so the device branches of
-                // this method always return false.
-                bool insertResult = new CallHistoryDeviceRecovery(callHistoryDataDal, SourceBackupPath, CurrentBackupPath).MergeInsertDataToDataBase();
+                result = new CallHistoryDeviceRecovery(callHistoryDataDal, SourceBackupPath, CurrentBackupPath).MergeInsertDataToDataBase();
                 SuccessCount = callHistoryDataDal.SuccessCount + callHistoryDataDal.DelSuccessCount;
-                SysLog.LogMessager.WriteInfo("insert callHistory data complete! result:" + insertResult);
+                SysLog.LogMessager.WriteInfo("insert callHistory data complete! result:" + result);
             }
             else if (_recoveryFormat == RecoveryFormat.DDTDevice)
             {
                 if (string.IsNullOrEmpty(CurrentBackupPath)) return false;
                 CallHistoryDataDAL callHistoryDataDal = (CallHistoryDataDAL)RecoverDataDal;
-                bool insertResult = new CallHistoryDeviceRecovery(callHistoryDataDal, SourceBackupPath, CurrentBackupPath).InsertDeletedDataToDataBase();
+                result = new CallHistoryDeviceRecovery(callHistoryDataDal, SourceBackupPath, CurrentBackupPath).InsertDeletedDataToDataBase();
                 SuccessCount = callHistoryDataDal.SuccessCount + callHistoryDataDal.DelSuccessCount;
-                SysLog.LogMessager.WriteInfo("insert deleted callHistory data complete! result:" + insertResult);
+                SysLog.LogMessager.WriteInfo("insert deleted callHistory data complete! result:" + result);
             }
             else
             {

@@ -24,7 +24,7 @@ namespace RecoveryBLL.Tests
             dal.AddCallHistoryItems.Add(new CallHistoryModel { IsSelected = true, IsDeleteData = true, Name = "Dan", Address = "444", DurationText = "00:01:00" });
 
             CallHistoryRecovery recovery = new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
-            recovery.StartRecoveryData();
+            Assert.True(recovery.StartRecoveryData());
 
             string db = AssertIndexed(current, true, Domain, dal.dbKeyName);
             Assert.Equal(new[] { "Bob|222", "Cid|", "Dan|444" }, Column(db, "SELECT Name || '|' || IFNULL(Address, '') FROM CallRecord ORDER BY Id"));
@@ -38,19 +38,19 @@ namespace RecoveryBLL.Tests
         {
             SetVersions(9, 9);
             string current = BackupWithDb(false, b => new CallHistoryDataDAL(b), Domain, DbPath, "");
-            CallHistoryRecovery Run(string source)
+            (bool, int) Run(string source)
             {
                 CallHistoryDataDAL dal = new CallHistoryDataDAL(current);
                 dal.CallHistoryDelItemList.Add(new CallHistoryModel { IsSelected = true, Name = "Dan", CallingType = "Missed" });
                 dal.CallHistoryDelItemList.Add(new CallHistoryModel { Name = "Not selected" });
                 CallHistoryRecovery recovery = new CallHistoryRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
-                recovery.StartRecoveryData();
-                return recovery;
+                bool result = recovery.StartRecoveryData();
+                return (result, recovery.SuccessCount);
             }
 
-            Assert.Equal(0, Run(null).SuccessCount);
-            Assert.Equal(0, Run(TestBackup.Create(false)).SuccessCount);
-            Assert.Equal(1, Run(BackupWithDb(false, b => new CallHistoryDataDAL(b), Domain, DbPath, Calls)).SuccessCount);
+            Assert.Equal((false, 0), Run(null));
+            Assert.Equal((false, 0), Run(TestBackup.Create(false)));
+            Assert.Equal((true, 1), Run(BackupWithDb(false, b => new CallHistoryDataDAL(b), Domain, DbPath, Calls)));
 
             string db = AssertIndexed(current, false, Domain, new CallHistoryDataDAL(null).dbKeyName);
             Assert.Equal(new[] { "Dan|Missed" }, Column(db, "SELECT Name || '|' || CallingType FROM CallRecord"));
