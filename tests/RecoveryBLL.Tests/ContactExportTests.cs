@@ -64,8 +64,9 @@ namespace RecoveryBLL.Tests
             string[] rows = File.ReadAllLines(Path.Combine(ExportFolder.TypeFolder(RecoveryDataEnum.Contact), "Contact.csv"));
             Assert.Equal(3, rows.Length);
             Assert.StartsWith("First Name,", rows[0]);
-            Assert.StartsWith("Ann Lee,Acme&iac; Inc.,Sales,Manager,call back,05-17-1990,_$!<Mobile>!$_&iap;+1 555 0100,", rows[1]);
-            Assert.Equal("Bo,", rows[2]);
+            // Each row has the header's 15 columns, with an empty cell for each blank field.
+            Assert.Equal("Ann Lee,,,Acme&iac; Inc.,Sales,Manager,call back,05-17-1990,_$!<Mobile>!$_&iap;+1 555 0100,,&iap;ann@example.com,Skype&iap;&iap;ann.lee,_$!<Anniversary>!$_&iap;06-01-2010,,1 Main St&iap;Springfield&iap;62701&iap;IL&iap;USA&iap;us", rows[1]);
+            Assert.Equal("Bo,,,,,,,,,,,,,,", rows[2]);
             Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
         }
     }

@@ -37,7 +37,7 @@ namespace RecoveryBLL.RecoveryData.Contact
             }
             else
             {
-                // Other model types give an empty name, so that column is left out of the row.
+                // Other model types give an empty name, so the name column is left empty.
                 return "";
             }
         }
@@ -54,85 +54,46 @@ namespace RecoveryBLL.RecoveryData.Contact
             
             StringBuilder sb = new StringBuilder();
             string fileName=GetFileName(model);
-            // Empty fields are left out with their comma, so the columns no longer line up with
-            // the header from CreateCSVFileHeadData whenever any field is blank.
-            if(!string.IsNullOrEmpty(fileName))
-            {
-                sb.Append(CovertSpecialChar(fileName));
-                sb.Append(",");
-            }
-            if(!string.IsNullOrEmpty(item.Company))
-            {
-                sb.Append(CovertSpecialChar(item.Company));
-                sb.Append(",");
-            }
-            if(!string.IsNullOrEmpty(item.Department))
-            {
-                sb.Append(CovertSpecialChar(item.Department));
-                sb.Append(",");
-            }
-            if(!string.IsNullOrEmpty(item.JobTitle))
-            {
-                sb.Append(CovertSpecialChar(item.JobTitle));
-                sb.Append(",");
-            }
-            if(!string.IsNullOrEmpty(item.Note))
-            {
-                sb.Append(CovertSpecialChar(item.Note));
-                sb.Append(",");
-            }
+            // The one name fills First Name, with Last Name and Middle Name empty; a blank field
+            // keeps its empty cell, so each row has the 15 columns of CreateCSVFileHeadData.
+            sb.Append(CovertSpecialChar(fileName));
+            sb.Append(",,,");
+            sb.Append(CovertSpecialChar(item.Company));
+            sb.Append(",");
+            sb.Append(CovertSpecialChar(item.Department));
+            sb.Append(",");
+            sb.Append(CovertSpecialChar(item.JobTitle));
+            sb.Append(",");
+            sb.Append(CovertSpecialChar(item.Note));
+            sb.Append(",");
             // BirthDay is seconds since 2001-01-01, as the address book keeps it; 0 means none.
             if(item.BirthDay!=0)
             {
                 sb.Append(CovertSpecialChar(CommonTool.GetDateTimeFromTimeStamp2001(item.BirthDay).ToString("MM-dd-yyyy")));
-                sb.Append(",");
             }
+            sb.Append(",");
             //Detail：phone
-            if (item.ContactDetailList != null && item.ContactDetailList.Count > 0)
-            {
-                string photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Phone);
-                if (!string.IsNullOrEmpty(photoStr))
-                {
-                    sb.Append(CovertSpecialChar(photoStr));
-                    sb.Append(",");
-                }
-                photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.URL);
-                if (!string.IsNullOrEmpty(photoStr))
-                {
-                    sb.Append(CovertSpecialChar(photoStr));
-                    sb.Append(",");
-                }
-                photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Email);
-                if (!string.IsNullOrEmpty(photoStr))
-                {
-                    sb.Append(CovertSpecialChar(photoStr));
-                    sb.Append(",");
-                }
-                photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Service); //IM
-                if (!string.IsNullOrEmpty(photoStr))
-                {
-                    sb.Append(CovertSpecialChar(photoStr));
-                    sb.Append(",");
-                }
-                photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Date);
-                if (!string.IsNullOrEmpty(photoStr))
-                {
-                    sb.Append(CovertSpecialChar(photoStr));
-                    sb.Append(",");
-                }
-                photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Relation);
-                if (!string.IsNullOrEmpty(photoStr))
-                {
-                    sb.Append(CovertSpecialChar(photoStr));
-                    sb.Append(",");
-                }
-                // Address is the last field, so no trailing comma follows it.
-                photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Address);
-                if (!string.IsNullOrEmpty(photoStr))
-                {
-                    sb.Append(CovertSpecialChar(photoStr));
-                }
-            }
+            string photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Phone);
+            sb.Append(CovertSpecialChar(photoStr));
+            sb.Append(",");
+            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.URL);
+            sb.Append(CovertSpecialChar(photoStr));
+            sb.Append(",");
+            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Email);
+            sb.Append(CovertSpecialChar(photoStr));
+            sb.Append(",");
+            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Service); //IM
+            sb.Append(CovertSpecialChar(photoStr));
+            sb.Append(",");
+            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Date);
+            sb.Append(CovertSpecialChar(photoStr));
+            sb.Append(",");
+            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Relation);
+            sb.Append(CovertSpecialChar(photoStr));
+            sb.Append(",");
+            // Address is the last field, so no trailing comma follows it.
+            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Address);
+            sb.Append(CovertSpecialChar(photoStr));
             dataList.Add(sb.ToString());
             return dataList;
         }
