@@ -2,6 +2,7 @@ using RecoveryBLL.RecoveryData;
 using RecoveryBLL.Utility;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace RecoveryBLL.Tests
@@ -34,7 +35,7 @@ namespace RecoveryBLL.Tests
             File.WriteAllBytes(photo, new byte[] { 1, 2, 3 });
             SMSDataDAL dal = new SMSDataDAL(null);
             SMSChatModel anna = new SMSChatModel { ContactName = "Anna", ChatIdentifier = "+100", IsSelected = true };
-            anna.MsgModelList.AddRange(new[] { Msg("hello anna", true), Msg("secret", false), Msg("see photo", true, photo) });
+            anna.MsgModelList.AddRange(new[] { Msg("hello anna", true), Msg("secret", false), Msg("see photo\uFFFC", true, photo) });
             SMSChatModel ben = new SMSChatModel { ContactName = "Ben", ChatIdentifier = "+200", IsSelected = true, HandleService = "iMessage" };
             ben.MsgModelList.Add(Msg("hi ben", true));
             SMSChatModel carl = new SMSChatModel { ContactName = "Carl", ChatIdentifier = "+300", IsSelected = false };
@@ -73,6 +74,9 @@ namespace RecoveryBLL.Tests
             {
                 Assert.Equal(17, Directory.GetFiles(Path.Combine(messageFolder, "img"), "*.png").Length);
                 Assert.Contains("img/left_top.png", anna);
+                // The empty piece after the text's U+FFFC has no attachment of its own, and times use a 24-hour clock.
+                Assert.Single(Regex.Matches(anna, "IMG_0001.jpg\" />"));
+                Assert.Contains("14:05:09", anna);
             }
         }
 

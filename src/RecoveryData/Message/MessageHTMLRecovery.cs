@@ -138,14 +138,13 @@ namespace RecoveryBLL.RecoveryData.Message
                                     {
                                         if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                         {
-                                            // MsgDateText must parse as a date; "hh" gives a
-                                            // 12-hour clock with no AM/PM, so 14:05:09 shows as
-                                            // 02:05:09.
-                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"));
+                                            // MsgDateText must parse as a date; times use a
+                                            // 24-hour clock.
+                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                         }
                                         else
                                         {
-                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"), messageModel.PhoneNumber);
+                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                         }
                                     }
                                 }
@@ -168,11 +167,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                             {
                                                 if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                                 {
-                                                    this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"));
+                                                    this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                                 }
                                                 else
                                                 {
-                                                    this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"), messageModel.PhoneNumber);
+                                                    this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                                 }
                                             }
                                         }
@@ -195,29 +194,29 @@ namespace RecoveryBLL.RecoveryData.Message
                                 {
                                     for (int i = 0; i < msgTextArr.Length; i++)
                                     {
-                                        // An empty piece, as at the start of "￼Hi", always shows
-                                        // the first attachment, not the one at that position.
+                                        // An empty piece, as at the start of "￼Hi", shows the
+                                        // attachment at its position, if there is one.
                                         if (string.IsNullOrEmpty(msgTextArr[i]) && attModelList != null)
                                         {
-                                            AttachmentModel attModel = attModelList[0];
+                                            AttachmentModel attModel = i < attModelList.Count ? attModelList[i] : null;
                                             if (attModel != null && attModel.AttachDetailList.Count > 0)
                                             {
                                                 foreach (var attItem in attModel.AttachDetailList)
                                                 {
                                                     if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                                     {
-                                                        this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"));
+                                                        this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                                     }
                                                     else
                                                     {
-                                                        this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"), messageModel.PhoneNumber);
+                                                        this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            this.CreateMsgTextHtml(msgTextArr[i], isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"));
+                                            this.CreateMsgTextHtml(msgTextArr[i], isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                             // Pieces beyond the attachment count are written as
                                             // text only.
                                             if (attModelList != null && i < attModelList.Count)
@@ -229,11 +228,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                                     {
                                                         if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                                         {
-                                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"));
+                                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                                         }
                                                         else
                                                         {
-                                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"), messageModel.PhoneNumber);
+                                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                                         }
                                                     }
                                                 }
@@ -246,11 +245,11 @@ namespace RecoveryBLL.RecoveryData.Message
                             {
                                 if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                 {
-                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"));
+                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                 }
                                 else
                                 {
-                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("hh:mm:ss"), messageModel.PhoneNumber);
+                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                 }
                             }
                         }
