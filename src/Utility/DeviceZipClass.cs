@@ -132,9 +132,7 @@ namespace RecoveryBLL.Utility
             {
                 this._zipedTopFolderIndex = sourcePath.Length + 2;
 
-                // OpenOrCreate does not truncate, so writing over a longer existing zip can leave
-                // its old bytes at the end of the file.
-                System.IO.Stream zipFileStream = System.IO.File.Open(zipedFileName, System.IO.FileMode.OpenOrCreate);
+                System.IO.Stream zipFileStream = System.IO.File.Open(zipedFileName, System.IO.FileMode.Create);
                 _zipOutputStream = new ICSharpCode.SharpZipLib.Zip.ZipOutputStream(zipFileStream);
 
                 for (int i = 0; i < itemPathList.Count; i++)
@@ -211,6 +209,11 @@ namespace RecoveryBLL.Utility
                 string fileName = Path.GetFileName(zippedItem.Name);
 
                 string finalFileName = finalDirectorName + "/" + fileName;
+
+                if (null != DecompressFileEvent)
+                {
+                    DecompressFileEvent(finalFileName);
+                }
 
                 DecompressSingleFile(finalFileName);
 

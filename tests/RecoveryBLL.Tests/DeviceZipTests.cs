@@ -21,6 +21,8 @@ namespace RecoveryBLL.Tests
             zipClass.CompressFileEvent += name => started.Add(name);
             zipClass.FileProcessValueEvent += (length, copied) => { bytes += copied; if (copied == 0) endMarks++; };
             string zipPath = Path.Combine(TestBackup.NewFolder(), "book.zip");
+            // An earlier, longer file at the zip's path is replaced, not overwritten in part.
+            File.WriteAllBytes(zipPath, new byte[100000]);
 
             zipClass.CompressDeviceFolderFiles("/Books/A1.epub", zipPath);
 
@@ -66,6 +68,8 @@ namespace RecoveryBLL.Tests
                 }
             }
             DeviceZipClass zipClass = new DeviceZipClass(new iPhone(phone));
+            List<string> started = new List<string>();
+            zipClass.DecompressFileEvent += name => started.Add(name);
 
             zipClass.DecompressFileToDevice("/Restore/Out", zipPath);
 
@@ -73,6 +77,7 @@ namespace RecoveryBLL.Tests
             Assert.Equal("beta", File.ReadAllText(Path.Combine(phone, "Restore", "Out", "d", "e", "b.txt")));
             Assert.False(File.Exists(Path.Combine(phone, "Restore", "evil.txt")));
             Assert.Equal(2, Directory.GetFiles(phone, "*", SearchOption.AllDirectories).Length);
+            Assert.Equal(new[] { "/Restore/Out//a.txt", "/Restore/Out/d/e/b.txt" }, started);
             Assert.Throws<ArgumentException>(() => zipClass.DecompressFileToDevice("/Restore/Out", zipPath + ".missing"));
         }
     }
