@@ -39,10 +39,12 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void AnEmptyListCopiesNothingAndMissingFilesCountAsTheCodeSays()
+        public void AnEmptyListCopiesNothingAndMissingFilesCountAsFailures()
         {
             RecoveryCaches caches = NewExport();
             VoiceMemoRecovery recovery = new VoiceMemoRecovery(null);
+            List<double> progress = new List<double>();
+            recovery.RecoveryProgressEvent += progress.Add;
             Assert.False(recovery.StartRecoveryPhotos(new List<VoiceMemoModel>()));
             Assert.False(Directory.Exists(caches.ViewSetExportPath));
 
@@ -50,11 +52,12 @@ namespace RecoveryBLL.Tests
             {
                 Memo("Kept", "1.m4a", BackupFile("kept")),
                 Memo("Gone", "2.m4a", BackupFile("") + "-gone"),
-                // No file in the backup: left out of the total, though still tried.
+                // No file in the backup: tried and counted as a failure.
                 Memo("Unknown", "3.m4a", null),
             }));
             Assert.Equal(new[] { "Kept.m4a" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
-            Assert.Equal((2.0, 1, 1), (recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+            Assert.Equal((3.0, 1, 2), (recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
+            Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
         }
     }
 }

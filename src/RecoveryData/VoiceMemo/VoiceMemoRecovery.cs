@@ -27,9 +27,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMemo
                 return false;
             }
             this.CurrCount = 0;
-            // Memos without a real path are left out of the total, although the loop below still
-            // attempts them. With 5 memos, 1 lacking a path and 4 copied, the failure count is 0.
-            this.TotalCount = memosList.FindAll(p => !string.IsNullOrEmpty(p.RealPath)).Count();
+            this.TotalCount = memosList.Count;
 
             RecoveryCaches cachesRecovery = RecoveryCaches.CreateInstence();
             if (!cachesRecovery.CreateRecoverExportPath(RecoveryDataEnum.VoiceMemo))
