@@ -86,14 +86,15 @@ namespace RecoveryBLL.Tests
             Assert.False(recovery.StartRecoveryAttachment(new List<WAmessageAttachModel>(), false));
             List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += progress.Add;
-            // An attachment without a local path is passed over: it neither copies nor moves the progress.
-            Assert.True(recovery.StartRecoveryAttachment(new List<WAmessageAttachModel> { new WAmessageAttachModel { AttachTitle = "no file" } }, false));
-
             Assert.True(recovery.StartRecoveryAttachment(new List<WAmessageAttachModel>
             {
                 new WAmessageAttachModel { AttachTitle = "beach.jpg", RealAttachLocalPath = BackupFile("photo") },
                 new WAmessageAttachModel { AttachTitle = "gone.jpg", RealAttachLocalPath = BackupFile("") + "-gone" },
+                // An attachment without a local path is passed over: it is not in the total and does not move the progress.
+                new WAmessageAttachModel { AttachTitle = "no file" },
                 new WAmessageAttachModel { AttachTitle = "", RealAttachLocalPath = BackupFile("untitled") },
+                // A name too long for the file system: the copy fails and is not counted.
+                new WAmessageAttachModel { AttachTitle = new string('x', 300) + ".jpg", RealAttachLocalPath = BackupFile("long") },
             }, false));
 
             string folder = caches.SaveRecoveryPath;
@@ -101,7 +102,7 @@ namespace RecoveryBLL.Tests
             Assert.Equal("photo", File.ReadAllText(Path.Combine(folder, "beach.jpg")));
             string untitled = Assert.Single(Directory.GetFiles(folder), f => !f.EndsWith("beach.jpg"));
             Assert.Matches(@"^\d{14}$", Path.GetFileName(untitled));
-            Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
+            Assert.Equal(new[] { 25.0, 50.0, 75.0, 100.0 }, progress);
             Assert.Equal(2, recovery.SuccessCount);
         }
     }

@@ -75,7 +75,7 @@ namespace RecoveryBLL.RecoveryData.App
                 return false;
             }
           
-            TotalCount = smsAttachList.Count;
+            TotalCount = smsAttachList.FindAll(p => !string.IsNullOrEmpty(p.RealAttachLocalPath)).Count;
             CurrCount = 0;
             SuccessCount = 0;
             DateTime cuttime = DateTime.Now;
@@ -117,8 +117,10 @@ namespace RecoveryBLL.RecoveryData.App
                             break;
                         }                    
                     }
-
-                    SuccessCount++;
+                    else
+                    {
+                        SuccessCount++;
+                    }
                 }
                 else if (nullCountNum < 10)
                 {
