@@ -153,7 +153,7 @@ namespace RecoveryBLL.RecoveryData
 
         /// <summary>
         /// Copies each attachment into the attachment export folder, restarting the progress count
-        /// at zero. It returns false only when there is nothing to copy or the folder cannot be
+        /// at zero against a total of the list's attachments. It returns false only when there is nothing to copy or the folder cannot be
         /// created; individual copy failures do not change the result.
         /// </summary>
         public bool StartRecoveryAttachment(List<AttachDetailModel> smsAttachList, bool isInSMS)
@@ -165,6 +165,7 @@ namespace RecoveryBLL.RecoveryData
             {
                 return false;
             }
+            this.TotalCount = smsAttachList.Count;
             this.CurrCount = 0;
             foreach (AttachDetailModel attach in smsAttachList)
             {
@@ -256,9 +257,9 @@ namespace RecoveryBLL.RecoveryData
                 if (string.IsNullOrEmpty(oldFileName))
                     oldFileName = "Unknown";
 
-                // Progress counts conversations attempted, even those skipped below because no
-                // path or content could be produced.
-                CurrCount++;
+                // Progress advances by the conversation's selected messages, even for those skipped
+                // below because no path or content could be produced.
+                CurrCount += item.MsgModelList.FindAll(m => m.IsSelected).Count;
                 OnRecoveryCountProgress();
 
                 string saveFileName = cachesRecovery.CommonSaveFilePath(oldFileName, extension,true);
@@ -322,7 +323,7 @@ namespace RecoveryBLL.RecoveryData
                 if (string.IsNullOrEmpty(oldFileName))
                     oldFileName = "Unknown";
 
-                CurrCount++;
+                CurrCount += item.MsgModelList.FindAll(m => m.IsSelected).Count;
                 OnRecoveryCountProgress();
 
                 string saveFileName = cachesRecovery.CommonSaveFilePath(oldFileName, extension, true);

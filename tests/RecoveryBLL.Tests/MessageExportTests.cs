@@ -64,11 +64,10 @@ namespace RecoveryBLL.Tests
             Assert.Contains("see photo", anna);
             Assert.DoesNotContain("secret", anna);
             Assert.Contains("hi ben", File.ReadAllText(Path.Combine(messageFolder, "Ben" + extension)));
-            Assert.Equal(3, recovery.TotalCount);
             Assert.Equal(3, recovery.SuccessCount);
             Assert.Equal(0, recovery.FailureCount);
-            // Two conversations against three messages, then the one attachment.
-            Assert.Equal(new[] { 33.33, 66.67, 33.33 }, progress);
+            // Anna's two and Ben's one selected messages, then the one attachment against its own total.
+            Assert.Equal(new[] { 66.67, 100.0, 100.0 }, progress);
             Assert.Equal(new byte[] { 1, 2, 3 }, File.ReadAllBytes(Path.Combine(messageFolder, "MessageAttach", "IMG_0001.jpg")));
             if (format == RecoveryFormat.HTML)
             {
