@@ -271,9 +271,10 @@ namespace RecoveryBLL.RecoveryData
                     }
                     LogMessager.WriteInfo(string.Format("save {0} file failed.", _recoveryFormat.ToString()));
                 }
-                // Reached after any save result other than -39, so a record whose save failed is
-                // still counted as a success.
-                SuccessCount++;
+                else
+                {
+                    SuccessCount++;
+                }
                 outLookData.Clear();
                 outLookData = null;
             }

@@ -170,7 +170,7 @@ namespace RecoveryBLL.RecoveryData
                     }
                     else
                     {
-                        // Only a successful save counts here, unlike the contact VCF loop.
+                        // Only a successful save counts here.
                         SuccessCount++;
                     }
                     htmlContentList.Clear();

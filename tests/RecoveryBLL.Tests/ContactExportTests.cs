@@ -31,7 +31,10 @@ namespace RecoveryBLL.Tests
         public void VcfWritesAVCardPerSelectedContact()
         {
             string export = ExportScratch.NewExportFolder();
-            ContactRecovery recovery = new ContactRecovery(FillDal("call back\nafter 5; not before"), RecoveryFormat.VCF) { SourceBackupPath = export };
+            ContactDataDAL dal = FillDal("call back\nafter 5; not before");
+            // A name too long for the file system: its card is not saved and counts as a failure.
+            dal.ContactItemList.Add(new ContactModel { IsSelected = true, ContactName = new string('x', 300) });
+            ContactRecovery recovery = new ContactRecovery(dal, RecoveryFormat.VCF) { SourceBackupPath = export };
             List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
 
@@ -48,8 +51,8 @@ namespace RecoveryBLL.Tests
                 "item5.IMPP;X-SERVICE-TYPE=Skype:ann.lee",
                 "NOTE:call back\\nafter 5\\; not before", "END:VCARD",
             }, File.ReadAllLines(Path.Combine(ExportFolder.TypeFolder(RecoveryDataEnum.Contact), "Ann Lee.vcf")));
-            Assert.Equal(new[] { 50.0, 100.0 }, progress);
-            Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
+            Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
+            Assert.Equal((2, 1), (recovery.SuccessCount, recovery.FailureCount));
         }
 
         [Fact]
