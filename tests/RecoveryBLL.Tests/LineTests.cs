@@ -70,7 +70,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void AttachmentsAreCopiedUnderTheirTitlesUntilASkipAndFailedCopiesCount()
+        public void AttachmentsAreCopiedUnderTheirTitlesUntilASkipAndFailedCopiesAreNotCounted()
         {
             RecoveryCaches caches = NewExport();
             LineRecovery recovery = new LineRecovery(null, RecoveryFormat.HTML);
@@ -88,9 +88,9 @@ namespace RecoveryBLL.Tests
             string folder = caches.SaveRecoveryPath;
             Assert.Equal("LineAttach", Path.GetFileName(folder));
             Assert.Equal("picture", File.ReadAllText(Assert.Single(Directory.GetFiles(folder))));
-            // The failed copy of gone.jpg still counts as a success, as the code says.
+            // The failed copy of gone.jpg moves the progress but is not a success.
             Assert.Equal(new[] { 33.33, 66.67 }, progress);
-            Assert.Equal(2, recovery.SuccessCount);
+            Assert.Equal(1, recovery.SuccessCount);
         }
     }
 }

@@ -102,7 +102,7 @@ namespace RecoveryBLL.RecoveryData.App
                 string destPath = recoveryCache.CommonSaveFilePath(name, extent, true);
                 int iret = Tools.TryCopyFile(attachment.AttachLocalPath, destPath);
                 // -39 is the disk-full result; it stops the whole run and raises the disk space
-                // event. Any other failure is ignored and still counted as a success.
+                // event. Any other failure moves the progress but is not counted as a success.
                 if (iret != 0 && iret == -39)
                 {
                     IsSkip = true;
@@ -111,7 +111,10 @@ namespace RecoveryBLL.RecoveryData.App
                 }
 
                 CurrCount++;
-                SuccessCount++;
+                if (iret == 0)
+                {
+                    SuccessCount++;
+                }
                 OnRecoveryCountProgress();
             }
             // Returns true even after a skip or a full disk; callers must check IsSkip for the
