@@ -153,8 +153,8 @@ namespace RecoveryBLL.RecoveryData
 
         /// <summary>
         /// Copies each attachment into the attachment export folder, restarting the progress count
-        /// at zero against a total of the list's attachments. It returns false only when there is nothing to copy or the folder cannot be
-        /// created; individual copy failures do not change the result.
+        /// at zero against the list's count. It returns false only when there is nothing to copy
+        /// or the folder cannot be created; individual copy failures do not change the result.
         /// </summary>
         public bool StartRecoveryAttachment(List<AttachDetailModel> smsAttachList, bool isInSMS)
         {
