@@ -72,28 +72,14 @@ namespace RecoveryBLL.RecoveryData.Contact
                 sb.Append(CovertSpecialChar(CommonTool.GetDateTimeFromTimeStamp2001(item.BirthDay).ToString("MM-dd-yyyy")));
             }
             sb.Append(",");
-            //Detail：phone
-            string photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Phone);
-            sb.Append(CovertSpecialChar(photoStr));
-            sb.Append(",");
-            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.URL);
-            sb.Append(CovertSpecialChar(photoStr));
-            sb.Append(",");
-            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Email);
-            sb.Append(CovertSpecialChar(photoStr));
-            sb.Append(",");
-            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Service); //IM
-            sb.Append(CovertSpecialChar(photoStr));
-            sb.Append(",");
-            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Date);
-            sb.Append(CovertSpecialChar(photoStr));
-            sb.Append(",");
-            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Relation);
-            sb.Append(CovertSpecialChar(photoStr));
-            sb.Append(",");
+            //Detail：phone, url, email, IM, date, related name
+            foreach (ContactContentType type in new[] { ContactContentType.Phone, ContactContentType.URL, ContactContentType.Email, ContactContentType.Service, ContactContentType.Date, ContactContentType.Relation })
+            {
+                sb.Append(CovertSpecialChar(GetContactValueStr(item.ContactDetailList, type)));
+                sb.Append(",");
+            }
             // Address is the last field, so no trailing comma follows it.
-            photoStr = GetContactValueStr(item.ContactDetailList, ContactContentType.Address);
-            sb.Append(CovertSpecialChar(photoStr));
+            sb.Append(CovertSpecialChar(GetContactValueStr(item.ContactDetailList, ContactContentType.Address)));
             dataList.Add(sb.ToString());
             return dataList;
         }
