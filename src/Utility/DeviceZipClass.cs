@@ -174,6 +174,7 @@ namespace RecoveryBLL.Utility
                 catch (IOException ex)
                 {
                     ToolsBag.SysLog.LogMessager.WriteInfo("decompress file to device fail" + ex.ToString());
+                    _zipInputStream?.Close();
                 }
             }
         }
@@ -239,7 +240,7 @@ namespace RecoveryBLL.Utility
 
         /// <summary>
         /// Copies the current zip entry into a new device file, 2048 bytes at a time, until Read
-        /// returns 0.
+        /// returns 0 or throws an IO error, then closes the device file.
         /// </summary>
         private void DecompressSingleFile(string deviceFullFileName)
         {
@@ -264,8 +265,10 @@ namespace RecoveryBLL.Utility
                 catch (IOException ex)
                 {
                     ToolsBag.SysLog.LogMessager.WriteInfo("Decompress error:" + ex.ToString());
+                    break;
                 }
             }
+            deviceFile.Close();
         }
     }
 }
