@@ -195,7 +195,7 @@ namespace RecoveryBLL.Utility
 
                 if (CurrTransferFolder.Contains("Aux"))
                 {
-                    CurrTransferFolder = CurrTransferFolder.Replace("Aux", "Auxs");
+                    CurrTransferFolder = Path.Combine(backupFolderPath, Path.GetFileName(CurrTransferFolder).Replace("Aux", "Auxs"));
                 }
 
                 Directory.CreateDirectory(CurrTransferFolder);
@@ -207,7 +207,7 @@ namespace RecoveryBLL.Utility
 
             if (SaveRecoveryPath.Contains("Aux"))
             {
-                SaveRecoveryPath = SaveRecoveryPath.Replace("Aux", "Auxs");
+                SaveRecoveryPath = Path.Combine(CurrTransferFolder, recoveryData.ToString().Replace("Aux", "Auxs"));
             }
 
             if (!Directory.Exists(SaveRecoveryPath))
