@@ -76,10 +76,11 @@ namespace RecoveryBLL.RecoveryData
             }
             string targetMbdbCopyPath = Path.Combine(targetBackupItemFolder, "Manifest.mbdb");
             // Passes the current manifest path and the free temporary path to the writer. A failed
-            // write is only logged, and the moves below still run.
+            // write is logged and ends here, so the current manifest stays in place.
             if (!mbdb.WriteMBDB(targetMbFileRecords, targetMbdbCopyPath, targetMbdbPath))
             {
                 LogMessager.WriteInfo("write mbdb file failed. path:" + targetMbdbPath);
+                return;
             }
             string targetOriMbdbPath = Path.Combine(targetBackupItemFolder, "Manifest-Copy.mbdb");
             Tools.TryDeleteFile(targetOriMbdbPath);

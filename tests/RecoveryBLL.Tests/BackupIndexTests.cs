@@ -78,6 +78,21 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
+        public void AnIndexThatCannotBeWrittenLeavesManifestMbdbInPlace()
+        {
+            string backup = TestBackup.Create(false);
+            string key = TestBackup.AddFile(backup, false, "HomeDomain", "Library/Notes/notes.sqlite", WriteFile("old"));
+            string oldHash = mbdb.ReadMBDB(backup).Single().DataHash;
+            File.WriteAllText(Path.Combine(backup, key), "new content");
+            // A folder where the new index would be written makes the write fail.
+            Directory.CreateDirectory(Path.Combine(backup, "Manifest-1.mbdb"));
+
+            new IndexUpdater().Update(backup, key);
+
+            Assert.Equal(oldHash, mbdb.ReadMBDB(backup).Single().DataHash);
+        }
+
+        [Fact]
         public void ManifestDbRowsAreInsertedUpdatedAndReadBackByDomain()
         {
             string backup = TestBackup.Create(true);
