@@ -55,5 +55,23 @@ namespace RecoveryBLL.Tests
             string db = AssertIndexed(current, false, Domain, new CallHistoryDataDAL(null).dbKeyName);
             Assert.Equal(new[] { "Dan|Missed" }, Column(db, "SELECT Name || '|' || CallingType FROM CallRecord"));
         }
+
+        [Fact]
+        public void MergeAndDeletedCallsReportFailureWhenTheCurrentDatabaseCannotTakeTheRows()
+        {
+            SetVersions(9, 9);
+            // The current backup's call table lacks the columns that the rows carry.
+            string narrow = Path.Combine(TestBackup.NewFolder(), "db");
+            Exec(narrow, "CREATE TABLE CallRecord (Id INTEGER PRIMARY KEY, Name TEXT);");
+            string current = TestBackup.Create(false);
+            TestBackup.AddFile(current, false, Domain, DbPath, narrow);
+            string source = BackupWithDb(false, b => new CallHistoryDataDAL(b), Domain, DbPath, Calls);
+            CallHistoryDataDAL dal = new CallHistoryDataDAL(current);
+            dal.AddCallHistoryItems.Add(new CallHistoryModel { RowId = 1, IsSelected = true });
+            dal.CallHistoryDelItemList.Add(new CallHistoryModel { IsSelected = true, Name = "Dan" });
+
+            Assert.False(new CallHistoryRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current }.StartRecoveryData());
+            Assert.False(new CallHistoryRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = source, CurrentBackupPath = current }.StartRecoveryData());
+        }
     }
 }

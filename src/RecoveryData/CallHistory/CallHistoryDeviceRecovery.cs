@@ -159,9 +159,7 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             {
                 _dataDal._sourceVersion = infoHelp.BackupiOSVersion;
             }
-            // An insert failure is logged and swallowed, so the manifest is still updated and the
-            // method still returns true. A caller cannot detect a failed merge from the return
-            // value.
+            // An insert failure is logged and returns false, before the manifest is updated.
             try
             {
                 //Ready recovery data
@@ -196,19 +194,18 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert call data Failed. Message:" + ex.ToString());
+                return false;
             }
             //Update manifest
-            UpdateManifest();
-
-            return true;
+            return UpdateManifest();
         }
         /// <summary>
         /// Update manifest database
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
-            // Every failure below is caught and logged only, so UpdateManifest never throws to its
-            // caller.
+            // Every failure below is caught and logged, and UpdateManifest returns false instead of
+            // throwing to its caller.
             InfoHelpSingle infoHelp = InfoHelpSingle.CreateInstence();
             try
             {
@@ -309,7 +306,9 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             catch (Exception)
             {
                 LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
         /// <summary>
         /// Insert delete data to database.
@@ -337,8 +336,8 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                 LogMessager.WriteInfo("Get source backup info failed.");
                 return false;
             }
-            // As in MergeInsertDataToDataBase, insert failures are logged and the target manifest
-            // is still updated, with true returned.
+            // As in MergeInsertDataToDataBase, an insert failure is logged and returns false,
+            // before the target manifest is updated.
             try
             {
                 //Ready recovery deleted data
@@ -358,14 +357,14 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert call data Failed. Message:" + ex.ToString());
+                return false;
             }
-            UpdateTargetManifest();
-            return true;
+            return UpdateTargetManifest();
         }
         /// <summary>
         /// Update target manifest.
         /// </summary>
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             try
             {
@@ -420,7 +419,9 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             catch (Exception)
             {
                 LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
     }
 }
