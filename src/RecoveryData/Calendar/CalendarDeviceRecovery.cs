@@ -137,8 +137,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
             //==========================================================
             if (_dataDal == null)
             {
-                // Returns false before anything is written, so a false result means the backup was
-                // not touched.
+                // Returns false here before anything is written.
                 SysLog.LogMessager.WriteInfo("CalendarDataDAL is null.");
                 return false;
             }
@@ -196,20 +195,19 @@ namespace RecoveryBLL.RecoveryData.Calendar
             }
             catch (System.Exception ex)
             {
-                // Insert failures are only logged; the method still updates the manifest and
-                // returns true, so true does not mean every row was inserted.
+                // An insert failure is logged and returns false, before the manifest is updated.
                 SysLog.LogMessager.WriteInfo("Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
             // Must run after the inserts so the size and hash written to the manifest describe the
             // final database file.
-            UpdateManifest();
-            return true;
+            return UpdateManifest();
         }
 
         /// <summary>
         /// 针对合并插入功能的把数据更新至Manifest的函数
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
             try
@@ -313,10 +311,11 @@ namespace RecoveryBLL.RecoveryData.Calendar
             }
             catch (System.Exception)
             {
-                // Any failure while copying or patching manifests is only logged; callers still
-                // get true.
+                // Any failure while copying or patching manifests is logged and returns false.
                 SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
 
 
@@ -356,18 +355,18 @@ namespace RecoveryBLL.RecoveryData.Calendar
             catch (System.Exception ex)
             {
                 SysLog.LogMessager.WriteInfo("Insert calendar data Failed. Message:" + ex.ToString());
+                return false;
             }
 
-            // Always runs, even when nothing was selected or the insert threw, so the manifest
-            // matches whatever file is on disk.
-            UpdateTargetManifest();
-            return true;
+            // Runs also when nothing was selected, so the manifest matches whatever file is on
+            // disk.
+            return UpdateTargetManifest();
         }
 
         /// <summary>
         /// 针对删除数据恢复功能的把数据更新至Manifest的函数
         /// </summary>
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             // Same steps as UpdateManifest but touching only the current backup, since no source
             // backup is involved in this path.
@@ -431,7 +430,9 @@ namespace RecoveryBLL.RecoveryData.Calendar
             catch (System.Exception)
             {
                 SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
     }
 }
