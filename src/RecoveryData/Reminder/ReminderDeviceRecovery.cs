@@ -176,8 +176,8 @@ namespace RecoveryBLL.RecoveryData.Reminder
                 _dataDal._sourceVersion = helpInfo.BackupiOSVersion;
             }
 
-            // Insert errors are logged only, and execution continues to the file copy and manifest
-            // update. The method returns true either way.
+            // An insert error is logged and returns false, before the file copy and manifest
+            // update.
             try
             {
                 List<int> list = GetRecoverDeviceData();
@@ -217,6 +217,7 @@ namespace RecoveryBLL.RecoveryData.Reminder
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert reminder data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // This does the same as SafariHistoryDeviceRecovery.UpdateManifest, written inline
@@ -304,10 +305,11 @@ namespace RecoveryBLL.RecoveryData.Reminder
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                // Copy and manifest failures are logged only; the method returns true regardless.
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                // Copy and manifest failures are logged and return false.
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
+                return false;
             }
 
             return true;
@@ -356,6 +358,7 @@ namespace RecoveryBLL.RecoveryData.Reminder
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert reminder data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // This is the current-backup half of the update in MergeInsertDataToDataBase: the file
@@ -410,6 +413,7 @@ namespace RecoveryBLL.RecoveryData.Reminder
             catch (Exception)
             {
                 LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
 
             return true;
