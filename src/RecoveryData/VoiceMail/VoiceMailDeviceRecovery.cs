@@ -115,8 +115,8 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
         /// <returns>判斷是否成功</returns>
         public override bool MergeInsertDataToDataBase()
         {
-            // Returns false only for a missing data layer or path; after that it always returns
-            // true, even if the insert or copy steps failed and were only logged.
+            // Returns false for a missing data layer or path, a failed insert, or a failed copy or
+            // index update of the database.
             if (this._dataDal == null)
             {
                 LogMessager.WriteInfo("VoiceMailDataDAL is null.");
@@ -136,8 +136,8 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             else
                 this._dataDal._sourceVersion = info.BackupiOSVersion;
 
-            // An insert failure is logged and swallowed so that attachment copying and the index
-            // update still run.
+            // An insert failure is logged and returns false, before attachment copying and the
+            // index update.
             try
             {
                 #region Insert recovery data.
@@ -159,6 +159,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert voicemail data Failed. Message:" + ex.ToString());
+                return false;
             }
             #region  拷贝附件到指定位置文件存放区域
             // The four branches cover every pairing of source backup major version and device
@@ -195,14 +196,13 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             #endregion
             // Runs even when nothing was inserted, so the index is refreshed on every merge that
             // passes the checks above.
-            UpdateManifest();
-            return true;
+            return UpdateManifest();
         }
 
         /// <summary>
         /// 更新MBDB Which contains the metadata for files used in iOS backups.
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
             try
@@ -277,9 +277,11 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             }
             catch (Exception ex)
             {
-                // Any failure is only logged, and the caller still reports success.
-                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                // Any failure is logged and returns false.
+                LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed. Message:" + ex.ToString());
+                return false;
             }
+            return true;
         }
 
         /// <summary>
