@@ -55,6 +55,8 @@ namespace RecoveryBLL.RecoveryData
                 bool result = new RecoveryBLL.RecoveryData.VoiceMail.VoiceMailDeviceRecovery(voicemailDataDAL, SourceBackupPath, CurrentBackupPath).MergeInsertDataToDataBase();
                 this.SuccessCount = voicemailDataDAL.SuccessCount + voicemailDataDAL.DelSuccessCount;
                 ToolsBag.SysLog.LogMessager.WriteInfo("insert voicemail data complete! result:" + result);
+                if (!result)
+                    return false;
             }
             else
             {
