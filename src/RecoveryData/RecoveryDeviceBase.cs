@@ -126,7 +126,7 @@ namespace RecoveryBLL.RecoveryData
                 try
                 {
                     SHA1CryptoServiceProvider sha1CryPro = new SHA1CryptoServiceProvider();
-                    FileStream fStream = new FileStream(dbPath, FileMode.Open, FileAccess.ReadWrite);
+                    FileStream fStream = new FileStream(dbPath, FileMode.Open, FileAccess.Read);
                     byte[] buffers = new byte[dbLength];
 
 
