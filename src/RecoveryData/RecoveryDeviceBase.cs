@@ -76,10 +76,11 @@ namespace RecoveryBLL.RecoveryData
             }
             string targetMbdbCopyPath = Path.Combine(targetBackupItemFolder, "Manifest.mbdb");
             // Passes the current manifest path and the free temporary path to the writer. A failed
-            // write is only logged, and the moves below still run.
+            // write is logged and ends here, so the current manifest stays in place.
             if (!mbdb.WriteMBDB(targetMbFileRecords, targetMbdbCopyPath, targetMbdbPath))
             {
                 LogMessager.WriteInfo("write mbdb file failed. path:" + targetMbdbPath);
+                return;
             }
             string targetOriMbdbPath = Path.Combine(targetBackupItemFolder, "Manifest-Copy.mbdb");
             Tools.TryDeleteFile(targetOriMbdbPath);
@@ -125,7 +126,7 @@ namespace RecoveryBLL.RecoveryData
                 try
                 {
                     SHA1CryptoServiceProvider sha1CryPro = new SHA1CryptoServiceProvider();
-                    FileStream fStream = new FileStream(dbPath, FileMode.Open, FileAccess.ReadWrite);
+                    FileStream fStream = new FileStream(dbPath, FileMode.Open, FileAccess.Read);
                     byte[] buffers = new byte[dbLength];
 
 
