@@ -70,5 +70,27 @@ namespace RecoveryBLL.Tests
             Assert.Empty(Column(AssertIndexed(current, false, Domain, dal.dbKeyName), "SELECT id FROM bookmarks"));
             Assert.False(File.Exists(AbstractData.GetBackupFilePath(source, dal.dbKeyName, false)));
         }
+
+        [Fact]
+        public void MergeAndDeletedWriteFailWhenTheInsertOrTheCopyIntoTheBackupFails()
+        {
+            SetVersions(10, 10);
+            string source = BackupWithDb(true, b => new BookmarkDataDAL(b), Domain, DbPath, "INSERT INTO bookmarks VALUES (1, 0, 'kept', 'http://kept');");
+            // A bookmarks table with other columns takes neither insert; a backup without the
+            // database lacks the folder that the database is copied into.
+            string otherTable = BackupWithDb(true, b => new BookmarkDataDAL(b), Domain, DbPath, "DROP TABLE bookmarks; CREATE TABLE bookmarks (id INTEGER PRIMARY KEY, name TEXT);");
+            bool Run(string current, RecoveryFormat format)
+            {
+                BookmarkDataDAL dal = new BookmarkDataDAL(current);
+                dal.AddBookmarkItemList.Add(new BookmarkModel { RowId = 1, IsSelected = true });
+                dal.BookmarkDelItemList.Add(new BookmarkModel { IsSelected = true, IsDeleteData = true, Title = "gone", Url = "http://gone" });
+                return new BookmarkRecovery(dal, format) { SourceBackupPath = source, CurrentBackupPath = current }.StartRecoveryData();
+            }
+
+            Assert.False(Run(otherTable, RecoveryFormat.CTDevice));
+            Assert.False(Run(otherTable, RecoveryFormat.DDTDevice));
+            Assert.False(Run(TestBackup.Create(true), RecoveryFormat.CTDevice));
+            Assert.False(Run(TestBackup.Create(true), RecoveryFormat.DDTDevice));
+        }
     }
 }

@@ -178,19 +178,18 @@ namespace RecoveryBLL.RecoveryData.Bookmark
             }
             catch (System.Exception ex)
             {
-                // Insert errors are logged and swallowed; the method still updates the manifest
-                // and returns true.
+                // A failed insert ends the merge with false, before the manifest is updated.
                 SysLog.LogMessager.WriteInfo("Insert bookmarks data Failed. Message:" + ex.ToString());
+                return false;
             }
             // Runs after the inserts so the recorded size and hash describe the finished database.
-            UpdateManifest();
-            return true;
+            return UpdateManifest();
         }
 
         /// <summary>
         /// 针对合并插入功能的把数据更新至Manifest的函数
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
             try
@@ -295,9 +294,11 @@ namespace RecoveryBLL.RecoveryData.Bookmark
             }
             catch (System.Exception)
             {
-                // Copy or manifest failures are only logged; the caller still gets true.
+                // A copy or manifest failure is logged and the caller gets false.
                 SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -338,17 +339,16 @@ namespace RecoveryBLL.RecoveryData.Bookmark
             catch (System.Exception ex)
             {
                 SysLog.LogMessager.WriteInfo("Insert bookmarks data Failed. Message:" + ex.ToString());
+                return false;
             }
-            // Always runs, even with no selection or a failed insert, so the manifest matches the
-            // file on disk.
-            UpdateTargetManifest();
-            return true;
+            // Always runs, even with no selection, so the manifest matches the file on disk.
+            return UpdateTargetManifest();
         }
 
         /// <summary>
         /// 针对删除数据恢复功能的把数据更新至Manifest的函数
         /// </summary>
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             // Same steps as UpdateManifest but for the current backup only.
             try
@@ -410,7 +410,9 @@ namespace RecoveryBLL.RecoveryData.Bookmark
             catch (System.Exception)
             {
                 SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
     }
 }
