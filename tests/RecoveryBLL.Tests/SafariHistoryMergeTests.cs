@@ -48,5 +48,27 @@ namespace RecoveryBLL.Tests
             string db = AssertIndexed(current, false, Domain, dal.dbKeyName);
             Assert.Equal(new[] { "http://gone|gone" }, Column(db, "SELECT url || '|' || title FROM history_items"));
         }
+
+        [Fact]
+        public void MergeAndDeletedWriteFailWhenTheInsertOrTheCopyIntoTheBackupFails()
+        {
+            SetVersions(10, 10);
+            string source = BackupWithDb(true, b => new SafariHistoryDataDAL(b), Domain, DbPath, "INSERT INTO history_items VALUES (7, 'http://seven', 'seven');");
+            // A history table with other columns takes neither insert; a backup without the
+            // database lacks the folder that the database is copied into.
+            string otherTable = BackupWithDb(true, b => new SafariHistoryDataDAL(b), Domain, DbPath, "DROP TABLE history_items; CREATE TABLE history_items (id INTEGER PRIMARY KEY, name TEXT);");
+            bool Run(string current, RecoveryFormat format)
+            {
+                SafariHistoryDataDAL dal = new SafariHistoryDataDAL(current);
+                dal.AddSafariHistoryItem.Add(new SafariHistoryModel { RowId = 7, IsSelected = true });
+                dal.SafariHistoryDelItemList.Add(new SafariHistoryModel { IsSelected = true, IsDeleteData = true, Title = "gone", RedirectDistinationUrl = "http://gone" });
+                return new SafariHistoryRecovery(dal, format) { SourceBackupPath = source, CurrentBackupPath = current }.StartRecoveryData();
+            }
+
+            Assert.False(Run(otherTable, RecoveryFormat.CTDevice));
+            Assert.False(Run(otherTable, RecoveryFormat.DDTDevice));
+            Assert.False(Run(TestBackup.Create(true), RecoveryFormat.CTDevice));
+            Assert.False(Run(TestBackup.Create(true), RecoveryFormat.DDTDevice));
+        }
     }
 }

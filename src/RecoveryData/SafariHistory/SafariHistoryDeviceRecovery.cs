@@ -179,8 +179,7 @@ namespace RecoveryBLL.RecoveryData.SafariHistory
                 _dataDal._sourceVersion = helpInfo.BackupiOSVersion;
             }
 
-            // Insert failures are only logged. The manifest update below still runs and the method
-            // still returns true, so true does not mean the rows were written.
+            // An insert failure is logged and returns false, before the manifest update below.
             try
             {
                 List<SafariHistoryModel> list = GetRecoverDeviceData();
@@ -215,20 +214,19 @@ namespace RecoveryBLL.RecoveryData.SafariHistory
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert SafariHistory data Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // Runs even when both lists were empty, so the database file is still copied into the
             // current backup and both manifests are rewritten.
-            UpdateManifest();          
-
-            return true;
+            return UpdateManifest();
         }
 
         /// <summary>
         /// Copies the rebuilt database over the current backup's copy, then refreshes the manifest
         /// entry for that file in the source backup and then in the current backup.
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle helpInfo = InfoHelpSingle.CreateInstence();
             try
@@ -317,10 +315,12 @@ namespace RecoveryBLL.RecoveryData.SafariHistory
             }
             catch (Exception)
             {
-                // Any failure in the copy or in either manifest update is logged only and is not
-                // reported to the caller.
+                // Any failure in the copy or in either manifest update is logged and reported to
+                // the caller as false.
                 LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -365,19 +365,17 @@ namespace RecoveryBLL.RecoveryData.SafariHistory
             catch (Exception ex)
             {
                 LogMessager.WriteInfo("Insert SafariHistory data Failed. Message:" + ex.ToString());
+                return false;
             }
 
-            // Runs even after an insert failure or an empty list, and the method still returns
-            // true.
-            UpdateTargetManifest();
-
-            return true;
+            // Runs even after an empty list; the method returns whether the update succeeded.
+            return UpdateTargetManifest();
         }
 
         /// <summary>
         /// 更新当前Manifest库
         /// </summary>
-        private void UpdateTargetManifest()
+        private bool UpdateTargetManifest()
         {
             // Updates only the current backup: the same file replacement as UpdateManifest,
             // without the source-backup manifest step.
@@ -429,7 +427,9 @@ namespace RecoveryBLL.RecoveryData.SafariHistory
             catch (Exception)
             {
                 LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
     }
 }
