@@ -201,6 +201,7 @@ namespace RecoveryBLL.RecoveryData.Notes
 			catch (Exception e)
 			{
 				LogMessager.WriteInfo("Insert note data Failed. Message:" + e.ToString());
+				return false;
 			}
 
 			// The branch is chosen by the source backup's major version and the device's major
@@ -229,11 +230,10 @@ namespace RecoveryBLL.RecoveryData.Notes
 
 			// Runs even when no attachments were copied, because the note database itself has been
 			// rewritten and its size and hash must be recorded.
-			UpdateManifest();
-			return true;
+			return UpdateManifest();
 		}
 
-		private void UpdateManifest()
+		private bool UpdateManifest()
 		{
 			InfoHelpSingle infoHelpSingle = InfoHelpSingle.CreateInstence();
 			try
@@ -320,7 +320,9 @@ namespace RecoveryBLL.RecoveryData.Notes
 			catch (Exception)
 			{
 				LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+				return false;
 			}
+			return true;
 		}
 
 		/// <summary>
@@ -446,10 +448,11 @@ namespace RecoveryBLL.RecoveryData.Notes
 				catch (Exception e)
 				{
 					LogMessager.WriteInfo("Transfer note attachment failed.Message:" + e.ToString());
+					return;
 				}
 				
-				// Written even if the hash refresh above failed part way, so records not yet
-				// re-added are dropped from the index.
+				// Not reached when the hash refresh above failed part way, so no record that was
+				// not yet re-added is dropped from the index.
 				WriteNewBackupItemMbdbFiles(targetMBFileList, _currentBackupPath);
 			}
 
@@ -676,6 +679,7 @@ namespace RecoveryBLL.RecoveryData.Notes
 			catch (Exception e)
 			{
 				LogMessager.WriteInfo("Transfer note attachment failed.Message:" + e.ToString());
+				return;
 			}
 			WriteNewBackupItemMbdbFiles(targetMBFileList, _currentBackupPath);
 			#endregion
@@ -820,17 +824,17 @@ namespace RecoveryBLL.RecoveryData.Notes
 			catch (Exception e)
 			{
 				LogMessager.WriteInfo("Insert note data Failed. Message:" + e.ToString());
+				return false;
 			}
 
-			UpdateTargetManifest();
-			return true;
+			return UpdateTargetManifest();
 		}
 
 		/// <summary>
 		/// Like UpdateManifest, but only the target backup's database entry is refreshed, since
 		/// nothing is read from a source backup.
 		/// </summary>
-		private void UpdateTargetManifest()
+		private bool UpdateTargetManifest()
 		{
 			try
 			{
@@ -878,7 +882,9 @@ namespace RecoveryBLL.RecoveryData.Notes
 			catch (Exception)
 			{
 				LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+				return false;
 			}
+			return true;
 		}
 		#endregion 恢复被删除的数据
 	}
