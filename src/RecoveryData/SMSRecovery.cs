@@ -50,6 +50,7 @@ namespace RecoveryBLL.RecoveryData
                 // deleted rows, read back from the data access object after the merge.
                 this.SuccessCount = smsDataDAl.SuccessCount + smsDataDAl.DelSuccessCount;
                 LogMessager.WriteInfo("insert Sms data complete! result:" + result);
+                return result;
             }
             else if (_recoveryFormat == RecoveryFormat.DDTDevice)
             {
@@ -61,6 +62,7 @@ namespace RecoveryBLL.RecoveryData
                 result = new MessageDeviceRecovery(smsDataDAl, SourceBackupPath, CurrentBackupPath).InsertDeletedDataToDataBase();
                 this.SuccessCount = smsDataDAl.SuccessCount + smsDataDAl.DelSuccessCount;
                 LogMessager.WriteInfo("insert deleted Sms data complete! result:" + result);
+                return result;
             }
             else
             {

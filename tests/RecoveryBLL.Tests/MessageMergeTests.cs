@@ -115,10 +115,10 @@ namespace RecoveryBLL.Tests
             Assert.False(new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source }.StartRecoveryData());
             Assert.False(new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = source }.StartRecoveryData());
             SMSRecovery recovery = new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current };
-            recovery.StartRecoveryData();
+            Assert.False(recovery.StartRecoveryData());
             dal.SMSItemList.Add(chat);
             SMSRecovery noSource = new SMSRecovery(dal, RecoveryFormat.DDTDevice) { CurrentBackupPath = current };
-            noSource.StartRecoveryData();
+            Assert.False(noSource.StartRecoveryData());
 
             Assert.Equal(0, recovery.SuccessCount + noSource.SuccessCount);
             Assert.Empty(Column(AbstractData.GetBackupFilePath(current, dal.dbKeyName, true), "SELECT * FROM message"));
