@@ -124,5 +124,22 @@ namespace RecoveryBLL.Tests
             Assert.Empty(Column(AbstractData.GetBackupFilePath(current, dal.dbKeyName, true), "SELECT * FROM message"));
             Assert.Equal(new[] { "Manifest.db" }, Directory.GetFileSystemEntries(source).Select(Path.GetFileName));
         }
+
+        [Fact]
+        public void MergeAndDeletedWriteFailWhenTheInsertFails()
+        {
+            SetVersions(10, 10);
+            string source = BackupWithChat(true);
+            // A chat table with other columns takes no conversation row.
+            string current = BackupWithDb(true, b => new SMSDataDAL(b), Domain, DbPath, "DROP TABLE chat; CREATE TABLE chat (ROWID INTEGER PRIMARY KEY, name TEXT);");
+            SMSDataDAL dal = new SMSDataDAL(current);
+            SMSChatModel chat = new SMSChatModel { RowId = 1, IsSelected = true, ChatIdentifier = "+100", HandleService = "SMS" };
+            chat.MsgModelList.Add(new MessageModel { RowId = 1, IsSelected = true });
+            dal.AddSMSItemList.Add(chat);
+            dal.SMSItemList.Add(new SMSChatModel { IsSelected = true, IsDeleteData = true, ChatIdentifier = "+200", HandleService = "SMS" });
+
+            Assert.False(new SMSRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current }.StartRecoveryData());
+            Assert.False(new SMSRecovery(dal, RecoveryFormat.DDTDevice) { SourceBackupPath = source, CurrentBackupPath = current }.StartRecoveryData());
+        }
     }
 }

@@ -231,9 +231,9 @@ namespace RecoveryBLL.RecoveryData.Message
             }
             catch (Exception ex)
             {
-                // A failed insert is only logged. Attachment transfer and the index update still
-                // run, and the method still returns true.
+                // A failed insert returns false, before attachment transfer and the index update.
                 SysLog.LogMessager.WriteInfo("Insert SMSData Failed. Message:" + ex.ToString());
+                return false;
             }
 
             // The branch is chosen by the major versions of the source backup and the device,
@@ -273,16 +273,14 @@ namespace RecoveryBLL.RecoveryData.Message
 
             // This runs even when nothing was inserted or copied, so the index always gets
             // rewritten from the files as they are now.
-            UpdateManifest();
+            return UpdateManifest();
 
             #endregion
-
-            return true;
         }
         /// <summary>
         /// Update manifest
         /// </summary>
-        private void UpdateManifest()
+        private bool UpdateManifest()
         {
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
             //Update Manifest.db(10.0) or Manifest.mdbd(9.3)
@@ -335,7 +333,7 @@ namespace RecoveryBLL.RecoveryData.Message
                     // Both database files are checked before hashing, so their size and digest
                     // reflect the finished content.
                     CheckDBIsOpen(Path.Combine(temppath, _dataDal.dbKeyName));
-                    CheckDBIsOpen(Path.Combine(temppath, _dataDal.smsContactDBKeyName));
+                    CheckDBIsOpen(Path.Combine(info.BackupiOSVersion.Major >= 10 ? Path.Combine(_sourceBackupPath, _dataDal.smsContactDBKeyName.Substring(0, 2)) : temppath, _dataDal.smsContactDBKeyName));
                     if (info.BackupiOSVersion.Major >= 10)
                     {
                         // These initial values are always replaced, because the method returns
@@ -387,9 +385,11 @@ namespace RecoveryBLL.RecoveryData.Message
             catch (Exception)
             {
                 // Any failure in either backup's update ends up here. The remaining steps are
-                // skipped, and the caller still returns true.
+                // skipped, and the caller returns false.
                 SysLog.LogMessager.WriteInfo("InsertDeletedDataToDataBase method.Update MBDB failed");
+                return false;
             }
+            return true;
         }
 
         /// <summary>
@@ -442,6 +442,7 @@ namespace RecoveryBLL.RecoveryData.Message
             catch (Exception ex)
             {
                 SysLog.LogMessager.WriteInfo("Insert SMSData Failed. Message:" + ex.ToString());
+                return false;
             }
             // Only the current backup's index is refreshed here. The source backup is left as is.
             UpdateTargetManifest();
@@ -533,7 +534,7 @@ namespace RecoveryBLL.RecoveryData.Message
             List<BackupTools.MBFileRecord> targetList = BackupTools.mbdb.ReadMBDB(_currentBackupPath);
 
             //在备份的MBDB文件中找到附件相关的条目
-            if (backupList != null)
+            if (backupList != null && targetList != null)
             {
                 var li_tmFile = new List<string>();
                 foreach (var item in li_attachmentFiles)
@@ -733,9 +734,10 @@ namespace RecoveryBLL.RecoveryData.Message
                     }
                     try
                     {
-                        // li_addRecord grows across paths, and the whole list is passed on every
-                        // pass of the outer loop.
+                        // Each path's records are inserted once; the list is emptied after a
+                        // successful insert.
                         _dataDal.InsertManifestDB(_currentBackupPath, li_addRecord);
+                        li_addRecord.Clear();
                     }
                     catch (Exception ex)
                     {
@@ -869,6 +871,7 @@ namespace RecoveryBLL.RecoveryData.Message
             catch (Exception ex)
             {
                 SysLog.LogMessager.WriteInfo("Transfer Message attachment failed.Message:" + ex.ToString());
+                return;
             }
 
             // This is outside the try, so a write failure propagates to MergeInsertDataToDataBase.
