@@ -53,8 +53,8 @@ namespace RecoveryBLL.RecoveryData
         }
 
         /// <summary>
-        /// Unlike the other formats, the device branches always return true whatever the insert
-        /// result was; only a missing path returns false.
+        /// The device branches return the merge's or the deleted-note write's result, and false
+        /// for a missing path.
         /// </summary>
         public override bool StartRecoveryData()
         {
@@ -77,6 +77,7 @@ namespace RecoveryBLL.RecoveryData
 
                 SuccessCount = noteData.SuccessCount + noteData.DelSuccessCount;
                 LogMessager.WriteInfo("insert note data complete! result:" + result);
+                return result;
             }
             else if (_recoveryFormat == RecoveryFormat.DDTDevice)
             {
@@ -89,6 +90,7 @@ namespace RecoveryBLL.RecoveryData
                 bool result = noteDeviceRecovery.InsertDeletedDataToDataBase();
                 SuccessCount = noteData.SuccessCount + noteData.DelSuccessCount;
                 LogMessager.WriteInfo("insert deleted note data complete! result:" + result);
+                return result;
             }
             else
             {

@@ -56,5 +56,20 @@ namespace RecoveryBLL.Tests
             string db = AssertIndexed(current, false, Domain, dal.dbKeyName);
             Assert.Equal(new[] { "Kept", "Gone|bread|500.5" }, Column(db, "SELECT Title || IFNULL('|' || Content || '|' || CreationDate, '') FROM NoteObject ORDER BY Id"));
         }
+
+        [Fact]
+        public void MergeAndDeletedWriteFailWhenTheInsertFails()
+        {
+            SetVersions(10, 10);
+            string source = BackupWithDb(true, b => new NoteDataDAL(b), Domain, DbPath, "INSERT INTO NoteObject (Id, Title) VALUES (1, 'Shopping');");
+            // A note table with other columns takes neither insert.
+            string current = BackupWithDb(true, b => new NoteDataDAL(b), Domain, DbPath, "DROP TABLE NoteObject; CREATE TABLE NoteObject (Id INTEGER PRIMARY KEY, Name TEXT);");
+            NoteDataDAL dal = new NoteDataDAL(current);
+            dal.AddNoteItemList.Add(new NoteModel { RowId = 1, IsSelected = true });
+            dal.NoteDelItemList.Add(new NoteModel { IsSelected = true, Title = "Gone", Content = "bread" });
+
+            Assert.False(new NoteRecovery(dal, RecoveryFormat.CTDevice) { SourceBackupPath = source, CurrentBackupPath = current }.StartRecoveryData());
+            Assert.False(new NoteRecovery(dal, RecoveryFormat.DDTDevice) { CurrentBackupPath = current }.StartRecoveryData());
+        }
     }
 }
