@@ -22,7 +22,7 @@ namespace RecoveryBLL.Tests
             LineChatModel dan = new LineChatModel { ZNAME = "Dan" };
             dan.MsgModelList.AddRange(new[]
             {
-                Msg(0, 0, "Morning"), Msg(1, 0, "Hi"),
+                Msg(0, 0, "Morning"), Msg(1, 0, "Hi <Dan>"),
                 Msg(1, 1, null, new LineAttachModel { AttachTitle = "pic.jpg", AttachLocalPath = BackupFile("picture") }),
                 Msg(1, 13, "Bob"), Msg(1, 3, null, new LineAttachModel()),
             });
@@ -45,6 +45,7 @@ namespace RecoveryBLL.Tests
             string dan = File.ReadAllText(Path.Combine(folder, "Dan.html"));
             Assert.Contains("<p class=\"date\">14:05:06</p>", dan);
             Assert.Contains("maxwidth=\"330\">Morning</td>", dan);
+            Assert.Contains("maxwidth=\"330\">Hi &lt;Dan&gt;</td>", dan);
             Assert.Contains("<img src=\"img/contact.png\" /><span>Bob</span>", dan);
             Assert.Contains("<img src=\"img/voice.png\" /><span>771</span>", dan);
             Assert.Equal("picture", File.ReadAllText(Path.Combine(folder, "Attachment", "pic.jpg")));

@@ -30,7 +30,7 @@ namespace RecoveryBLL.RecoveryData.App
 			if (model != null)
 			{
 				pageTitle = "Messages";
-				smsName = GetWFileName(model);
+				smsName = System.Net.WebUtility.HtmlEncode(GetWFileName(model));
 				smsTime = model.ZLastMessage.ToString();
 				_smsbuilderList = new List<string>();
 				GenerateMessageHeadHtml();
@@ -61,7 +61,7 @@ namespace RecoveryBLL.RecoveryData.App
 						titleVal = text2;
 						if (item.ZContentType == 0)
 						{
-							CreateMsgTextHtml(item.MsgText, isCallList, flag, titleVal);
+							CreateMsgTextHtml(System.Net.WebUtility.HtmlEncode(item.MsgText), isCallList, flag, titleVal);
 							continue;
 						}
 						LineAttachModel msgAttachment = item.MsgAttachment;
@@ -69,7 +69,7 @@ namespace RecoveryBLL.RecoveryData.App
 						{
 						case 1:
 							titleVal = msgAttachment.AttachTitle;
-							CreateLineAttHtml(msgAttachment.AttachLocalPath, msgAttachment.AttachLocalPath, flag, titleVal);
+							CreateLineAttHtml(System.Net.WebUtility.HtmlEncode(msgAttachment.AttachLocalPath), msgAttachment.AttachLocalPath, flag, titleVal);
 							break;
 						case 13:
 						case 100:
@@ -123,7 +123,7 @@ namespace RecoveryBLL.RecoveryData.App
 				{
 					text = "right";
 				}
-				string text2 = CopyAttachmentToExportFolder(realPath, titleVal);
+				string text2 = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(realPath, titleVal));
 				string text3 = "block_table";
 				string text4 = "";
 				if (isread)
@@ -178,7 +178,7 @@ namespace RecoveryBLL.RecoveryData.App
 				text2 = "cont_block";
 				text = "right";
 			}
-			string msgText = attachmentItem.MsgText;
+			string msgText = System.Net.WebUtility.HtmlEncode(attachmentItem.MsgText);
 			CreateContactVcf(attachmentItem.MsgText, attachmentItem.MsgText);
 			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", text2));
 			_smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
