@@ -28,7 +28,7 @@ namespace RecoveryBLL.Tests
             alice.MsgModelList.Add(new WAMessageModel
             {
                 MsgDate = Stamp, MessageType = MessageTypeEnum.Contact,
-                MsgAttachment = new WAmessageAttachModel { AttachVcardName = "Bob", AttachVcardString = "BEGIN:VCARD" },
+                MsgAttachment = new WAmessageAttachModel { AttachVcardName = "Bob/Work", AttachVcardString = "BEGIN:VCARD" },
             });
             ChatSessionModel team = new ChatSessionModel { ChatName = "Team", SessionType = ChatSessionType.GroupSession };
             team.MsgModelList.Add(new WAMessageModel { MsgDate = Stamp, PushName = "Carol", MsgText = "Hello" });
@@ -52,7 +52,7 @@ namespace RecoveryBLL.Tests
             Assert.Contains("<span class=\"right\">14:05:06</span>", alice);
             Assert.Contains("maxwidth=\"330\">Hi &lt;Alice&gt;</td>", alice);
             Assert.Contains("<img src=\"thumb.jpg\" />", alice);
-            Assert.Equal("BEGIN:VCARD", File.ReadAllText(Path.Combine(folder, "Attachment", "Bob.vcf")));
+            Assert.Equal("BEGIN:VCARD", File.ReadAllText(Path.Combine(folder, "Attachment", "BobWork.vcf")));
             Assert.Equal(2, Directory.GetFiles(Path.Combine(folder, "Attachment")).Length);
             Assert.Contains("Carol 14:05:06", File.ReadAllText(Path.Combine(folder, "Team.html")));
             // The chat without a message list moves the progress but writes no page.

@@ -280,7 +280,7 @@ namespace RecoveryBLL.RecoveryData.App
 
             try
             {
-                savePath = Path.Combine(folder, fileName + ".vcf");
+                savePath = Path.Combine(folder, RecoveryHelp.CorrectFileName(fileName) + ".vcf");
                 if (File.Exists(savePath))
                 {
                     File.Delete(savePath);
