@@ -41,7 +41,8 @@ namespace RecoveryBLL.Tests
             Assert.Equal("two", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Photos, "IMG_0002.PNG")));
             Assert.False(File.Exists(ExportFolder.TypeFolder(RecoveryDataEnum.Photos, "IMG_0003.JPG")));
             Assert.Equal(keepCreateDate, File.GetCreationTime(first) == Taken);
-            Assert.Equal(3, (int)recovery.TotalCount);
+            // IMG_0003.JPG is not on the phone: nothing is copied and it counts as failed.
+            Assert.Equal((3, 2, 1), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
             Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
         }
 

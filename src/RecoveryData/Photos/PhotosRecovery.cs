@@ -436,7 +436,7 @@ namespace RecoveryBLL.RecoveryData.Photos
         /// <returns></returns>
         private int TryCopyFileFromDevice(iPhone iphone, string sourcePath, string targetPath)
         {
-            int result = 0;
+            int result = -10;
             if(iphone == null)
             {
                 return -1;
@@ -497,7 +497,7 @@ namespace RecoveryBLL.RecoveryData.Photos
         /// <returns></returns>
         private int TryCopyFileFromDeviceHoldCreateTime(iPhone iphone, string sourcePath, string targetPath, DateTime createTime)
         {
-            int result = 0;
+            int result = -10;
             if (iphone == null)
             {
                 return -1;
