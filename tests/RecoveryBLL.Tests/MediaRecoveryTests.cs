@@ -51,9 +51,9 @@ namespace RecoveryBLL.Tests
 
             Assert.Equal("song", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Music, "Song.mp3")));
             Assert.Equal("song 2", File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Music, "Song-1.mp3")));
-            // A path that is not on the phone copies nothing.
+            // A path that is not on the phone copies nothing and counts as failed.
             Assert.False(File.Exists(ExportFolder.TypeFolder(RecoveryDataEnum.Music, "Gone.mp3")));
-            Assert.Equal(3, (int)recovery.TotalCount);
+            Assert.Equal((3, 2, 1), ((int)recovery.TotalCount, recovery.SuccessCount, recovery.FailureCount));
         }
 
         [Fact]

@@ -325,9 +325,9 @@ namespace RecoveryBLL.RecoveryData.Media
 
         #region
         /// <summary>
-        /// Returns 0 on success or when there is nothing to do, -1 with no device, -39 when the
-        /// disk is full, and -10 for other errors. Directory copy errors are logged only and still
-        /// return 0.
+        /// Returns 0 on success, -1 with no device, -39 when the disk is full, and -10 when the
+        /// file is not on the device or for other errors. Directory copy errors are logged only and
+        /// still return 0.
         /// </summary>
         private int TryCopyFileFromDevice(iPhone iphone, string sourcePath, string targetPath)
         {
@@ -385,6 +385,10 @@ namespace RecoveryBLL.RecoveryData.Media
                     LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
                     LogMessager.WriteInfo("Message:" + ex.Message);
                 }
+            }
+            else
+            {
+                copyResult = -10;
             }
             return copyResult;
         }
