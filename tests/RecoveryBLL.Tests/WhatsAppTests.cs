@@ -25,6 +25,8 @@ namespace RecoveryBLL.Tests
                 MsgDate = Stamp, MessageType = MessageTypeEnum.Pic,
                 MsgAttachment = new WAmessageAttachModel { RealPath = "thumb.jpg", RealAttachLocalPath = BackupFile("photo") },
             });
+            // A date past the calendar's end cannot be written: that message is left out, and the ones after it are still written.
+            alice.MsgModelList.Add(new WAMessageModel { MsgDate = 1000000000000m, MsgText = "Far future" });
             alice.MsgModelList.Add(new WAMessageModel
             {
                 MsgDate = Stamp, MessageType = MessageTypeEnum.Contact,
@@ -58,7 +60,7 @@ namespace RecoveryBLL.Tests
             // The chat without a message list moves the progress but writes no page.
             Assert.Equal(2, Directory.GetFiles(folder).Length);
             Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
-            Assert.Equal(4, recovery.SuccessCount);
+            Assert.Equal(5, recovery.SuccessCount);
         }
 
         [Fact]
@@ -75,7 +77,7 @@ namespace RecoveryBLL.Tests
             Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tHi <Alice>", alice[3]);
             Assert.StartsWith("Null\t\tRead", alice[4]);
             Assert.Equal(new[] { "Alice.txt", "Team.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName).Order());
-            Assert.Equal(4, recovery.SuccessCount);
+            Assert.Equal(5, recovery.SuccessCount);
         }
 
         [Fact]

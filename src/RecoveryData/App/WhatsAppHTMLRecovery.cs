@@ -41,10 +41,9 @@ namespace RecoveryBLL.RecoveryData.App
 
 
                 _smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", chatPersion2));
-                try
+                foreach (WAMessageModel item in list)
                 {
-
-                    foreach (WAMessageModel item in list)
+                    try
                     {
                         bool isread = item.IsFromMe == 1 ? false : true;
                         DateTime time = SqliteDAO.Utility.CommonTool.GetDateTimeFromTimeStamp2001((double)item.MsgDate);
@@ -125,14 +124,12 @@ namespace RecoveryBLL.RecoveryData.App
 
                             #endregion
                         }
-
-
                     }
-
-                }
-                catch (Exception)
-                {
-
+                    catch (Exception ex)
+                    {
+                        // A message that cannot be written is left out and logged; the rest of the chat is still written.
+                        ToolsBag.SysLog.LogMessager.WriteInfo("Create WhatsApp message html is error: " + ex.Message);
+                    }
                 }
 
 
