@@ -22,7 +22,8 @@ namespace RecoveryBLL.Tests
             LineChatModel dan = new LineChatModel { ZNAME = "Dan" };
             dan.MsgModelList.AddRange(new[]
             {
-                Msg(0, 0, "Morning"), Msg(1, 0, "Hi <Dan>"),
+                // A picture message without its attachment record is left out, and the messages after it are still written.
+                Msg(0, 0, "Morning"), Msg(1, 0, "Hi <Dan>"), Msg(1, 1, null),
                 Msg(1, 1, null, new LineAttachModel { AttachTitle = "pic.jpg", AttachLocalPath = BackupFile("picture") }),
                 Msg(1, 13, "Bob"), Msg(1, 3, null, new LineAttachModel()),
             });
@@ -51,7 +52,7 @@ namespace RecoveryBLL.Tests
             Assert.Equal("picture", File.ReadAllText(Path.Combine(folder, "Attachment", "pic.jpg")));
             Assert.Equal(new[] { "Dan.html" }, Directory.GetFiles(folder).Select(Path.GetFileName));
             Assert.Equal(new[] { 50.0, 100.0 }, progress);
-            Assert.Equal(5, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]
@@ -67,7 +68,7 @@ namespace RecoveryBLL.Tests
             Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tMorning", dan[3]);
             Assert.StartsWith("2015-03-02 14\t\tRead\t\t\tHi", dan[4]);
             Assert.Equal(new[] { "Dan.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
-            Assert.Equal(5, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]

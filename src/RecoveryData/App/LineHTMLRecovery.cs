@@ -43,9 +43,9 @@ namespace RecoveryBLL.RecoveryData.App
 					return null;
 				}
 				_smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", value));
-				try
+				foreach (LineMessageModel item in msgModelList)
 				{
-					foreach (LineMessageModel item in msgModelList)
+					try
 					{
 						string text2 = ConvertContent(FormatDate((long)item.ZTimeStamp));
 						if (item.ZTimeStamp != 0m)
@@ -84,9 +84,12 @@ namespace RecoveryBLL.RecoveryData.App
 						}
 						}
 					}
-				}
-				catch (Exception)
-				{
+					catch (Exception ex)
+					{
+						// A message that cannot be written, e.g. an attachment message without its attachment
+						// record, is left out and logged; the rest of the chat is still written.
+						LogMessager.WriteInfo("Create Line message html is error: " + ex.Message);
+					}
 				}
 				GenerateMessageEndHtml();
 			}
