@@ -65,8 +65,8 @@ namespace RecoveryBLL.Tests
             Assert.True(recovery.StartRecoveryLineData(Chats()));
 
             string[] dan = File.ReadAllLines(Path.Combine(caches.SaveRecoveryPath, "Dan.txt"));
-            Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tMorning", dan[3]);
-            Assert.StartsWith("2015-03-02 14\t\tRead\t\t\tHi", dan[4]);
+            Assert.StartsWith("2015-03-02 14:05:06\t\tSent\t\t\tMorning", dan[3]);
+            Assert.StartsWith("2015-03-02 14:05:06\t\tRead\t\t\tHi", dan[4]);
             Assert.Equal(new[] { "Dan.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
             Assert.Equal(6, recovery.SuccessCount);
         }

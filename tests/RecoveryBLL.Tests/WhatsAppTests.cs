@@ -74,7 +74,7 @@ namespace RecoveryBLL.Tests
 
             string[] alice = File.ReadAllLines(Path.Combine(caches.SaveRecoveryPath, "Alice.txt"));
             Assert.Equal("Alice:[Alice B]", alice[0]);
-            Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tHi <Alice>", alice[3]);
+            Assert.StartsWith("2015-03-02 14:05:06\t\tSent\t\t\tHi <Alice>", alice[3]);
             Assert.StartsWith("Null\t\tRead", alice[4]);
             Assert.Equal(new[] { "Alice.txt", "Team.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName).Order());
             Assert.Equal(5, recovery.SuccessCount);

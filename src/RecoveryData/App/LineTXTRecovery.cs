@@ -146,8 +146,7 @@ namespace RecoveryBLL.RecoveryData.App
                         tmpTime = CommonTool.GetDateTimeFromTimeStamp2001(date);
                     }
                 }
-                // Only the hour is kept, so minutes and seconds are not shown.
-                dateTimeStr = tmpTime.ToString("yyyy-MM-dd HH");
+                dateTimeStr = tmpTime.ToString("yyyy-MM-dd HH:mm:ss");
             }
             catch (Exception)
             {

@@ -111,8 +111,8 @@ namespace RecoveryBLL.RecoveryData.App
         }
 
         /// <summary>
-        /// Treats the value as seconds since 2001 and keeps only the hour, for example "2015-03-02
-        /// 14".
+        /// Treats the value as seconds since 2001 and writes the date and time, for example
+        /// "2015-03-02 14:05:06".
         /// </summary>
         private string FormatDate(long date)
         {
@@ -122,7 +122,7 @@ namespace RecoveryBLL.RecoveryData.App
                 if (date != 0)
                 {
                     // The cast to uint drops the high bits of the long before conversion.
-                    retDate = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH");
+                    retDate = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("yyyy-MM-dd HH:mm:ss");
                 }
             }
             catch (Exception)
