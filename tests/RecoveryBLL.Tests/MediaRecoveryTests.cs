@@ -91,14 +91,15 @@ namespace RecoveryBLL.Tests
             MediaRecovery recovery = new MediaRecovery(null);
             List<BookDataModal> items = new List<BookDataModal>
             {
-                new BookDataModal { BooksName = "Folder Book", BooksPath = "/Books/1A2B.epub" },
+                new BookDataModal { BooksName = "AC/DC Live", BooksPath = "/Books/1A2B.epub" },
                 new BookDataModal { BooksName = "File Book.pdf", BooksPath = "/Books/3C4D.pdf" },
                 new BookDataModal { BooksName = "No Path" },
             };
 
             Assert.True(recovery.StartRecoveryiBook(new iPhone(phone), items, RecoveryDataEnum.iBook));
 
-            using (ZipFile zip = new ZipFile(ExportFolder.TypeFolder(RecoveryDataEnum.iBook, "Folder Book.epub")))
+            // The folder book's zip is named by its corrected name, without the slash.
+            using (ZipFile zip = new ZipFile(ExportFolder.TypeFolder(RecoveryDataEnum.iBook, "ACDC Live.epub")))
             {
                 Assert.Equal(new[] { "OPS/ch1.html", "mimetype" }, zip.Cast<ZipEntry>().Select(e => e.Name).OrderBy(n => n, StringComparer.Ordinal));
             }

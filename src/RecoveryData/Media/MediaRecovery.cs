@@ -253,11 +253,11 @@ namespace RecoveryBLL.RecoveryData.Media
                     targetFileName = correctFileName;
                 var extName = Tools.TryGetExtension(model.BooksPath);
                 string targetPath = "";
-                // For a folder book the target path is built from the raw BooksName plus the
-                // extension, bypassing the corrected name and CommonSaveFilePath.
+                // For a folder book the target path is built from the corrected BooksName plus the
+                // extension, bypassing CommonSaveFilePath.
                 if (iphone.IsDirectory(model.BooksPath))
                 {
-                    targetPath = Path.Combine(cache.SaveRecoveryPath, model.BooksName + extName);
+                    targetPath = Path.Combine(cache.SaveRecoveryPath, correctFileName + extName);
                 }
                 else
                 {
