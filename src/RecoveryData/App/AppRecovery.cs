@@ -123,7 +123,7 @@ namespace RecoveryBLL.RecoveryData.App
 
 		private int TryCopyFileFromDevice(string sourcePath, string targetPath)
 		{
-			int result = 0;
+			int result = -10;
 			if (iphone == null)
 			{
 				return -1;
