@@ -182,7 +182,7 @@ namespace RecoveryBLL.RecoveryData.App
 				text = "right";
 			}
 			string msgText = System.Net.WebUtility.HtmlEncode(attachmentItem.MsgText);
-			CreateContactVcf(attachmentItem.MsgText, attachmentItem.MsgText);
+			CreateContactVcf(attachmentItem.ZID + ".vcf", attachmentItem.MsgText);
 			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", text2));
 			_smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
 			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", text, titleVal));
@@ -261,7 +261,7 @@ namespace RecoveryBLL.RecoveryData.App
 				{
 					text2 = Path.GetFileName(sourcePath);
 				}
-				result = Path.Combine(text, text2);
+				result = RecoveryCaches.CreateInstence().CreatFilePath(text, Tools.TryGetFileNameWithoutExtension(text2), Tools.TryGetExtension(text2), true);
 				if (!IsPathInFolder(text, result))
 				{
 					result = "";
@@ -287,7 +287,7 @@ namespace RecoveryBLL.RecoveryData.App
 		private void CreateLineRecordingHtml(bool isread, string fileName, LineAttachModel attachmentItem, string titleVal)
 		{
 			string text = "";
-			string text2 = attachmentItem.AttachLocalPath;
+			string text2 = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(attachmentItem.AttachLocalPath, ""));
 			string text3 = "block_table";
 			string text4 = "";
 			if (isread)
@@ -311,13 +311,13 @@ namespace RecoveryBLL.RecoveryData.App
 			if (isread)
 			{
 				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", text4, fileName));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", text4, fileName, text2));
 				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", text4));
 			}
 			else
 			{
 				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", text4, fileName));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", text4, fileName, text2));
 				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", text4));
 			}
 			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", text4));
