@@ -109,7 +109,7 @@ namespace RecoveryBLL.RecoveryData.App
                                         break;
                                     case MessageTypeEnum.Recording://录音
                                         string fileName = time.ToString("HH:mm:ss");
-                                        CreateWhatAppsRecordingHtml(isread, fileName + ".acc", attachmentItem, titleVal);
+                                        CreateWhatAppsRecordingHtml(isread, fileName + Tools.TryGetExtension(attachmentItem.RealAttachLocalPath), attachmentItem, titleVal);
                                         break;
                                     case MessageTypeEnum.Pic://图片
                                     case MessageTypeEnum.Movies://影片
@@ -230,9 +230,9 @@ namespace RecoveryBLL.RecoveryData.App
             }
 
             string fileName = System.Net.WebUtility.HtmlEncode(attachmentItem.AttachVcardName+".vcf");
-            CreateContactVcf(attachmentItem.AttachVcardName, attachmentItem.AttachVcardString);
+            string vcfPath = CreateContactVcf(attachmentItem.AttachVcardName, attachmentItem.AttachVcardString);
         
-            string str= attachmentItem.RealAttachLocalPath;
+            string str= System.Net.WebUtility.HtmlEncode(vcfPath);
 
 
             _smsbuilderList.Add(string.Format("<div class=\"{0}\">", contBlock));
@@ -251,13 +251,13 @@ namespace RecoveryBLL.RecoveryData.App
             if (isread)
             {
                 _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", _code));
-                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", _code,fileName));
+                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/contact.png\" /><span>{1}</span></a></td>", _code, fileName, str));
                 _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", _code));
             }
             else
             {
                 _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", _code));
-                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", _code, fileName));
+                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/contact.png\" /><span>{1}</span></a></td>", _code, fileName, str));
                 _smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", _code));
             }
             _smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", _code));
@@ -318,7 +318,7 @@ namespace RecoveryBLL.RecoveryData.App
                     return "";
                 }
                 string fileName = Path.GetFileName(sourcePath);
-                _desPath = Path.Combine(folder, fileName);
+                _desPath = RecoveryCaches.CreateInstence().CreatFilePath(folder, Tools.TryGetFileNameWithoutExtension(fileName), Tools.TryGetExtension(fileName), true);
 
                 File.Copy(sourcePath, _desPath);
             }
@@ -335,7 +335,7 @@ namespace RecoveryBLL.RecoveryData.App
         {           
             string round_position = "";
             string realPath = attachmentItem.RealAttachLocalPath;
-            CopyAttachmentToExportFolder(realPath);
+            string str = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(realPath));
 
             string contBlock = "block_table";//内容块
             string _code = "";
@@ -367,13 +367,13 @@ namespace RecoveryBLL.RecoveryData.App
             if (isread)
             {
                 _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", _code));
-                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", _code,fileName));
+                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", _code, fileName, str));
                 _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", _code));
             }
             else
             {
                 _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", _code));
-                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", _code,fileName));
+                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", _code, fileName, str));
                 _smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", _code));
             }
             _smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", _code));
