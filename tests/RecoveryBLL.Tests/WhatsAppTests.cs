@@ -34,6 +34,12 @@ namespace RecoveryBLL.Tests
             });
             ChatSessionModel team = new ChatSessionModel { ChatName = "Team", SessionType = ChatSessionType.GroupSession };
             team.MsgModelList.Add(new WAMessageModel { MsgDate = Stamp, PushName = "Carol", MsgText = "Hello" });
+            // Another card of the same name gets a file of its own.
+            team.MsgModelList.Add(new WAMessageModel
+            {
+                MsgDate = Stamp, MessageType = MessageTypeEnum.Contact,
+                MsgAttachment = new WAmessageAttachModel { AttachVcardName = "Bob/Work", AttachVcardString = "BEGIN:VCARD 2" },
+            });
             return new List<ChatSessionModel> { alice, new ChatSessionModel { ChatName = "Alice", MsgModelList = null }, team };
         }
 
@@ -55,12 +61,13 @@ namespace RecoveryBLL.Tests
             Assert.Contains("maxwidth=\"330\">Hi &lt;Alice&gt;</td>", alice);
             Assert.Contains("<img src=\"thumb.jpg\" />", alice);
             Assert.Equal("BEGIN:VCARD", File.ReadAllText(Path.Combine(folder, "Attachment", "BobWork.vcf")));
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(folder, "Attachment")).Length);
+            Assert.Equal("BEGIN:VCARD 2", File.ReadAllText(Path.Combine(folder, "Attachment", "BobWork-1.vcf")));
+            Assert.Equal(3, Directory.GetFiles(Path.Combine(folder, "Attachment")).Length);
             Assert.Contains("Carol 14:05:06", File.ReadAllText(Path.Combine(folder, "Team.html")));
             // The chat without a message list moves the progress but writes no page.
             Assert.Equal(2, Directory.GetFiles(folder).Length);
             Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
-            Assert.Equal(5, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]
@@ -77,7 +84,7 @@ namespace RecoveryBLL.Tests
             Assert.StartsWith("2015-03-02 14:05:06\t\tSent\t\t\tHi <Alice>", alice[3]);
             Assert.StartsWith("Null\t\tRead", alice[4]);
             Assert.Equal(new[] { "Alice.txt", "Team.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName).Order());
-            Assert.Equal(5, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]

@@ -277,7 +277,7 @@ namespace RecoveryBLL.RecoveryData.App
 
             try
             {
-                savePath = Path.Combine(folder, RecoveryHelp.CorrectFileName(fileName) + ".vcf");
+                savePath = RecoveryCaches.CreateInstence().CreatFilePath(folder, fileName, ".vcf", true);
                 if (File.Exists(savePath))
                 {
                     File.Delete(savePath);
