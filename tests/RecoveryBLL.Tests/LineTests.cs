@@ -22,7 +22,8 @@ namespace RecoveryBLL.Tests
             LineChatModel dan = new LineChatModel { ZNAME = "Dan" };
             dan.MsgModelList.AddRange(new[]
             {
-                Msg(0, 0, "Morning"), Msg(1, 0, "Hi"),
+                // A picture message without its attachment record is left out, and the messages after it are still written.
+                Msg(0, 0, "Morning"), Msg(1, 0, "Hi <Dan>"), Msg(1, 1, null),
                 Msg(1, 1, null, new LineAttachModel { AttachTitle = "pic.jpg", AttachLocalPath = BackupFile("picture") }),
                 Msg(1, 13, "Bob"), Msg(1, 3, null, new LineAttachModel()),
             });
@@ -45,12 +46,13 @@ namespace RecoveryBLL.Tests
             string dan = File.ReadAllText(Path.Combine(folder, "Dan.html"));
             Assert.Contains("<p class=\"date\">14:05:06</p>", dan);
             Assert.Contains("maxwidth=\"330\">Morning</td>", dan);
+            Assert.Contains("maxwidth=\"330\">Hi &lt;Dan&gt;</td>", dan);
             Assert.Contains("<img src=\"img/contact.png\" /><span>Bob</span>", dan);
             Assert.Contains("<img src=\"img/voice.png\" /><span>771</span>", dan);
             Assert.Equal("picture", File.ReadAllText(Path.Combine(folder, "Attachment", "pic.jpg")));
             Assert.Equal(new[] { "Dan.html" }, Directory.GetFiles(folder).Select(Path.GetFileName));
             Assert.Equal(new[] { 50.0, 100.0 }, progress);
-            Assert.Equal(5, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]
@@ -63,10 +65,10 @@ namespace RecoveryBLL.Tests
             Assert.True(recovery.StartRecoveryLineData(Chats()));
 
             string[] dan = File.ReadAllLines(Path.Combine(caches.SaveRecoveryPath, "Dan.txt"));
-            Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tMorning", dan[3]);
-            Assert.StartsWith("2015-03-02 14\t\tRead\t\t\tHi", dan[4]);
+            Assert.StartsWith("2015-03-02 14:05:06\t\tSent\t\t\tMorning", dan[3]);
+            Assert.StartsWith("2015-03-02 14:05:06\t\tRead\t\t\tHi", dan[4]);
             Assert.Equal(new[] { "Dan.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName));
-            Assert.Equal(5, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]

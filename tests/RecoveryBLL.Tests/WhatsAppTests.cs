@@ -25,13 +25,21 @@ namespace RecoveryBLL.Tests
                 MsgDate = Stamp, MessageType = MessageTypeEnum.Pic,
                 MsgAttachment = new WAmessageAttachModel { RealPath = "thumb.jpg", RealAttachLocalPath = BackupFile("photo") },
             });
+            // A date past the calendar's end cannot be written: that message is left out, and the ones after it are still written.
+            alice.MsgModelList.Add(new WAMessageModel { MsgDate = 1000000000000m, MsgText = "Far future" });
             alice.MsgModelList.Add(new WAMessageModel
             {
                 MsgDate = Stamp, MessageType = MessageTypeEnum.Contact,
-                MsgAttachment = new WAmessageAttachModel { AttachVcardName = "Bob", AttachVcardString = "BEGIN:VCARD" },
+                MsgAttachment = new WAmessageAttachModel { AttachVcardName = "Bob/Work", AttachVcardString = "BEGIN:VCARD" },
             });
             ChatSessionModel team = new ChatSessionModel { ChatName = "Team", SessionType = ChatSessionType.GroupSession };
             team.MsgModelList.Add(new WAMessageModel { MsgDate = Stamp, PushName = "Carol", MsgText = "Hello" });
+            // Another card of the same name gets a file of its own.
+            team.MsgModelList.Add(new WAMessageModel
+            {
+                MsgDate = Stamp, MessageType = MessageTypeEnum.Contact,
+                MsgAttachment = new WAmessageAttachModel { AttachVcardName = "Bob/Work", AttachVcardString = "BEGIN:VCARD 2" },
+            });
             return new List<ChatSessionModel> { alice, new ChatSessionModel { ChatName = "Alice", MsgModelList = null }, team };
         }
 
@@ -52,13 +60,14 @@ namespace RecoveryBLL.Tests
             Assert.Contains("<span class=\"right\">14:05:06</span>", alice);
             Assert.Contains("maxwidth=\"330\">Hi &lt;Alice&gt;</td>", alice);
             Assert.Contains("<img src=\"thumb.jpg\" />", alice);
-            Assert.Equal("BEGIN:VCARD", File.ReadAllText(Path.Combine(folder, "Attachment", "Bob.vcf")));
-            Assert.Equal(2, Directory.GetFiles(Path.Combine(folder, "Attachment")).Length);
+            Assert.Equal("BEGIN:VCARD", File.ReadAllText(Path.Combine(folder, "Attachment", "BobWork.vcf")));
+            Assert.Equal("BEGIN:VCARD 2", File.ReadAllText(Path.Combine(folder, "Attachment", "BobWork-1.vcf")));
+            Assert.Equal(3, Directory.GetFiles(Path.Combine(folder, "Attachment")).Length);
             Assert.Contains("Carol 14:05:06", File.ReadAllText(Path.Combine(folder, "Team.html")));
             // The chat without a message list moves the progress but writes no page.
             Assert.Equal(2, Directory.GetFiles(folder).Length);
             Assert.Equal(new[] { 33.33, 66.67, 100.0 }, progress);
-            Assert.Equal(4, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]
@@ -72,10 +81,10 @@ namespace RecoveryBLL.Tests
 
             string[] alice = File.ReadAllLines(Path.Combine(caches.SaveRecoveryPath, "Alice.txt"));
             Assert.Equal("Alice:[Alice B]", alice[0]);
-            Assert.StartsWith("2015-03-02 14\t\tSent\t\t\tHi <Alice>", alice[3]);
+            Assert.StartsWith("2015-03-02 14:05:06\t\tSent\t\t\tHi <Alice>", alice[3]);
             Assert.StartsWith("Null\t\tRead", alice[4]);
             Assert.Equal(new[] { "Alice.txt", "Team.txt" }, Directory.GetFiles(caches.SaveRecoveryPath).Select(Path.GetFileName).Order());
-            Assert.Equal(4, recovery.SuccessCount);
+            Assert.Equal(6, recovery.SuccessCount);
         }
 
         [Fact]

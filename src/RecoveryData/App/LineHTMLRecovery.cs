@@ -30,7 +30,7 @@ namespace RecoveryBLL.RecoveryData.App
 			if (model != null)
 			{
 				pageTitle = "Messages";
-				smsName = GetWFileName(model);
+				smsName = System.Net.WebUtility.HtmlEncode(GetWFileName(model));
 				smsTime = model.ZLastMessage.ToString();
 				_smsbuilderList = new List<string>();
 				GenerateMessageHeadHtml();
@@ -43,9 +43,9 @@ namespace RecoveryBLL.RecoveryData.App
 					return null;
 				}
 				_smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", value));
-				try
+				foreach (LineMessageModel item in msgModelList)
 				{
-					foreach (LineMessageModel item in msgModelList)
+					try
 					{
 						string text2 = ConvertContent(FormatDate((long)item.ZTimeStamp));
 						if (item.ZTimeStamp != 0m)
@@ -61,7 +61,7 @@ namespace RecoveryBLL.RecoveryData.App
 						titleVal = text2;
 						if (item.ZContentType == 0)
 						{
-							CreateMsgTextHtml(item.MsgText, isCallList, flag, titleVal);
+							CreateMsgTextHtml(System.Net.WebUtility.HtmlEncode(item.MsgText), isCallList, flag, titleVal);
 							continue;
 						}
 						LineAttachModel msgAttachment = item.MsgAttachment;
@@ -69,7 +69,7 @@ namespace RecoveryBLL.RecoveryData.App
 						{
 						case 1:
 							titleVal = msgAttachment.AttachTitle;
-							CreateLineAttHtml(msgAttachment.AttachLocalPath, msgAttachment.AttachLocalPath, flag, titleVal);
+							CreateLineAttHtml(System.Net.WebUtility.HtmlEncode(msgAttachment.AttachLocalPath), msgAttachment.AttachLocalPath, flag, titleVal);
 							break;
 						case 13:
 						case 100:
@@ -84,9 +84,12 @@ namespace RecoveryBLL.RecoveryData.App
 						}
 						}
 					}
-				}
-				catch (Exception)
-				{
+					catch (Exception ex)
+					{
+						// A message that cannot be written, e.g. an attachment message without its attachment
+						// record, is left out and logged; the rest of the chat is still written.
+						LogMessager.WriteInfo("Create Line message html is error: " + ex.Message);
+					}
 				}
 				GenerateMessageEndHtml();
 			}
@@ -123,7 +126,7 @@ namespace RecoveryBLL.RecoveryData.App
 				{
 					text = "right";
 				}
-				string text2 = CopyAttachmentToExportFolder(realPath, titleVal);
+				string text2 = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(realPath, titleVal));
 				string text3 = "block_table";
 				string text4 = "";
 				if (isread)
@@ -178,8 +181,8 @@ namespace RecoveryBLL.RecoveryData.App
 				text2 = "cont_block";
 				text = "right";
 			}
-			string msgText = attachmentItem.MsgText;
-			CreateContactVcf(attachmentItem.MsgText, attachmentItem.MsgText);
+			string msgText = System.Net.WebUtility.HtmlEncode(attachmentItem.MsgText);
+			CreateContactVcf(attachmentItem.ZID + ".vcf", attachmentItem.MsgText);
 			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", text2));
 			_smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
 			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", text, titleVal));
@@ -258,7 +261,7 @@ namespace RecoveryBLL.RecoveryData.App
 				{
 					text2 = Path.GetFileName(sourcePath);
 				}
-				result = Path.Combine(text, text2);
+				result = RecoveryCaches.CreateInstence().CreatFilePath(text, Tools.TryGetFileNameWithoutExtension(text2), Tools.TryGetExtension(text2), true);
 				if (!IsPathInFolder(text, result))
 				{
 					result = "";
@@ -284,7 +287,7 @@ namespace RecoveryBLL.RecoveryData.App
 		private void CreateLineRecordingHtml(bool isread, string fileName, LineAttachModel attachmentItem, string titleVal)
 		{
 			string text = "";
-			string text2 = attachmentItem.AttachLocalPath;
+			string text2 = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(attachmentItem.AttachLocalPath, ""));
 			string text3 = "block_table";
 			string text4 = "";
 			if (isread)
@@ -308,13 +311,13 @@ namespace RecoveryBLL.RecoveryData.App
 			if (isread)
 			{
 				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", text4, fileName));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", text4, fileName, text2));
 				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", text4));
 			}
 			else
 			{
 				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/voice.png\" /><span>{1}</span></td>", text4, fileName));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", text4, fileName, text2));
 				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", text4));
 			}
 			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", text4));
