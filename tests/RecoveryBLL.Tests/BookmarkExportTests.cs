@@ -23,7 +23,11 @@ namespace RecoveryBLL.Tests
         public void HtmlWritesTheSelectedBookmarksButNoFolders()
         {
             ExportScratch.NewExportFolder();
-            BookmarkRecovery recovery = new BookmarkRecovery(FilledDal(), RecoveryFormat.HTML) { SourceBackupPath = "backup" };
+            BookmarkDataDAL dal = FilledDal();
+            // Quotes and markup in a title or URL show as text, and a bookmarklet is listed but not linked.
+            dal.BookmarkList.Add(new BookmarkModel { Title = "Q&A <\"daily\">", Url = "https://qa.example/?a=1&b=2", IsSelected = true });
+            dal.BookmarkList.Add(new BookmarkModel { Title = "Print", Url = "javascript:window.print()", IsSelected = true });
+            BookmarkRecovery recovery = new BookmarkRecovery(dal, RecoveryFormat.HTML) { SourceBackupPath = "backup" };
             List<double> progress = new List<double>();
             recovery.RecoveryProgressEvent += p => progress.Add(p);
 
@@ -31,15 +35,18 @@ namespace RecoveryBLL.Tests
 
             string html = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, "bookmarks.html"));
             Assert.Contains("<title>Bookmark</title>", html);
-            Assert.Contains("Total Count:3", html);
+            Assert.Contains("Total Count:5", html);
             Assert.Contains("<a href=\"https://news.example/\"", html);
             Assert.Contains("https://untitled.example/", html);
             Assert.Contains("https://deleted.example/", html);
+            Assert.Contains("<span title=\"Q&amp;A &lt;&quot;daily&quot;&gt;\" >Q&amp;A &lt;&quot;daily&quot;&gt;</span>", html);
+            Assert.Contains("<a href=\"https://qa.example/?a=1&amp;b=2\"", html);
+            Assert.Contains("<a href=\"#\" target=\"_blank\" title=\"javascript:window.print()\" >", html);
             Assert.DoesNotContain("Private", html);
             Assert.DoesNotContain("Favorites", html);
-            Assert.Equal(3, recovery.SuccessCount);
+            Assert.Equal(5, recovery.SuccessCount);
             Assert.Equal(0, recovery.FailureCount);
-            Assert.Equal(new[] { 33.33, 66.67, 100 }, progress);
+            Assert.Equal(new[] { 20.0, 40, 60, 80, 100 }, progress);
         }
 
         [Fact]

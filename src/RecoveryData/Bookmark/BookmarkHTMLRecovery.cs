@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Net;
 using RecoveryBLL.Interface;
 using SqliteDAO.Model;
 
@@ -95,10 +96,11 @@ namespace RecoveryBLL.RecoveryData.Bookmark
 			List<string> list = new List<string>
 			{
 				"<li>",
-				string.Format("<span title=\"{0}\" >{1}</span>", text, CharacterEllipsisText(text, 90))
+				string.Format("<span title=\"{0}\" >{1}</span>", WebUtility.HtmlEncode(text), WebUtility.HtmlEncode(CharacterEllipsisText(text, 90)))
 			};
-			string text3 = ((!string.IsNullOrEmpty(text2)) ? text2 : "#");
-			list.Add(string.Format("<a href=\"{0}\" target=\"_blank\" title=\"{1}\" >{2}</a>", text3, text2, CharacterEllipsisText(text2, 85)));
+			// Title and URL are HTML-encoded; only an http or https URL becomes the link, others show as text.
+			string text3 = ((Uri.TryCreate(text2, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)) ? WebUtility.HtmlEncode(text2) : "#");
+			list.Add(string.Format("<a href=\"{0}\" target=\"_blank\" title=\"{1}\" >{2}</a>", text3, WebUtility.HtmlEncode(text2), WebUtility.HtmlEncode(CharacterEllipsisText(text2, 85))));
 			list.Add("</li>");
 			return list;
 		}
