@@ -126,6 +126,7 @@ namespace RecoveryBLL.RecoveryData
                 }
                 List<string> contentBody = myCallHistoryHtmlRecovery.GenerateBodyHtml(items.Key);
                 List<string> contentDataList = new List<string>();
+                int groupCount = 0;
                 foreach (var m in items)
                 {
                     // A skip inside a group still saves that group's file with the rows already
@@ -139,7 +140,7 @@ namespace RecoveryBLL.RecoveryData
                     contentDataList.Add(callContentHtml);
                     CurrCount++;
                     OnRecoveryCountProgress();
-                    SuccessCount++;
+                    groupCount++;
                 }
 
                 List<string> contentTableList = myCallHistoryHtmlRecovery.GenerateHtmlTable(contentDataList);
@@ -165,12 +166,17 @@ namespace RecoveryBLL.RecoveryData
                     }
                     SysLog.LogMessager.WriteInfo(string.Format("save {0} file failed.",_recoveryFormat.ToString()));
                 }
+                else
+                {
+                    // The group's calls count as successes only once their file is saved.
+                    SuccessCount += groupCount;
+                }
                 ClearListData(contentBody);
                 ClearListData(contentTableList);
                 ClearListData(contentEnd);
                 ClearListData(fileContentList);
             }
-            // Anything not written, whether from a skip, a missing path or a full disk, counts as
+            // Anything not written, whether from a skip, a missing path or a failed save, counts as
             // a failure, for example 30 total with 22 written gives 8.
             FailureCount = (int)TotalCount - SuccessCount;
             ClearListData(contentHead);
@@ -201,6 +207,7 @@ namespace RecoveryBLL.RecoveryData
                 }
                 // A fresh list per group keeps each contact's file limited to its own calls.
                 contentList = new List<string>();
+                int groupCount = 0;
                 foreach (var m in items)
                 {
                     CheckSuspendThread();
@@ -211,7 +218,7 @@ namespace RecoveryBLL.RecoveryData
                     contentList.AddRange(myCallHistoryTxtRecovery.CreateDataContent(m));
                     CurrCount++;
                     OnRecoveryCountProgress();
-                    SuccessCount++;
+                    groupCount++;
                 }
                 int result = RecoveryHelp.CommonSaveDataToFile(filePath,contentList);
                 if (result != 0)
@@ -223,6 +230,10 @@ namespace RecoveryBLL.RecoveryData
                         break;
                     }
                     SysLog.LogMessager.WriteInfo(string.Format("save {0} file failed.",_recoveryFormat.ToString()));
+                }
+                else
+                {
+                    SuccessCount += groupCount;
                 }
                 ClearListData(contentList);
             }

@@ -4,6 +4,7 @@ using System.Text;
 using ToolsBag.Tool;
 using SqliteDAO.Model;
 using System.IO;
+using System.Net;
 
 namespace RecoveryBLL.RecoveryData.CallHistory
 {
@@ -83,7 +84,7 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             List<string> bodyHtml = new List<string>() 
             {
                 "<body><div class=\"wrap\">",
-                string.Format("<div class=\"top\">{0}</div>",contactName ),
+                string.Format("<div class=\"top\">{0}</div>",WebUtility.HtmlEncode(contactName) ),
                 "<div class=\"cont\">"
             };
             return bodyHtml;
@@ -138,11 +139,11 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             CallHistoryModel callmodel = (CallHistoryModel)model;
             StringBuilder contactContent = new StringBuilder();
             // The cell widths 175 + 225 + 100 + 104 add up to the table width of 604. Keep them in
-            // sync if columns change. Field values are not HTML-encoded.
-            contactContent.Append(string.Format("<tr><td width=\"175\">{0}</td>", callmodel.Address));
-            contactContent.Append(string.Format("<td width=\"225\">{0}</td>",callmodel.DateText));
-            contactContent.Append(string.Format("<td width=\"100\">{0}</td>", callmodel.CallingType.ToString()));
-            contactContent.Append(string.Format("<td width=\"104\">{0}</td></tr>", callmodel.DurationText));
+            // sync if columns change. Field values are HTML-encoded.
+            contactContent.Append(string.Format("<tr><td width=\"175\">{0}</td>", WebUtility.HtmlEncode(callmodel.Address)));
+            contactContent.Append(string.Format("<td width=\"225\">{0}</td>",WebUtility.HtmlEncode(callmodel.DateText)));
+            contactContent.Append(string.Format("<td width=\"100\">{0}</td>", WebUtility.HtmlEncode(callmodel.CallingType.ToString())));
+            contactContent.Append(string.Format("<td width=\"104\">{0}</td></tr>", WebUtility.HtmlEncode(callmodel.DurationText)));
             return contactContent.ToString();
         }
         /// <summary>
