@@ -168,9 +168,10 @@ namespace RecoveryBLL.RecoveryData
                 }
                 bodyContentList.AddRange(dataList);
             }
-            // Success is derived from the total, so rows left unprocessed after a skip are counted
-            // as successes; for example, 10 total, 1 failed and a skip after 4 gives 9.
-            SuccessCount = (int)TotalCount - FailureCount;
+            // Rows left unprocessed after a skip count as failures; for example, 10 total, 1 failed
+            // and a skip after 4 gives 3 successes and 7 failures.
+            SuccessCount = (int)CurrCount - FailureCount;
+            FailureCount = (int)TotalCount - SuccessCount;
             contentList.AddRange(bodyContentList);
             // The closing markup must come after all rows or the page is malformed.
             contentList.AddRange(myBookmarkHtmlRecovery.GenerateEndHtml());
@@ -178,12 +179,14 @@ namespace RecoveryBLL.RecoveryData
             int result = RecoveryHelp.CommonSaveDataToFile(filePath, contentList);
             if (result != 0)
             {
-                // -39 from the save helper is the out-of-disk-space code; any other nonzero value
-                // is only logged.
+                // -39 from the save helper is the out-of-disk-space code; any nonzero value means
+                // no row was written.
                 if (result == -39)
                 {
                     OnDiskSpaceException();
                 }
+                FailureCount = (int)TotalCount;
+                SuccessCount = 0;
                 SysLog.LogMessager.WriteInfo(string.Format("save {0} file failed.",_recoveryFormat.ToString()));
             }
 
@@ -193,9 +196,8 @@ namespace RecoveryBLL.RecoveryData
             contentList.Clear();
             contentList = null;
 
-            // Returns true even when the file save failed; save failures show up only through the
-            // log and the disk space event.
-            return true;
+            // Returns false when the file save failed.
+            return result == 0;
         }
 
         private bool CreateCsvMethod(List<BookmarkModel> childBookmarks)
@@ -234,7 +236,8 @@ namespace RecoveryBLL.RecoveryData
 
                 contentList.AddRange(dataList);
             }
-            SuccessCount = (int)TotalCount - FailureCount;
+            SuccessCount = (int)CurrCount - FailureCount;
+            FailureCount = (int)TotalCount - SuccessCount;
             int result = RecoveryHelp.CommonSaveDataToFile(filePath,contentList);
             if (result != 0)
             {
@@ -242,13 +245,15 @@ namespace RecoveryBLL.RecoveryData
                 {
                     OnDiskSpaceException();
                 }
+                FailureCount = (int)TotalCount;
+                SuccessCount = 0;
                 SysLog.LogMessager.WriteInfo(string.Format("save {0} file failed.", _recoveryFormat.ToString()));
             }
 
             contentList.Clear();
             contentList = null;
 
-            return true;
+            return result == 0;
         }
 
         public override void CleanCachesData()

@@ -68,6 +68,20 @@ namespace RecoveryBLL.Tests
             Assert.Equal(0, recovery.FailureCount);
         }
 
+        [Theory]
+        [InlineData(RecoveryFormat.HTML, "bookmarks.html")]
+        [InlineData(RecoveryFormat.CSV, "bookmarks.csv")]
+        public void AFailedSaveReturnsFalseAndCountsEveryRowAsFailed(RecoveryFormat format, string fileName)
+        {
+            ExportScratch.NewExportFolder();
+            BookmarkRecovery recovery = new BookmarkRecovery(FilledDal(), format) { SourceBackupPath = "backup" };
+            // Another file takes the export's name while the rows are gathered, so the save fails.
+            recovery.RecoveryProgressEvent += p => File.WriteAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Bookmark, fileName), "other");
+
+            Assert.False(recovery.StartRecoveryData());
+            Assert.Equal((0, 3), (recovery.SuccessCount, recovery.FailureCount));
+        }
+
         [Fact]
         public void ExportReturnsFalseWithoutSourceBackupExportFolderOrSelectedUrl()
         {
