@@ -129,8 +129,8 @@ namespace RecoveryBLL.RecoveryData
                 contentList.AddRange(calendarTxt.CreateDataContent(calendarModel));
                 CurrCount++;
                 OnRecoveryCountProgress();
-                // Every written entry counts as a success; the count is not reset here, so earlier
-                // successes on this instance add to it.
+                // Every gathered entry counts as a success until a failed save below resets the
+                // count; it is not reset here, so earlier successes on this instance add to it.
                 SuccessCount++;
             }
             // Items left unprocessed after a skip count as failures, for example 20 total with a
@@ -143,12 +143,15 @@ namespace RecoveryBLL.RecoveryData
                 {
                     OnDiskSpaceException();
                 }
+                // No entry was written, so every one counts as a failure.
+                FailureCount = Convert.ToInt32(TotalCount);
+                SuccessCount = 0;
                 SysLog.LogMessager.WriteInfo(string.Format("save {0} file failed.",_recoveryFormat.ToString()));
             }
 
             contentList.Clear();
             contentList = null;
-            return true;
+            return result == 0;
         }
 
         public bool CreateCsvMethod(List<CalendarModel> calendarList, bool isCalendar)
@@ -188,12 +191,15 @@ namespace RecoveryBLL.RecoveryData
                 {
                     OnDiskSpaceException();
                 }
+                // No entry was written, so every one counts as a failure.
+                FailureCount = Convert.ToInt32(TotalCount);
+                SuccessCount = 0;
                 SysLog.LogMessager.WriteInfo(string.Format("save {0} file failed.", _recoveryFormat.ToString()));
             }
 
             contentList.Clear();
             contentList = null;
-            return true;
+            return result == 0;
         }
         public override void CleanCachesData()
         {

@@ -54,5 +54,21 @@ namespace RecoveryBLL.Tests
             Assert.Equal(new[] { 50.0, 100.0 }, progress);
             Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
         }
+
+        [Theory]
+        [InlineData(RecoveryFormat.TEXT, "Calendar.txt")]
+        [InlineData(RecoveryFormat.CSV, "Calendar.csv")]
+        public void AFailedSaveReturnsFalseAndCountsEveryEntryAsFailed(RecoveryFormat format, string fileName)
+        {
+            ExportScratch.NewExportFolder();
+            CalendarDataDAL dal = new CalendarDataDAL(null);
+            dal.CalendarItemList.Add(new CalendarModel { IsSelected = true, Summary = "Dentist" });
+            CalendarRecovery recovery = new CalendarRecovery(dal, format) { SourceBackupPath = "backup" };
+            // Another file takes the export's name while the entries are gathered, so the save fails.
+            recovery.RecoveryProgressEvent += p => File.WriteAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Calendar, fileName), "other");
+
+            Assert.False(recovery.StartRecoveryData());
+            Assert.Equal((0, 1), (recovery.SuccessCount, recovery.FailureCount));
+        }
     }
 }
