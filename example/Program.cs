@@ -26,7 +26,7 @@ namespace Example
             // Only exported, not merged into a backup, so the data object needs no current backup.
             SMSDataDAL smsData = new SMSDataDAL(null);
             SMSChatModel anna = new SMSChatModel { ContactName = "Anna", ChatIdentifier = "+15550100", IsSelected = true };
-            anna.MsgModelList.Add(new MessageModel { MsgText = "Lunch at noon?", MsgDateText = "2024-05-01 11:02:13", IsSelected = true });
+            anna.MsgModelList.Add(new MessageModel { MsgText = "Lunch at noon?", MsgDateText = "2024-05-01 11:02:13", IsSent = 1, IsSelected = true });
             anna.MsgModelList.Add(new MessageModel { MsgText = "Yes, see you there.", MsgDateText = "2024-05-01 11:05:40", IsRead = 1, IsSelected = true });
             anna.MsgModelList.Add(new MessageModel { MsgText = "(not selected, not exported)", MsgDateText = "2024-05-01 11:06:00" });
             SMSChatModel ben = new SMSChatModel { ContactName = "Ben", ChatIdentifier = "+15550101", IsSelected = true };

@@ -213,9 +213,9 @@ namespace RecoveryBLL.RecoveryData
             SMSDataDAL smsDataDAl = RecoverDataDal as SMSDataDAL;
             if (smsDataDAl.SMSItemList != null)
             {
-                // A conversation is kept unless it is explicitly unselected. This differs from
-                // messages, which must be explicitly selected.
-                List<SMSChatModel> tempMsgList = smsDataDAl.SMSItemList.FindAll(n => n.IsSelected != false);
+                // A conversation is kept unless it is explicitly unselected, and only when at least
+                // one of its messages is explicitly selected.
+                List<SMSChatModel> tempMsgList = smsDataDAl.SMSItemList.FindAll(n => n.IsSelected != false && n.MsgModelList.Exists(m => m.IsSelected == true));
                 if (tempMsgList == null || tempMsgList.Count <= 0)
                 {
                     return recoveryMsgList;
@@ -226,8 +226,7 @@ namespace RecoveryBLL.RecoveryData
                     if (recoveryMemoList != null && recoveryMemoList.Count > 0)
                     {
                         // The message list is narrowed in place on the shared model, so the later
-                        // export and attachment steps see only selected messages. A conversation
-                        // with no selected message keeps its full list and is still exported.
+                        // export and attachment steps see only selected messages.
                         sms.MsgModelList = recoveryMemoList;
                         msgTotalCount += recoveryMemoList.Count;
                     }

@@ -79,6 +79,45 @@ namespace RecoveryBLL.Tests
             }
         }
 
+        [Theory]
+        [InlineData(RecoveryFormat.HTML)]
+        [InlineData(RecoveryFormat.TEXT)]
+        public void EveryMessageIsWrittenAsReceivedOrSentAndAConversationWithoutSelectedMessagesIsLeftOut(RecoveryFormat format)
+        {
+            ExportScratch.NewExportFolder();
+            SMSDataDAL dal = new SMSDataDAL(null);
+            SMSChatModel eve = new SMSChatModel { ContactName = "Eve", IsSelected = true };
+            MessageModel unread = Msg("are you there?", true);
+            unread.IsRead = 0;
+            MessageModel undated = Msg("no date", true);
+            undated.MsgDateText = "Yesterday";
+            MessageModel sent = Msg("last one", true);
+            sent.IsSent = 1;
+            // An attachment placeholder without its attachment, and a date text that is no date.
+            eve.MsgModelList.AddRange(new[] { unread, Msg("\uFFFC", true), undated, sent });
+            SMSChatModel fay = new SMSChatModel { ContactName = "Fay", IsSelected = true };
+            fay.MsgModelList.Add(Msg("not chosen", false));
+            dal.SMSItemList.AddRange(new[] { eve, fay });
+            SMSRecovery recovery = new SMSRecovery(dal, format);
+
+            Assert.True(recovery.StartRecoveryData());
+
+            string[] files = ExportFolder.Files(RecoveryDataEnum.Message);
+            Assert.Equal("Eve", Path.GetFileNameWithoutExtension(Assert.Single(files)));
+            Assert.Equal((4, 0), (recovery.SuccessCount, recovery.FailureCount));
+            string text = File.ReadAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Message, files[0]));
+            if (format == RecoveryFormat.HTML)
+            {
+                Assert.Contains("class=\"bg_color2\" maxwidth=\"330\">are you there?</td>", text);
+                Assert.Contains("class=\"bg_color3\" maxwidth=\"330\">last one</td>", text);
+            }
+            else
+            {
+                Assert.Contains("Unread\t\t\tare you there?", text);
+                Assert.Contains("Sent\t\t\tlast one", text);
+            }
+        }
+
         [Fact]
         public void ExportReturnsFalseAndWritesNothingWithoutExportFolderOrSelection()
         {

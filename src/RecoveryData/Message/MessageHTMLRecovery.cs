@@ -94,9 +94,9 @@ namespace RecoveryBLL.RecoveryData.Message
                 else
                 {
                     _smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", isMessageType));
-                    try
+                    foreach (MessageModel messageModel in messageModelList)
                     {
-                        foreach (MessageModel messageModel in messageModelList)
+                        try
                         {
                             // A zero date is taken as unset, so no date line is written for that
                             // message.
@@ -118,20 +118,19 @@ namespace RecoveryBLL.RecoveryData.Message
                                 _smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>",date));
                             }
 
-                            // Received-and-read messages are drawn left; anything marked sent, or
-                            // unread, is drawn right as the owner's own bubble.
-                            bool sentFlag = messageModel.IsRead == 0 ? false : true;
+                            // Received messages, read or unread, are drawn left; anything marked
+                            // sent is drawn right as the owner's own bubble.
+                            bool sentFlag = true;
                             if (messageModel.IsSent != 0)
                             {
                                 sentFlag = false;
                             }
 
                             // A text made only of the object replacement character marks a pure
-                            // attachment message; only the first attachment entry is used, and a
-                            // missing list throws and ends the loop.
+                            // attachment message; only the first attachment entry is used, if any.
                             if (messageModel.MsgText.Equals("￼"))
                             {
-                                AttachmentModel attModel = messageModel.AttachmentList[0];
+                                AttachmentModel attModel = messageModel.AttachmentList != null && messageModel.AttachmentList.Count > 0 ? messageModel.AttachmentList[0] : null;
                                 if (attModel != null && attModel.AttachDetailList.Count > 0)
                                 {
                                     foreach (var attItem in attModel.AttachDetailList)
@@ -253,10 +252,12 @@ namespace RecoveryBLL.RecoveryData.Message
                                 }
                             }
                         }
-                    }
-                    catch (Exception)
-                    {
-
+                        catch (Exception)
+                        {
+                            // A message that cannot be drawn, e.g. with an unparsable date text,
+                            // is left out; the messages after it are still written.
+                            ToolsBag.SysLog.LogMessager.WriteInfo("Create SMS html of a message failed.");
+                        }
                     }
                     // Closes the wrap and cont divs opened by GenerateMessageBodyHtml; the order
                     // must match.

@@ -113,9 +113,8 @@ namespace RecoveryBLL.RecoveryData.Message
             foreach(MessageModel messageModel in messageModelList)
             {
                 string date = ConvertContent(messageModel.MsgDateText);
-                // Any nonzero IsRead is shown as "Read" and zero as "Sent"; IsSent is not
-                // consulted here, unlike in the HTML export.
-                string type = messageModel.IsRead == 0 ? "Sent" : "Read";
+                // A message marked sent is shown as "Sent"; a received one as "Read" or "Unread".
+                string type = messageModel.IsSent != 0 ? "Sent" : (messageModel.IsRead == 0 ? "Unread" : "Read");
                 // Message text is written as is, so tabs or newlines inside it break the column
                 // layout.
                 string sms = messageModel.MsgText;
