@@ -16,14 +16,15 @@ namespace RecoveryBLL.RecoveryData
         public abstract List<string> CreateDataContent(DataBaseModel model);
 
         /// <summary>
-        /// Replaces commas with "&amp;iac;" so a value does not split a comma-separated row. Null
-        /// or empty gives "".
+        /// Replaces commas with "&amp;iac;" so a value does not split a comma-separated row, and
+        /// quotes a value with a line break or double quote (doubling its quotes) so it stays one
+        /// cell. Null or empty gives "".
         /// </summary>
         public string CovertSpecialChar(string str)
         {
             if (!string.IsNullOrEmpty(str))
             {
-                return str.Replace(",", "&iac;");
+                return str.IndexOfAny(new[] { '"', '\r', '\n' }) < 0 ? str.Replace(",", "&iac;") : "\"" + str.Replace(",", "&iac;").Replace("\"", "\"\"") + "\"";
             }
             return "";
         }

@@ -17,7 +17,7 @@ namespace RecoveryBLL.Tests
             string export = ExportScratch.NewExportFolder();
             List<CalendarModel> live = new List<CalendarModel>
             {
-                new CalendarModel { IsSelected = true, Summary = "Dentist", Location = "Main St", StartTimeText = "2020-03-01 09:00" },
+                new CalendarModel { IsSelected = true, Summary = "Dentist", Description = "Bring the \"blue\" card\nand forms", Location = "Main St", StartTimeText = "2020-03-01 09:00" },
                 new CalendarModel { IsSelected = true, IsReminder = true, Summary = "Buy milk" },
                 new CalendarModel { Summary = "Unselected event" },
                 new CalendarModel { IsReminder = true, Summary = "Unselected reminder" },
@@ -51,6 +51,11 @@ namespace RecoveryBLL.Tests
             Assert.DoesNotContain(reminders ? "Dentist" : "Buy milk", text);
             Assert.DoesNotContain("Unselected", text);
             Assert.Contains("Deleted item", text);
+            if (format == RecoveryFormat.CSV && !reminders)
+            {
+                // A description with a line break and quotes is one quoted cell.
+                Assert.Contains("Dentist,\"Bring the \"\"blue\"\" card\nand forms\",Main St,", text);
+            }
             Assert.Equal(new[] { 50.0, 100.0 }, progress);
             Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
         }

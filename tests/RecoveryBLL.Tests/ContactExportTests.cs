@@ -1,6 +1,7 @@
 using RecoveryBLL.RecoveryData;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace RecoveryBLL.Tests
@@ -18,7 +19,7 @@ namespace RecoveryBLL.Tests
             ContactModel ann = new ContactModel { IsSelected = true, ContactName = "Ann Lee", Company = "Acme, Inc.", Department = "Sales", JobTitle = "Manager", Note = note, BirthDay = BirthDay };
             ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Phone, Label = "_$!<Mobile>!$_", Value = "+1 555 0100" });
             ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Email, Value = "ann@example.com" });
-            ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Address, Label = "home", Street = "1 Main St", City = "Springfield", State = "IL", PotalCode = "62701", Country = "USA", CountryCode = "us" });
+            ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Address, Label = "home", Street = "1 Main St", City = "Springfield", State = "IL", PotalCode = "62701", Country = "USA", CountryCode = "us", Value = "1 Main St Springfield" });
             ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Date, Label = "_$!<Anniversary>!$_", Date = new DateTime(2010, 6, 1) });
             ann.ContactDetailList.Add(new ContactDetailModel { ContentType = ContactContentType.Service, Service = "Skype", Value = "ann.lee" });
             dal.ContactItemList.Add(ann);
@@ -59,16 +60,19 @@ namespace RecoveryBLL.Tests
         public void CsvWritesOneFileWithTheBirthdayAsADate()
         {
             string export = ExportScratch.NewExportFolder();
-            ContactRecovery recovery = new ContactRecovery(FillDal("call back"), RecoveryFormat.CSV) { SourceBackupPath = export };
+            ContactRecovery recovery = new ContactRecovery(FillDal("call \"back\"\nafter 5"), RecoveryFormat.CSV) { SourceBackupPath = export };
 
             Assert.True(recovery.StartRecoveryData());
 
             Assert.Equal(new[] { "Contact.csv" }, ExportFolder.Files(RecoveryDataEnum.Contact));
-            string[] rows = File.ReadAllLines(Path.Combine(ExportFolder.TypeFolder(RecoveryDataEnum.Contact), "Contact.csv"));
+            // A line break inside a quoted cell does not end the row.
+            string[] rows = Regex.Split(File.ReadAllText(Path.Combine(ExportFolder.TypeFolder(RecoveryDataEnum.Contact), "Contact.csv")).TrimEnd(), "\n(?=(?:[^\"]*\"[^\"]*\")*[^\"]*$)");
             Assert.Equal(3, rows.Length);
             Assert.StartsWith("First Name,", rows[0]);
-            // Each row has the header's 15 columns, with an empty cell for each blank field.
-            Assert.Equal("Ann Lee,,,Acme&iac; Inc.,Sales,Manager,call back,05-17-1990,_$!<Mobile>!$_&iap;+1 555 0100,,&iap;ann@example.com,Skype&iap;&iap;ann.lee,_$!<Anniversary>!$_&iap;06-01-2010,,1 Main St&iap;Springfield&iap;62701&iap;IL&iap;USA&iap;us", rows[1]);
+            // Each row has the header's 15 columns, with an empty cell for each blank field; the
+            // note with a line break and quotes is one quoted cell, and the address's country code
+            // and value are apart.
+            Assert.Equal("Ann Lee,,,Acme&iac; Inc.,Sales,Manager,\"call \"\"back\"\"\nafter 5\",05-17-1990,_$!<Mobile>!$_&iap;+1 555 0100,,&iap;ann@example.com,Skype&iap;&iap;ann.lee,_$!<Anniversary>!$_&iap;06-01-2010,,1 Main St&iap;Springfield&iap;62701&iap;IL&iap;USA&iap;us&iap;1 Main St Springfield", rows[1]);
             Assert.Equal("Bo,,,,,,,,,,,,,,", rows[2]);
             Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
         }

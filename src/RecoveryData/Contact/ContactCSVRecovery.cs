@@ -162,7 +162,7 @@ namespace RecoveryBLL.RecoveryData.Contact
                             ValueStr += detail.Country;
                             ValueStr += "&iap;";
                             ValueStr += detail.CountryCode;
-                            // CountryCode and Value are joined with no separator between them.
+                            ValueStr += "&iap;";
                             ValueStr += detail.Value;
                         }
                         if (ValueStr.StartsWith("&iad;")) ValueStr = ValueStr.Remove(0, 5);
@@ -205,13 +205,14 @@ namespace RecoveryBLL.RecoveryData.Contact
         }
 
         /// <summary>
-        /// Replaces commas with "&amp;iac;" so a value cannot break the CSV columns; null or empty
-        /// input gives an empty string.
+        /// Replaces commas with "&amp;iac;" so a value cannot break the CSV columns, and quotes a
+        /// value with a line break or double quote (doubling its quotes) so it stays one cell; null
+        /// or empty input gives an empty string.
         /// </summary>
         private string CovertSpecialChar(string str)
         {
             if (!string.IsNullOrEmpty(str))
-                return str.Replace(",", "&iac;");
+                return str.IndexOfAny(new[] { '"', '\r', '\n' }) < 0 ? str.Replace(",", "&iac;") : "\"" + str.Replace(",", "&iac;").Replace("\"", "\"\"") + "\"";
             return "";
         }
         #endregion
