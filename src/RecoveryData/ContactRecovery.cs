@@ -213,8 +213,8 @@ namespace RecoveryBLL.RecoveryData
             }
             contentList.Clear();
             contentList = null;
-            // Returns true even when the save failed; the outcome is reported through the counts.
-            return true;
+            // Returns false when the save failed.
+            return result == 0;
         }
 
         /// <summary>

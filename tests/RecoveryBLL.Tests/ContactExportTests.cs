@@ -75,6 +75,13 @@ namespace RecoveryBLL.Tests
             Assert.Equal("Ann Lee,,,Acme&iac; Inc.,Sales,Manager,\"call \"\"back\"\"\nafter 5\",05-17-1990,_$!<Mobile>!$_&iap;+1 555 0100,,&iap;ann@example.com,Skype&iap;&iap;ann.lee,_$!<Anniversary>!$_&iap;06-01-2010,,1 Main St&iap;Springfield&iap;62701&iap;IL&iap;USA&iap;us&iap;1 Main St Springfield", rows[1]);
             Assert.Equal("Bo,,,,,,,,,,,,,,", rows[2]);
             Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
+
+            ExportScratch.NewExportFolder();
+            recovery = new ContactRecovery(FillDal("call back"), RecoveryFormat.CSV) { SourceBackupPath = export };
+            // Another file takes the export's name while the rows are gathered, so the save fails.
+            recovery.RecoveryProgressEvent += p => File.WriteAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Contact, "Contact.csv"), "other");
+            Assert.False(recovery.StartRecoveryData());
+            Assert.Equal((0, 2), (recovery.SuccessCount, recovery.FailureCount));
         }
     }
 }
