@@ -252,11 +252,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                 }
                             }
                         }
-                        catch (Exception)
+                        catch (Exception ex)
                         {
-                            // A message that cannot be drawn, e.g. with an unparsable date text,
-                            // is left out; the messages after it are still written.
-                            ToolsBag.SysLog.LogMessager.WriteInfo("Create SMS html of a message failed.");
+                            // A message that cannot be written, e.g. with an unparsable date text,
+                            // is left out and logged; the rest of the conversation is still written.
+                            ToolsBag.SysLog.LogMessager.WriteInfo("Create SMS message html is error: " + ex.Message);
                         }
                     }
                     // Closes the wrap and cont divs opened by GenerateMessageBodyHtml; the order
