@@ -17,7 +17,7 @@ namespace RecoveryBLL.Tests
             string export = ExportScratch.NewExportFolder();
             List<CalendarModel> live = new List<CalendarModel>
             {
-                new CalendarModel { IsSelected = true, Summary = "Dentist", Location = "Main St", StartTimeText = "2020-03-01 09:00" },
+                new CalendarModel { IsSelected = true, Summary = "Dentist", Description = "Bring the \"blue\" card\nand forms", Location = "Main St", StartTimeText = "2020-03-01 09:00" },
                 new CalendarModel { IsSelected = true, IsReminder = true, Summary = "Buy milk" },
                 new CalendarModel { Summary = "Unselected event" },
                 new CalendarModel { IsReminder = true, Summary = "Unselected reminder" },
@@ -51,8 +51,29 @@ namespace RecoveryBLL.Tests
             Assert.DoesNotContain(reminders ? "Dentist" : "Buy milk", text);
             Assert.DoesNotContain("Unselected", text);
             Assert.Contains("Deleted item", text);
+            if (format == RecoveryFormat.CSV && !reminders)
+            {
+                // A description with a line break and quotes is one quoted cell.
+                Assert.Contains("Dentist,\"Bring the \"\"blue\"\" card\nand forms\",Main St,", text);
+            }
             Assert.Equal(new[] { 50.0, 100.0 }, progress);
             Assert.Equal((2, 0), (recovery.SuccessCount, recovery.FailureCount));
+        }
+
+        [Theory]
+        [InlineData(RecoveryFormat.TEXT, "Calendar.txt")]
+        [InlineData(RecoveryFormat.CSV, "Calendar.csv")]
+        public void AFailedSaveReturnsFalseAndCountsEveryEntryAsFailed(RecoveryFormat format, string fileName)
+        {
+            ExportScratch.NewExportFolder();
+            CalendarDataDAL dal = new CalendarDataDAL(null);
+            dal.CalendarItemList.Add(new CalendarModel { IsSelected = true, Summary = "Dentist" });
+            CalendarRecovery recovery = new CalendarRecovery(dal, format) { SourceBackupPath = "backup" };
+            // Another file takes the export's name while the entries are gathered, so the save fails.
+            recovery.RecoveryProgressEvent += p => File.WriteAllText(ExportFolder.TypeFolder(RecoveryDataEnum.Calendar, fileName), "other");
+
+            Assert.False(recovery.StartRecoveryData());
+            Assert.Equal((0, 1), (recovery.SuccessCount, recovery.FailureCount));
         }
     }
 }
