@@ -170,8 +170,8 @@ namespace RecoveryBLL
 
         /// <summary>
         /// Builds the whole page in memory and writes it once at the end: the header, one block per
-        /// entry, then the closing markup. Returns true even when saving fails; the outcome is
-        /// reported through the success and failure counts.
+        /// entry, then the closing markup. Returns false when saving fails, with every entry
+        /// counted as failed.
         /// </summary>
         private bool CreateHtmlMethod(List<SafariHistoryModel> safariHistoryList)
         {
@@ -272,13 +272,13 @@ namespace RecoveryBLL
             headStringBuilder.Clear();
             headStringBuilder = null;
 
-            return true;
+            return resultCreateFile == 0;
         }
 
         /// <summary>
         /// CSV export follows the same flow as HTML: a header line, one line per entry, then a
-        /// single write. It too returns true after a failed save and reports the result through the
-        /// counts.
+        /// single write. It too returns false after a failed save, with every entry counted as
+        /// failed.
         /// </summary>
         private bool CreateCsvMethod(List<SafariHistoryModel> safariHistoryList)
         {
@@ -353,7 +353,7 @@ namespace RecoveryBLL
             stringBuilder.Clear();
             stringBuilder = null;
 
-            return true;
+            return resultCreateFile == 0;
         }
 
         public override void CleanCachesData()

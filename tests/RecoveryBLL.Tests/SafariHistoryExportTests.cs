@@ -51,6 +51,20 @@ namespace RecoveryBLL.Tests
             Assert.Equal(0, recovery.FailureCount);
         }
 
+        [Theory]
+        [InlineData(RecoveryFormat.HTML, "SafariHistory.html")]
+        [InlineData(RecoveryFormat.CSV, "SafariHistory.csv")]
+        public void AFailedSaveReturnsFalseAndCountsEveryEntryAsFailed(RecoveryFormat format, string fileName)
+        {
+            ExportScratch.NewExportFolder();
+            SafariHistoryRecovery recovery = new SafariHistoryRecovery(FilledDal(), format);
+            // Another file takes the export's name while the entries are gathered, so the save fails.
+            recovery.RecoveryProgressEvent += p => File.WriteAllText(ExportFolder.TypeFolder(RecoveryDataEnum.SafariHistory, fileName), "other");
+
+            Assert.False(recovery.StartRecoveryData());
+            Assert.Equal((0, 2), (recovery.SuccessCount, recovery.FailureCount));
+        }
+
         [Fact]
         public void ExportReturnsFalseWithoutExportFolderOrSelection()
         {
