@@ -203,18 +203,6 @@ namespace RecoveryBLL.RecoveryData.Contact
             }
             return ValueStr;
         }
-
-        /// <summary>
-        /// Replaces commas with "&amp;iac;" so a value cannot break the CSV columns, and quotes a
-        /// value with a line break or double quote (doubling its quotes) so it stays one cell; null
-        /// or empty input gives an empty string.
-        /// </summary>
-        private string CovertSpecialChar(string str)
-        {
-            if (!string.IsNullOrEmpty(str))
-                return str.IndexOfAny(new[] { '"', '\r', '\n' }) < 0 ? str.Replace(",", "&iac;") : "\"" + str.Replace(",", "&iac;").Replace("\"", "\"\"") + "\"";
-            return "";
-        }
         #endregion
     }
 }
