@@ -333,7 +333,7 @@ namespace RecoveryBLL.RecoveryData.Message
                     // Both database files are checked before hashing, so their size and digest
                     // reflect the finished content.
                     CheckDBIsOpen(Path.Combine(temppath, _dataDal.dbKeyName));
-                    CheckDBIsOpen(Path.Combine(info.BackupiOSVersion.Major >= 10 ? Path.Combine(_sourceBackupPath, _dataDal.smsContactDBKeyName.Substring(0, 2)) : temppath, _dataDal.smsContactDBKeyName));
+                    CheckDBIsOpen(AbstractData.GetBackupFilePath(_sourceBackupPath, _dataDal.smsContactDBKeyName, info.BackupiOSVersion.Major >= 10));
                     if (info.BackupiOSVersion.Major >= 10)
                     {
                         // These initial values are always replaced, because the method returns
