@@ -45,15 +45,15 @@ namespace RecoveryBLL.RecoveryData.App
 				{
 					item.AppName = "Unknown";
 				}
-				string text = recoveryCaches.CommonSaveFilePath(item.AppName, "", false);
-				if (!Directory.Exists(text))
+				string appFolderPath = recoveryCaches.CommonSaveFilePath(item.AppName, "", false);
+				if (!Directory.Exists(appFolderPath))
 				{
-					Directory.CreateDirectory(text);
+					Directory.CreateDirectory(appFolderPath);
 				}
-				foreach (AppFileModel files in item.FilesList)
+				foreach (AppFileModel appFile in item.FilesList)
 				{
-					string text2 = RecoveryHelp.CorrectFileName(files.FileName);
-					if (string.IsNullOrEmpty(text2))
+					string correctedFileName = RecoveryHelp.CorrectFileName(appFile.FileName);
+					if (string.IsNullOrEmpty(correctedFileName))
 					{
 						continue;
 					}
@@ -62,53 +62,53 @@ namespace RecoveryBLL.RecoveryData.App
 					{
 						break;
 					}
-					string fileName = Tools.TryGetFileNameWithoutExtension(text2);
-					string text3 = Tools.TryGetExtension(files.FileName);
+					string fileName = Tools.TryGetFileNameWithoutExtension(correctedFileName);
+					string extension = Tools.TryGetExtension(appFile.FileName);
 					if (recoveryEnum == RecoveryDataEnum.AppPhotos)
 					{
-						if (string.IsNullOrEmpty(text3))
+						if (string.IsNullOrEmpty(extension))
 						{
-							text3 = ".jpg";
+							extension = ".jpg";
 						}
 						else
 						{
-							text3 = text3.ToLower();
-							if (text3 != ".jpg" && text3 != ".gif" && text3 != ".png" && text3 != ".bmp" && text3 != ".tiff")
+							extension = extension.ToLower();
+							if (extension != ".jpg" && extension != ".gif" && extension != ".png" && extension != ".bmp" && extension != ".tiff")
 							{
-								text3 = ".jpg";
+								extension = ".jpg";
 							}
 						}
 					}
-					string destPath = recoveryCaches.CreatFilePath(text, fileName, text3, true);
-					string filePath = files.FilePath;
+					string destPath = recoveryCaches.CreatFilePath(appFolderPath, fileName, extension, true);
+					string filePath = appFile.FilePath;
 					if (string.IsNullOrEmpty(filePath))
 					{
 						continue;
 					}
 					if (iphone != null)
 					{
-						int num = TryCopyFileFromDevice(filePath, destPath);
-						if (num == -39)
+						int copyResult = TryCopyFileFromDevice(filePath, destPath);
+						if (copyResult == -39)
 						{
 							IsSkip = true;
 							OnDiskSpaceException();
 							break;
 						}
-						if (num == 0)
+						if (copyResult == 0)
 						{
 							SuccessCount++;
 						}
 					}
 					else
 					{
-						int num2 = ToolsBag.Tool.Tools.TryCopyFile(filePath, destPath);
-						if (num2 == -39)
+						int copyResult = Tools.TryCopyFile(filePath, destPath);
+						if (copyResult == -39)
 						{
 							IsSkip = true;
 							OnDiskSpaceException();
 							break;
 						}
-						if (num2 == 0)
+						if (copyResult == 0)
 						{
 							SuccessCount++;
 						}
@@ -144,21 +144,20 @@ namespace RecoveryBLL.RecoveryData.App
 						}
 					}
 					iphone.CopyFileFromDevice(sourcePath, targetPath);
-					result = 0;
-					return result;
+					return 0;
 				}
-				catch (IOException ex2)
+				catch (IOException ioEx)
 				{
-					result = ((ToolsBag.Tool.Tools.HResultPublic(ex2) != 112) ? (-10) : (-39));
-					LogMessager.WriteInfo("TryCopyFile IoException:" + ex2.Message + "\r\nStackTrace:" + ex2.StackTrace);
+					result = ((Tools.HResultPublic(ioEx) != 112) ? (-10) : (-39));
+					LogMessager.WriteInfo("TryCopyFile IoException:" + ioEx.Message + "\r\nStackTrace:" + ioEx.StackTrace);
 					return result;
 				}
-				catch (Exception ex3)
+				catch (Exception ex)
 				{
 					result = -10;
 					LogMessager.WriteInfo(string.Format("copy source [{0}] to [{1}] failed.", sourcePath, targetPath));
-					LogMessager.WriteInfo("StackTrace:" + ex3.StackTrace);
-					LogMessager.WriteInfo("Message:" + ex3.Message);
+					LogMessager.WriteInfo("StackTrace:" + ex.StackTrace);
+					LogMessager.WriteInfo("Message:" + ex.Message);
 					return result;
 				}
 			}

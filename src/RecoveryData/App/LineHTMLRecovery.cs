@@ -35,33 +35,32 @@ namespace RecoveryBLL.RecoveryData.App
 				_smsbuilderList = new List<string>();
 				GenerateMessageHeadHtml();
 				GenerateMessageBodyHtml();
-				string value = "";
-				bool isCallList = false;
+				string chatPerson = "";
+				bool isIMessage = false;
 				List<LineMessageModel> msgModelList = model.MsgModelList;
 				if (msgModelList == null)
 				{
 					return null;
 				}
-				_smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", value));
+				_smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", chatPerson));
 				foreach (LineMessageModel item in msgModelList)
 				{
 					try
 					{
-						string text2 = ConvertContent(FormatDate((long)item.ZTimeStamp));
-						if (item.ZTimeStamp != 0m)
+						string timeVal = ConvertContent(FormatDate(item.ZTimeStamp));
+						if (item.ZTimeStamp != 0)
 						{
-							_smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", text2));
+							_smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", timeVal));
 						}
-						bool flag = false;
+						bool isRead = false;
 						if (item.ZSender > 0 || item.ZSendStatus == 0)
 						{
-							flag = true;
+							isRead = true;
 						}
-						string titleVal = "";
-						titleVal = text2;
+						string titleVal = timeVal;
 						if (item.ZContentType == 0)
 						{
-							CreateMsgTextHtml(System.Net.WebUtility.HtmlEncode(item.MsgText), isCallList, flag, titleVal);
+							CreateMsgTextHtml(System.Net.WebUtility.HtmlEncode(item.MsgText), isIMessage, isRead, titleVal);
 							continue;
 						}
 						LineAttachModel msgAttachment = item.MsgAttachment;
@@ -69,17 +68,16 @@ namespace RecoveryBLL.RecoveryData.App
 						{
 						case 1:
 							titleVal = msgAttachment.AttachTitle;
-							CreateLineAttHtml(System.Net.WebUtility.HtmlEncode(msgAttachment.AttachLocalPath), msgAttachment.AttachLocalPath, flag, titleVal);
+							CreateLineAttHtml(System.Net.WebUtility.HtmlEncode(msgAttachment.AttachLocalPath), msgAttachment.AttachLocalPath, isRead, titleVal);
 							break;
 						case 13:
 						case 100:
-							CreateLineContactHtml(flag, item, titleVal);
+							CreateLineContactHtml(isRead, item, titleVal);
 							break;
 						case 3:
 						case 6:
 						{
-							string zID = item.ZID;
-							CreateLineRecordingHtml(flag, zID, msgAttachment, titleVal);
+							CreateLineRecordingHtml(isRead, item.ZID, msgAttachment, titleVal);
 							break;
 						}
 						}
@@ -98,128 +96,128 @@ namespace RecoveryBLL.RecoveryData.App
 
 		private string FormatDate(long date)
 		{
-			string empty = string.Empty;
+			string timeText = string.Empty;
 			try
 			{
 				if (date != 0)
 				{
-					empty = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("HH:mm:ss");
-					return empty;
+					timeText = CommonTool.GetDateTimeFromTimeStamp2001((uint)date).ToString("HH:mm:ss");
+					return timeText;
 				}
 			}
 			catch (Exception)
 			{
 			}
-			return empty;
+			return timeText;
 		}
 
 		private void CreateLineAttHtml(string filePath, string realPath, bool isread, string titleVal)
 		{
 			if (!string.IsNullOrEmpty(filePath))
 			{
-				string text = "";
+				string align = "";
 				if (isread)
 				{
-					text = "left";
+					align = "left";
 				}
 				else
 				{
-					text = "right";
+					align = "right";
 				}
-				string text2 = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(realPath, titleVal));
-				string text3 = "block_table";
-				string text4 = "";
+				string exportedPath = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(realPath, titleVal));
+				string parentClass = "block_table";
+				string classSuffix = "";
 				if (isread)
 				{
-					text = "left";
-					text4 = "2";
+					align = "left";
+					classSuffix = "2";
 				}
 				else
 				{
-					text4 = "3";
-					text3 = "cont_block";
-					text = "right";
+					classSuffix = "3";
+					parentClass = "cont_block";
+					align = "right";
 				}
-				_smsbuilderList.Add(string.Format("<div class=\"{0}\">", text3));
+				_smsbuilderList.Add(string.Format("<div class=\"{0}\">", parentClass));
 				_smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-				_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", text));
-				_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", text4));
+				_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", align));
+				_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", classSuffix));
 				if (isread)
 				{
-					_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", text4));
-					_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", text4, text2, filePath));
-					_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", text4));
+					_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", classSuffix));
+					_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", classSuffix, exportedPath, filePath));
+					_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", classSuffix));
 				}
 				else
 				{
-					_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", text4));
-					_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", text4, text2, filePath));
-					_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", text4));
+					_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", classSuffix));
+					_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{1}\" target=\"_blank\"><img src=\"{2}\" /></a></td>", classSuffix, exportedPath, filePath));
+					_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", classSuffix));
 				}
-				_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", text4));
+				_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", classSuffix));
 				_smsbuilderList.Add("</div></div></div>");
 			}
 		}
 
-		private void CreateLineContactHtml(bool isread, LineMessageModel attachmentItem, string titleVal)
+		private void CreateLineContactHtml(bool isread, LineMessageModel messageItem, string titleVal)
 		{
-			string text = "";
-			string text2 = "block_table";
-			string text3 = "";
+			string align = "";
+			string parentClass = "block_table";
+			string classSuffix = "";
 			if (isread)
 			{
-				text = "left";
-				text3 = "2";
+				align = "left";
+				classSuffix = "2";
 			}
 			else
 			{
-				text3 = "3";
-				text2 = "cont_block";
-				text = "right";
+				classSuffix = "3";
+				parentClass = "cont_block";
+				align = "right";
 			}
-			string msgText = System.Net.WebUtility.HtmlEncode(attachmentItem.MsgText);
-			CreateContactVcf(attachmentItem.ZID + ".vcf", attachmentItem.MsgText);
-			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", text2));
+			string msgText = System.Net.WebUtility.HtmlEncode(messageItem.MsgText);
+			CreateContactVcf(messageItem.ZID + ".vcf", messageItem.MsgText);
+			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", parentClass));
 			_smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", text, titleVal));
-			_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", text));
-			_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", text3));
+			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", align, titleVal));
+			_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", align));
+			_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", classSuffix));
 			if (isread)
 			{
-				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", text3));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", text3, msgText));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", text3));
+				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", classSuffix, msgText));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", classSuffix));
 			}
 			else
 			{
-				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", text3));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", text3, msgText));
-				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", text3));
+				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><img src=\"img/contact.png\" /><span>{1}</span></td>", classSuffix, msgText));
+				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", classSuffix));
 			}
-			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", text3));
+			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", classSuffix));
 			_smsbuilderList.Add("</div></div></div>");
 		}
 
 		private string CreateContactVcf(string fileName, string ContactData)
 		{
 			string result = "";
-			string text = Path.Combine(RecoveryCaches.CreateInstence().SaveRecoveryPath, "Attachment");
-			if (!Directory.Exists(text))
+			string folder = Path.Combine(RecoveryCaches.CreateInstence().SaveRecoveryPath, "Attachment");
+			if (!Directory.Exists(folder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(folder);
 			}
 			try
 			{
-				result = Path.Combine(text, fileName);
-				if (!IsPathInFolder(text, result))
+				result = Path.Combine(folder, fileName);
+				if (!IsPathInFolder(folder, result))
 				{
 					result = "";
 					return result;
@@ -245,10 +243,10 @@ namespace RecoveryBLL.RecoveryData.App
 		private string CopyAttachmentToExportFolder(string sourcePath, string attTitle)
 		{
 			string result = "";
-			string text = Path.Combine(RecoveryCaches.CreateInstence().SaveRecoveryPath, "Attachment");
-			if (!Directory.Exists(text))
+			string folder = Path.Combine(RecoveryCaches.CreateInstence().SaveRecoveryPath, "Attachment");
+			if (!Directory.Exists(folder))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(folder);
 			}
 			try
 			{
@@ -256,13 +254,13 @@ namespace RecoveryBLL.RecoveryData.App
 				{
 					return "";
 				}
-				string text2 = attTitle;
-				if (string.IsNullOrEmpty(text2))
+				string fileName = attTitle;
+				if (string.IsNullOrEmpty(fileName))
 				{
-					text2 = Path.GetFileName(sourcePath);
+					fileName = Path.GetFileName(sourcePath);
 				}
-				result = RecoveryCaches.CreateInstence().CreatFilePath(text, Tools.TryGetFileNameWithoutExtension(text2), Tools.TryGetExtension(text2), true);
-				if (!IsPathInFolder(text, result))
+				result = RecoveryCaches.CreateInstence().CreatFilePath(folder, Tools.TryGetFileNameWithoutExtension(fileName), Tools.TryGetExtension(fileName), true);
+				if (!IsPathInFolder(folder, result))
 				{
 					result = "";
 					return result;
@@ -286,93 +284,93 @@ namespace RecoveryBLL.RecoveryData.App
 
 		private void CreateLineRecordingHtml(bool isread, string fileName, LineAttachModel attachmentItem, string titleVal)
 		{
-			string text = "";
-			string text2 = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(attachmentItem.AttachLocalPath, ""));
-			string text3 = "block_table";
-			string text4 = "";
+			string align = "";
+			string exportedPath = System.Net.WebUtility.HtmlEncode(CopyAttachmentToExportFolder(attachmentItem.AttachLocalPath, ""));
+			string parentClass = "block_table";
+			string classSuffix = "";
 			if (isread)
 			{
-				text = "left";
-				text4 = "2";
+				align = "left";
+				classSuffix = "2";
 			}
 			else
 			{
-				text4 = "3";
-				text3 = "cont_block";
-				text = "right";
+				classSuffix = "3";
+				parentClass = "cont_block";
+				align = "right";
 			}
-			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", text3));
+			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", parentClass));
 			_smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", text, titleVal));
-			_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", text));
-			_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", text4));
-			_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", text4));
-			_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", text4));
+			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", align, titleVal));
+			_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", align));
+			_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", classSuffix));
 			if (isread)
 			{
-				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", text4, fileName, text2));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", text4));
+				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", classSuffix, fileName, exportedPath));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", classSuffix));
 			}
 			else
 			{
-				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", text4));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", text4, fileName, text2));
-				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", text4));
+				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"><a href=\"{2}\" target=\"_blank\"><img src=\"img/voice.png\" /><span>{1}</span></a></td>", classSuffix, fileName, exportedPath));
+				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", classSuffix));
 			}
-			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", text4));
-			_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", text4));
-			_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", text4));
+			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", classSuffix));
 			_smsbuilderList.Add("</div></div></div>");
 		}
 
 		private void CreateMsgTextHtml(string msgText, bool isimessage, bool isread, string titleVal)
 		{
-			string text = "";
-			string text2 = "block_table";
-			string text3 = "";
+			string align = "";
+			string parentClass = "block_table";
+			string classSuffix = "";
 			if (isread)
 			{
-				text = "left";
-				text3 = "2";
+				align = "left";
+				classSuffix = "2";
 			}
 			else
 			{
 				if (isimessage)
 				{
-					text3 = "";
+					classSuffix = "";
 				}
 				else
 				{
-					text3 = "3";
-					text2 = "cont_block";
+					classSuffix = "3";
+					parentClass = "cont_block";
 				}
-				text = "right";
+				align = "right";
 			}
-			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", text2));
+			_smsbuilderList.Add(string.Format("<div class=\"{0}\">", parentClass));
 			_smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", text, titleVal));
+			_smsbuilderList.Add(string.Format("<p class=\"info\"><span class=\"{0}\">{1}</span></p>", align, titleVal));
 			_smsbuilderList.Add("<br/>");
 			_smsbuilderList.Add("<br/>");
-			_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", text));
-			_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", text3));
+			_smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", align));
+			_smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", classSuffix));
 			if (isread)
 			{
-				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", text3));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", text3, msgText));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", text3));
+				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", classSuffix, msgText));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", classSuffix));
 			}
 			else
 			{
-				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", text3));
-				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", text3, msgText));
-				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", text3));
+				_smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", classSuffix));
+				_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", classSuffix, msgText));
+				_smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", classSuffix));
 			}
-			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", text3));
-			_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", text3));
+			_smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", classSuffix));
+			_smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", classSuffix));
 			_smsbuilderList.Add("</div></div></div>");
 		}
 

@@ -91,18 +91,18 @@ namespace RecoveryBLL.RecoveryData.App
             list.Add("-------------------------------------------------------------------------------------------------------------------");
             string tempStr = string.Format("{0}\t\t        {1}\t\t\t{2}\t\t\t\t\t\t", "Date", "Type", "Message");
             list.Add(tempStr);
-            foreach (LineMessageModel model1 in lineMSGList)
+            foreach (LineMessageModel message in lineMSGList)
             {
-                string date = ConvertContent(FormatDate(model1.ZTimeStamp));
-                bool isOutSend = false;
+                string date = ConvertContent(FormatDate(message.ZTimeStamp));
+                bool isRead = false;
                 // A message is labelled "Read" when ZSender is positive or ZSendStatus is zero;
                 // otherwise it is labelled "Sent".
-                if (model1.ZSender > 0 || model1.ZSendStatus == 0)
+                if (message.ZSender > 0 || message.ZSendStatus == 0)
                 {
-                    isOutSend = true;
+                    isRead = true;
                 }
-                string category = isOutSend ? "Read" : "Sent";
-                string messageText = model1.MsgText;
+                string category = isRead ? "Read" : "Sent";
+                string messageText = message.MsgText;
                 list.Add(string.Format("{0}\t\t{1}\t\t\t{2}\t\t\t\t\t\t", date, category, messageText));
             }
             return list;

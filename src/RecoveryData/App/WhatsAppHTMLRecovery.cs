@@ -30,8 +30,8 @@ namespace RecoveryBLL.RecoveryData.App
                 _smsbuilderList = new List<string>();
                 GenerateMessageHeadHtml();
                 GenerateMessageBodyHtml();
-                string chatPersion2 = "";
-                bool isMe = false;
+                string chatPerson = "";
+                bool isIMessage = false;
 
                 List<WAMessageModel> list = model.MsgModelList;
                 if (list == null)
@@ -40,7 +40,7 @@ namespace RecoveryBLL.RecoveryData.App
                 }
 
 
-                _smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", chatPersion2));
+                _smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", chatPerson));
                 foreach (WAMessageModel item in list)
                 {
                     try
@@ -60,7 +60,7 @@ namespace RecoveryBLL.RecoveryData.App
                         }
                         titleVal = System.Net.WebUtility.HtmlEncode(titleVal);
 
-                        if (item.MessageType == 0)
+                        if (item.MessageType == MessageTypeEnum.Text)
                         {
                             #region text
                             if (item.MsgDate != decimal.Zero)
@@ -77,7 +77,7 @@ namespace RecoveryBLL.RecoveryData.App
 
                                 _smsbuilderList.Add(string.Format("<p class=\"date\">{0}</p>", showTime));
                             }
-                            CreateMsgTextHtml(System.Net.WebUtility.HtmlEncode(item.MsgText), isMe, isread, titleVal);
+                            CreateMsgTextHtml(System.Net.WebUtility.HtmlEncode(item.MsgText), isIMessage, isread, titleVal);
                             #endregion
 
                         }

@@ -29,12 +29,12 @@ namespace RecoveryBLL.RecoveryData.App
 
         public bool StartRecoveryWData(List<ChatSessionModel> messageList)
         {
-            bool flag = false;
+            bool result = false;
             LogMessager.WriteInfo("-------Start Recovery WhatsApp Message--------");
 
             if (messageList == null || messageList.Count() == 0)
             {
-                return flag;
+                return result;
             }
            
             CurrCount = 0;
@@ -50,16 +50,16 @@ namespace RecoveryBLL.RecoveryData.App
             switch (_recoveryFormat)
             {
                 case RecoveryFormat.HTML:
-                    flag = CreateHtmlMethod(messageList);
+                    result = CreateHtmlMethod(messageList);
                     break;
                 case RecoveryFormat.TEXT:
-                    flag = CreateTextMethod(messageList);
+                    result = CreateTextMethod(messageList);
                     break;
                 default:
                     break;
             }
 
-            return flag;
+            return result;
         }
 
         public bool StartRecoveryAttachment(List<WAmessageAttachModel> smsAttachList, bool isInSMS)

@@ -16,31 +16,31 @@ namespace RecoveryBLL.RecoveryData.App
     {
         public string GetRecoveryItemName()
         {
-            string value = "";
+            string recoveryTitle = "";
             // Every culture branch, including the default, returns the same label, so an unknown
             // culture gives no error.
             switch (Culture)
             {
                 case "en-US":
-                    value = "Message";
+                    recoveryTitle = "Message";
                     break;
                 case "de-DE":
-                    value = "Message";
+                    recoveryTitle = "Message";
                     break;
                 case "ja-JP":
-                    value = "Message";
+                    recoveryTitle = "Message";
                     break;
                 case "fr-FR":
-                    value = "Message";
+                    recoveryTitle = "Message";
                     break;
                 case "sp-SP":
-                    value = "Message";
+                    recoveryTitle = "Message";
                     break;
                 default:
-                    value = "Message";
+                    recoveryTitle = "Message";
                     break;
             }
-            return value;
+            return recoveryTitle;
         }
 
         /// <summary>
