@@ -175,8 +175,8 @@ namespace RecoveryBLL
         /// </summary>
         private bool CreateHtmlMethod(List<SafariHistoryModel> safariHistoryList)
         {
-            List<string> headStringBuilder = new List<string>();
-            List<string> bodyStringBuilder = new List<string>();
+            List<string> contentList = new List<string>();
+            List<string> bodyContentList = new List<string>();
             // The bookmark HTML writer is reused for history entries. Its constructor is given
             // false.
             RecoveryData.DetailBaseRecovery safariHistoryHTMLRecovery =
@@ -188,9 +188,9 @@ namespace RecoveryBLL
             var tempSafariHistoryHtml = safariHistoryHTMLRecovery as RecoveryData.Bookmark.BookmarkHTMLRecovery;
 
             //Generate Head HTML
-            headStringBuilder.AddRange(tempSafariHistoryHtml.GenerateHeadHtml());
+            contentList.AddRange(tempSafariHistoryHtml.GenerateHeadHtml());
             //Generate Body HTML
-            headStringBuilder.AddRange(tempSafariHistoryHtml.GenerateBodyHtml());
+            contentList.AddRange(tempSafariHistoryHtml.GenerateBodyHtml());
 
             // Culture is set only after the header is generated, so it can affect the entry rows
             // but not the header.
@@ -231,18 +231,18 @@ namespace RecoveryBLL
 
                     continue;
                 }
-                bodyStringBuilder.AddRange(resultList);
+                bodyContentList.AddRange(resultList);
 
                 SuccessCount++;
             }
 
             // The body rows go after the header and before the closing markup, so this order must
             // be kept.
-            headStringBuilder.AddRange(bodyStringBuilder);
+            contentList.AddRange(bodyContentList);
             //Generate End Html
-            headStringBuilder.AddRange(tempSafariHistoryHtml.GenerateEndHtml());
+            contentList.AddRange(tempSafariHistoryHtml.GenerateEndHtml());
 
-            int resultCreateFile = Utility.RecoveryHelp.CommonSaveDataToFile(filePath, headStringBuilder);
+            int resultCreateFile = Utility.RecoveryHelp.CommonSaveDataToFile(filePath, contentList);
 
             if (resultCreateFile != 0)
             {
@@ -265,12 +265,12 @@ namespace RecoveryBLL
             }
 
             //Clean Caches Data
-            bodyStringBuilder.Clear();
+            bodyContentList.Clear();
             // The save helper already cleared the list it was given; these lines drop the
             // remaining references.
-            bodyStringBuilder = null;
-            headStringBuilder.Clear();
-            headStringBuilder = null;
+            bodyContentList = null;
+            contentList.Clear();
+            contentList = null;
 
             return resultCreateFile == 0;
         }
@@ -299,10 +299,10 @@ namespace RecoveryBLL
                 return false;
             }
 
-            List<string> stringBuilder = new List<string>();
+            List<string> contentList = new List<string>();
             // The header line is added before the loop, so a run where every entry fails still
             // writes a header-only file.
-            stringBuilder.Add(tempSafariHistoryCSV.CreateCSVFileHeadData());
+            contentList.Add(tempSafariHistoryCSV.CreateCSVFileHeadData());
 
             foreach (SafariHistoryModel safariHistoryModel in safariHistoryList)
             {
@@ -325,12 +325,12 @@ namespace RecoveryBLL
                     continue;
                 }
 
-                stringBuilder.AddRange(resultList);
+                contentList.AddRange(resultList);
 
                 SuccessCount++;
             }
 
-            int resultCreateFile = Utility.RecoveryHelp.CommonSaveDataToFile(filePath, stringBuilder);
+            int resultCreateFile = Utility.RecoveryHelp.CommonSaveDataToFile(filePath, contentList);
 
             if (resultCreateFile != 0)
             {
@@ -350,8 +350,8 @@ namespace RecoveryBLL
             }
 
             //Clean Caches Data
-            stringBuilder.Clear();
-            stringBuilder = null;
+            contentList.Clear();
+            contentList = null;
 
             return resultCreateFile == 0;
         }

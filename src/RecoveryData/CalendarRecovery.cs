@@ -105,8 +105,7 @@ namespace RecoveryBLL.RecoveryData
         /// </summary>
         public bool CreateTxtMethod(List<CalendarModel> calendarList, bool isCalendar)
         {
-            DetailBaseRecovery calendarTxtRecovery = new CalendarTXTRecovery(isCalendar) {DataCount = calendarList.Count};
-            CalendarTXTRecovery calendarTxt = (CalendarTXTRecovery)calendarTxtRecovery;
+            CalendarTXTRecovery calendarTxt = new CalendarTXTRecovery(isCalendar) {DataCount = calendarList.Count};
             CurrCount = 0;
             TotalCount = calendarList.Count;
             string filePath = RecoveryCaches.CreateInstence().CommonSaveFilePath(calendarTxt.GetRecoveryItemName(), ".txt", true);
@@ -156,8 +155,7 @@ namespace RecoveryBLL.RecoveryData
 
         public bool CreateCsvMethod(List<CalendarModel> calendarList, bool isCalendar)
         {
-            DetailBaseRecovery calendarCsvRecovery = new CalendarCSVRecovery(isCalendar) { DataCount = calendarList.Count };
-            CalendarCSVRecovery calendarCsv = (CalendarCSVRecovery)calendarCsvRecovery;
+            CalendarCSVRecovery calendarCsv = new CalendarCSVRecovery(isCalendar) { DataCount = calendarList.Count };
             CurrCount = 0;
             TotalCount = calendarList.Count;
 

@@ -31,7 +31,7 @@ namespace RecoveryBLL.RecoveryData
                 LogMessager.WriteInfo("ReminderDataDAL is null.");
                 return null;
             }
-            List<CalendarModel> historyModelList = new List<CalendarModel>();
+            List<CalendarModel> recoverReminderList = new List<CalendarModel>();
             ReminderDataDAL reminderDataDal = (ReminderDataDAL)this.RecoverDataDal;
             //恢复历史数据
             if (reminderDataDal.ReminderItemList != null)
@@ -39,7 +39,7 @@ namespace RecoveryBLL.RecoveryData
                 List<CalendarModel> modelList = reminderDataDal.ReminderItemList.FindAll(n => n.IsSelected == true && n.IsReminder == true);
                 if (modelList != null)
                 {
-                    historyModelList.AddRange(modelList);
+                    recoverReminderList.AddRange(modelList);
                 }
             }
             //删除类型
@@ -48,10 +48,10 @@ namespace RecoveryBLL.RecoveryData
                 List<CalendarModel> delModelList = reminderDataDal.ReminderDelItemList.FindAll(n => n.IsSelected == true && n.IsReminder == true);
                 if (delModelList != null)
                 {
-                    historyModelList.AddRange(delModelList);
+                    recoverReminderList.AddRange(delModelList);
                 }
             }
-            return historyModelList;
+            return recoverReminderList;
         }
 
         public override bool StartRecoveryData()

@@ -79,73 +79,72 @@ namespace RecoveryBLL.RecoveryData.Bookmark
 
 		public override List<string> CreateDataContent(DataBaseModel model)
 		{
-			string text = "";
-			string text2 = "";
+			string title = "";
+			string url = "";
 			if (_isBookmark)
 			{
-				BookmarkModel bookmarkModel = (BookmarkModel)(object)model;
-				text = bookmarkModel.Title;
-				text2 = bookmarkModel.Url;
+				BookmarkModel bookmarkModel = (BookmarkModel)model;
+				title = bookmarkModel.Title;
+				url = bookmarkModel.Url;
 			}
 			else
 			{
-				SafariHistoryModel safariHistoryModel = (SafariHistoryModel)(object)model;
-				text = safariHistoryModel.Title;
-				text2 = safariHistoryModel.RedirectDistinationUrl;
+				SafariHistoryModel safariHistoryModel = (SafariHistoryModel)model;
+				title = safariHistoryModel.Title;
+				url = safariHistoryModel.RedirectDistinationUrl;
 			}
 			List<string> list = new List<string>
 			{
 				"<li>",
-				string.Format("<span title=\"{0}\" >{1}</span>", WebUtility.HtmlEncode(text), WebUtility.HtmlEncode(CharacterEllipsisText(text, 90)))
+				string.Format("<span title=\"{0}\" >{1}</span>", WebUtility.HtmlEncode(title), WebUtility.HtmlEncode(CharacterEllipsisText(title, 90)))
 			};
 			// Title and URL are HTML-encoded; only an http or https URL becomes the link, others show as text.
-			string text3 = ((Uri.TryCreate(text2, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)) ? WebUtility.HtmlEncode(text2) : "#");
-			list.Add(string.Format("<a href=\"{0}\" target=\"_blank\" title=\"{1}\" >{2}</a>", text3, WebUtility.HtmlEncode(text2), WebUtility.HtmlEncode(CharacterEllipsisText(text2, 85))));
+			string href = ((Uri.TryCreate(url, UriKind.Absolute, out Uri uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps)) ? WebUtility.HtmlEncode(url) : "#");
+			list.Add(string.Format("<a href=\"{0}\" target=\"_blank\" title=\"{1}\" >{2}</a>", href, WebUtility.HtmlEncode(url), WebUtility.HtmlEncode(CharacterEllipsisText(url, 85))));
 			list.Add("</li>");
 			return list;
 		}
 
 		public string GetRecoveryItemName()
 		{
-			string recoveryItemName = "";
-			switch (base.Culture)
+			switch (Culture)
 			{
 			case "en-US":
 				if (!_isBookmark)
 				{
-					return recoveryItemName = "SafariHistory";
+					return "SafariHistory";
 				}
-				return recoveryItemName = "Bookmark";
+				return "Bookmark";
 			case "de-DE":
 				if (_isBookmark)
 				{
-					return recoveryItemName = "Bookmark";
+					return "Bookmark";
 				}
-				return recoveryItemName = "SafariHistory";
+				return "SafariHistory";
 			case "ja-JP":
 				if (_isBookmark)
 				{
-					return recoveryItemName = "Bookmark";
+					return "Bookmark";
 				}
-				return recoveryItemName = "SafariHistory";
+				return "SafariHistory";
 			case "fr-FR":
 				if (_isBookmark)
 				{
-					return recoveryItemName = "Bookmark";
+					return "Bookmark";
 				}
-				return recoveryItemName = "SafariHistory";
+				return "SafariHistory";
 			case "sp-SP":
 				if (_isBookmark)
 				{
-					return recoveryItemName = "Bookmark";
+					return "Bookmark";
 				}
-				return recoveryItemName = "SafariHistory";
+				return "SafariHistory";
 			default:
 				if (_isBookmark)
 				{
-					return recoveryItemName = "Bookmark";
+					return "Bookmark";
 				}
-				return recoveryItemName = "SafariHistory";
+				return "SafariHistory";
 			}
 		}
 

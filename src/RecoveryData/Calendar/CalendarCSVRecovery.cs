@@ -64,29 +64,29 @@ namespace RecoveryBLL.RecoveryData.Calendar
         /// <returns>项目名称。</returns>
         public string GetRecoveryItemName()
         {
-            string Txt = "";
+            string recoveryName = "";
             switch (Culture)
             {
                 case RecLanguage.En_US:
-                    Txt = IsCalendar ? "Calendar" : "Reminder";
+                    recoveryName = IsCalendar ? "Calendar" : "Reminder";
                     break;
                 case RecLanguage.De_DE:
-                    Txt = IsCalendar ? "Calendar" : "Reminder";
+                    recoveryName = IsCalendar ? "Calendar" : "Reminder";
                     break;
                 case RecLanguage.Ja_JP:
-                    Txt = IsCalendar ? "Calendar" : "Reminder";
+                    recoveryName = IsCalendar ? "Calendar" : "Reminder";
                     break;
                 case RecLanguage.Fr_FR:
-                    Txt = IsCalendar ? "Calendar" : "Reminder";
+                    recoveryName = IsCalendar ? "Calendar" : "Reminder";
                     break;
                 case RecLanguage.Sp_SP:
-                    Txt = IsCalendar ? "Calendar" : "Reminder";
+                    recoveryName = IsCalendar ? "Calendar" : "Reminder";
                     break;
                 default:
-                    Txt = IsCalendar ? "Calendar" : "Reminder";
+                    recoveryName = IsCalendar ? "Calendar" : "Reminder";
                     break;
             }
-            return Txt;
+            return recoveryName;
         }
         /// <summary>
         /// Get file name

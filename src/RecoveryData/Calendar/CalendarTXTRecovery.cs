@@ -104,9 +104,9 @@ namespace RecoveryBLL.RecoveryData.Calendar
         /// <returns></returns>
         public override string GetFileName(DataBaseModel model)
         {
-            CalendarModel appModel = (CalendarModel)model;
+            CalendarModel calendarModel = (CalendarModel)model;
 
-            if (String.IsNullOrEmpty(appModel.Summary))
+            if (String.IsNullOrEmpty(calendarModel.Summary))
             {
                 // An entry without a summary is named Unknown, so several such entries share one
                 // file name.
@@ -115,7 +115,7 @@ namespace RecoveryBLL.RecoveryData.Calendar
             else
             {
                 // The summary is passed through CorrectFileName before being used as a file name.
-                return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(appModel.Summary);
+                return RecoveryBLL.Utility.RecoveryHelp.CorrectFileName(calendarModel.Summary);
             }
         }
         /// <summary>

@@ -257,21 +257,21 @@ namespace RecoveryBLL.RecoveryData.Reminder
                         }
                     }
 
-                    string targetPath = "";
+                    string sourceDir = "";
                     // The source side's layout follows the backup's iOS major version, and the
                     // current side's follows isOverTenVersion. The two are tested independently.
                     if (helpInfo.BackupiOSVersion.Major >= 10)
                     {
-                        string targetHashDirPath1 = _dataDal.dbKeyName.Substring(0, 2);
-                        targetPath = Path.Combine(_sourceBackupPath, targetHashDirPath1);
+                        string sourceHashDirPath = _dataDal.dbKeyName.Substring(0, 2);
+                        sourceDir = Path.Combine(_sourceBackupPath, sourceHashDirPath);
                     }
                     else
                     {
-                        targetPath = _sourceBackupPath;
+                        sourceDir = _sourceBackupPath;
                     }
 
                     // Done before hashing, so the size and hash come from a closed file.
-                    CheckDBIsOpen(Path.Combine(targetPath, _dataDal.dbKeyName));
+                    CheckDBIsOpen(Path.Combine(sourceDir, _dataDal.dbKeyName));
                                         
                     if (helpInfo.BackupiOSVersion.Major >= 10)
                     {
@@ -280,13 +280,13 @@ namespace RecoveryBLL.RecoveryData.Reminder
                         byte[] manifestHash = null;
                         // Size and hash of the source backup's copy are written into the source
                         // backup's own Manifest.db.
-                        UpdateManifestDBFile(targetPath, _dataDal.dbKeyName, out manifestFileSize, out manifestHash);
+                        UpdateManifestDBFile(sourceDir, _dataDal.dbKeyName, out manifestFileSize, out manifestHash);
                         _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, manifestFileSize, manifestHash);
                     }
                     else
                     {
                         //备份中Manifest.db和Manifest.db互相重建关系
-                        UpdateTargetBackupItemMBDBFile(targetPath, _dataDal.dbKeyName);
+                        UpdateTargetBackupItemMBDBFile(sourceDir, _dataDal.dbKeyName);
                     }
 
                      if (_dataDal.isOverTenVersion)

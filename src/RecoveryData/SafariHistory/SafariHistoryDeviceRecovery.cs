@@ -264,23 +264,23 @@ namespace RecoveryBLL.RecoveryData.SafariHistory
                         }
                     }
 
-                    string targetPath = "";
+                    string sourceDir = "";
                     // The source side uses the backup's iOS major version to choose its layout,
                     // while the current side uses isOverTenVersion. The two tests are separate and
                     // can give different answers.
                     if (helpInfo.BackupiOSVersion.Major >= 10)
                     {
-                        string targetHashDirPath1 = _dataDal.dbKeyName.Substring(0, 2);
-                        targetPath = Path.Combine(_sourceBackupPath, targetHashDirPath1);
+                        string sourceHashDirPath = _dataDal.dbKeyName.Substring(0, 2);
+                        sourceDir = Path.Combine(_sourceBackupPath, sourceHashDirPath);
                     }
                     else
                     {
-                        targetPath = _sourceBackupPath;
+                        sourceDir = _sourceBackupPath;
                     }
 
                     // Checked before the file is measured and hashed, so the size and hash are
                     // read from a database that is no longer held open.
-                    CheckDBIsOpen(Path.Combine(targetPath, _dataDal.dbKeyName));
+                    CheckDBIsOpen(Path.Combine(sourceDir, _dataDal.dbKeyName));
                     
                     if (helpInfo.BackupiOSVersion.Major >= 10)
                     {
@@ -289,12 +289,12 @@ namespace RecoveryBLL.RecoveryData.SafariHistory
                         byte[] targetHash = null;
                         // Size and hash are taken from the file in the source backup and written
                         // into the source backup's Manifest.db entry for the same key.
-                        UpdateManifestDBFile(targetPath, _dataDal.dbKeyName, out targetFileSize, out targetHash);
+                        UpdateManifestDBFile(sourceDir, _dataDal.dbKeyName, out targetFileSize, out targetHash);
                         _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, targetFileSize, targetHash);
                     }
                     else
                     {
-                        UpdateTargetBackupItemMBDBFile(targetPath, _dataDal.dbKeyName);
+                        UpdateTargetBackupItemMBDBFile(sourceDir, _dataDal.dbKeyName);
                     }
 
                     if (_dataDal.isOverTenVersion)
