@@ -217,23 +217,23 @@ namespace RecoveryBLL.RecoveryData
             {
                 // A conversation is kept unless it is explicitly unselected, and only when at least
                 // one of its messages is explicitly selected.
-                List<SMSChatModel> tempMsgList = smsDataDAl.SMSItemList.FindAll(n => n.IsSelected != false && n.MsgModelList.Exists(m => m.IsSelected == true));
-                if (tempMsgList == null || tempMsgList.Count <= 0)
+                List<SMSChatModel> selectedChatList = smsDataDAl.SMSItemList.FindAll(n => n.IsSelected != false && n.MsgModelList.Exists(m => m.IsSelected == true));
+                if (selectedChatList == null || selectedChatList.Count <= 0)
                 {
                     return recoveryMsgList;
                 }
-                foreach (SMSChatModel sms in tempMsgList)
+                foreach (SMSChatModel sms in selectedChatList)
                 {
-                    List<MessageModel> recoveryMemoList = sms.MsgModelList.FindAll(m => m.IsSelected == true);
-                    if (recoveryMemoList != null && recoveryMemoList.Count > 0)
+                    List<MessageModel> selectedMsgList = sms.MsgModelList.FindAll(m => m.IsSelected == true);
+                    if (selectedMsgList != null && selectedMsgList.Count > 0)
                     {
                         // The message list is narrowed in place on the shared model, so the later
                         // export and attachment steps see only selected messages.
-                        sms.MsgModelList = recoveryMemoList;
-                        msgTotalCount += recoveryMemoList.Count;
+                        sms.MsgModelList = selectedMsgList;
+                        msgTotalCount += selectedMsgList.Count;
                     }
                 }
-                recoveryMsgList.AddRange(tempMsgList);
+                recoveryMsgList.AddRange(selectedChatList);
             }
             return recoveryMsgList;
         }

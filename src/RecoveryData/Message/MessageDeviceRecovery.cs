@@ -283,26 +283,26 @@ namespace RecoveryBLL.RecoveryData.Message
         private bool UpdateManifest()
         {
             InfoHelpSingle info = InfoHelpSingle.CreateInstence();
-            //Update Manifest.db(10.0) or Manifest.mdbd(9.3)
+            //Update Manifest.db(10.0) or Manifest.mbdb(9.3)
             try
             {
                 if (!string.IsNullOrEmpty(_currentBackupPath))
                 {
-                    string tmpDBFile = "";
-                    string tmpDBFileDeriectory = "";
+                    string targetDbPath = "";
+                    string targetDbFolderPath = "";
                     if (_dataDal.isOverTenVersion)
                     {
                         // For example, a key "ab12…" resolves to <backup>\ab\ab12…. The key must
                         // have at least two characters, or Substring throws and the catch below
                         // swallows it.
                         string strPre = _dataDal.dbKeyName.Substring(0, 2);
-                        tmpDBFileDeriectory = System.IO.Path.Combine(_currentBackupPath, strPre);
-                        tmpDBFile = System.IO.Path.Combine(tmpDBFileDeriectory, _dataDal.dbKeyName);
+                        targetDbFolderPath = System.IO.Path.Combine(_currentBackupPath, strPre);
+                        targetDbPath = System.IO.Path.Combine(targetDbFolderPath, _dataDal.dbKeyName);
                     }
                     else
                     {
-                        tmpDBFileDeriectory = _currentBackupPath;
-                        tmpDBFile = System.IO.Path.Combine(_currentBackupPath, _dataDal.dbKeyName);
+                        targetDbFolderPath = _currentBackupPath;
+                        targetDbPath = System.IO.Path.Combine(_currentBackupPath, _dataDal.dbKeyName);
                     }
 
                     if (System.IO.File.Exists(_dataDal.dbPath))
@@ -310,75 +310,73 @@ namespace RecoveryBLL.RecoveryData.Message
                         FileInfo dbFileInfo = new FileInfo(_dataDal.dbPath);
                         // The copy happens only after the old file has been deleted.
                         // FileInfo.CopyTo without overwrite throws if the target still exists.
-                        if (Tools.TryDeleteFile(tmpDBFile))
+                        if (Tools.TryDeleteFile(targetDbPath))
                         {
                             // This places the edited working database from dbPath into the current
                             // backup under its key name.
-                            dbFileInfo.CopyTo(tmpDBFile);
+                            dbFileInfo.CopyTo(targetDbPath);
                         }
                     }
 
-                    string temppath = "";
+                    string sourceDbFolderPath = "";
                     //Update sourceBackup
                     //如果源备份10.0以上版本
                     if (info.BackupiOSVersion.Major >= 10)
                     {
                         string strPre = _dataDal.dbKeyName.Substring(0, 2);
-                        temppath = System.IO.Path.Combine(_sourceBackupPath, strPre);
+                        sourceDbFolderPath = System.IO.Path.Combine(_sourceBackupPath, strPre);
                     }
                     else
                     {
-                        temppath = this._sourceBackupPath;
+                        sourceDbFolderPath = this._sourceBackupPath;
                     }
                     // Both database files are checked before hashing, so their size and digest
                     // reflect the finished content.
-                    CheckDBIsOpen(Path.Combine(temppath, _dataDal.dbKeyName));
+                    CheckDBIsOpen(Path.Combine(sourceDbFolderPath, _dataDal.dbKeyName));
                     CheckDBIsOpen(AbstractData.GetBackupFilePath(_sourceBackupPath, _dataDal.smsContactDBKeyName, info.BackupiOSVersion.Major >= 10));
                     if (info.BackupiOSVersion.Major >= 10)
                     {
-                        // These initial values are always replaced, because the method returns
-                        // them through out parameters.
-                        long la_newSize = new long();
-                        byte[] la_newDigist = new byte[20];
-                        UpdateManifestDBFile(temppath, _dataDal.dbKeyName, out la_newSize, out la_newDigist);
+                        long smsDbSize;
+                        byte[] smsDbDigest;
+                        UpdateManifestDBFile(sourceDbFolderPath, _dataDal.dbKeyName, out smsDbSize, out smsDbDigest);
                         // The source backup's index is updated too, so its entry matches the
                         // database file that sits in the source folder.
-                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, la_newSize, la_newDigist);
+                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, smsDbSize, smsDbDigest);
 
-                        long lb_newSize = new long();
-                        byte[] lb_newDigist = new byte[20];
+                        long contactDbSize;
+                        byte[] contactDbDigest;
                         // The contact database gets its own two-character prefix, which may differ
                         // from the message database's folder.
-                        string strPreSmsDB = _dataDal.smsContactDBKeyName.Substring(0, 2);
-                        string smsContactPath = System.IO.Path.Combine(_sourceBackupPath, strPreSmsDB);
-                        UpdateManifestDBFile(smsContactPath, _dataDal.smsContactDBKeyName, out lb_newSize, out lb_newDigist);
-                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.smsContactDBKeyName, lb_newSize, lb_newDigist);
+                        string contactKeyPrefix = _dataDal.smsContactDBKeyName.Substring(0, 2);
+                        string smsContactPath = System.IO.Path.Combine(_sourceBackupPath, contactKeyPrefix);
+                        UpdateManifestDBFile(smsContactPath, _dataDal.smsContactDBKeyName, out contactDbSize, out contactDbDigest);
+                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.smsContactDBKeyName, contactDbSize, contactDbDigest);
                     }
                     else
                     {
-                        UpdateTargetBackupItemMBDBFile(temppath, _dataDal.dbKeyName);
-                        UpdateTargetBackupItemMBDBFile(temppath, _dataDal.smsContactDBKeyName);
+                        UpdateTargetBackupItemMBDBFile(sourceDbFolderPath, _dataDal.dbKeyName);
+                        UpdateTargetBackupItemMBDBFile(sourceDbFolderPath, _dataDal.smsContactDBKeyName);
                     }
 
                     //Update targetBackup
                     if (_dataDal.isOverTenVersion)
                     {
-                        long la_newSize = new long();
-                        byte[] la_newDigist = new byte[20];
-                        UpdateManifestDBFile(tmpDBFileDeriectory, _dataDal.dbKeyName, out la_newSize, out la_newDigist);
-                        _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName, la_newSize, la_newDigist);
+                        long smsDbSize;
+                        byte[] smsDbDigest;
+                        UpdateManifestDBFile(targetDbFolderPath, _dataDal.dbKeyName, out smsDbSize, out smsDbDigest);
+                        _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName, smsDbSize, smsDbDigest);
 
-                        long lb_newSize = new long();
-                        byte[] lb_newDigist = new byte[20];
-                        string strPreSmsDB = _dataDal.smsContactDBKeyName.Substring(0, 2);
-                        string smsContactPath = System.IO.Path.Combine(_currentBackupPath, strPreSmsDB);
-                        UpdateManifestDBFile(smsContactPath, _dataDal.smsContactDBKeyName, out lb_newSize, out lb_newDigist);
-                        _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.smsContactDBKeyName, lb_newSize, lb_newDigist);
+                        long contactDbSize;
+                        byte[] contactDbDigest;
+                        string contactKeyPrefix = _dataDal.smsContactDBKeyName.Substring(0, 2);
+                        string smsContactPath = System.IO.Path.Combine(_currentBackupPath, contactKeyPrefix);
+                        UpdateManifestDBFile(smsContactPath, _dataDal.smsContactDBKeyName, out contactDbSize, out contactDbDigest);
+                        _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.smsContactDBKeyName, contactDbSize, contactDbDigest);
                     }
                     else
                     {
-                        UpdateTargetBackupItemMBDBFile(tmpDBFileDeriectory, _dataDal.dbKeyName);
-                        UpdateTargetBackupItemMBDBFile(tmpDBFileDeriectory, _dataDal.smsContactDBKeyName);
+                        UpdateTargetBackupItemMBDBFile(targetDbFolderPath, _dataDal.dbKeyName);
+                        UpdateTargetBackupItemMBDBFile(targetDbFolderPath, _dataDal.smsContactDBKeyName);
                     }
                 }
             }
@@ -459,19 +457,19 @@ namespace RecoveryBLL.RecoveryData.Message
             if (!string.IsNullOrEmpty(_currentBackupPath))
             {
                 //更新当前备份的Manifest.db文件
-                string tmpDBFile = "";
-                string tmpDBFileDeriectory = "";
+                string targetDbPath = "";
+                string targetDbFolderPath = "";
                 if (_dataDal.isOverTenVersion)
                 {
                     string strPre = _dataDal.dbKeyName.Substring(0, 2);
-                    tmpDBFileDeriectory = System.IO.Path.Combine(_currentBackupPath, strPre);
-                    // This gives the same path as tmpDBFileDeriectory combined with the key.
-                    tmpDBFile = System.IO.Path.Combine(System.IO.Path.Combine(_currentBackupPath, strPre), _dataDal.dbKeyName);
+                    targetDbFolderPath = System.IO.Path.Combine(_currentBackupPath, strPre);
+                    // This gives the same path as targetDbFolderPath combined with the key.
+                    targetDbPath = System.IO.Path.Combine(System.IO.Path.Combine(_currentBackupPath, strPre), _dataDal.dbKeyName);
                 }
                 else
                 {
-                    tmpDBFileDeriectory = _currentBackupPath;
-                    tmpDBFile = System.IO.Path.Combine(_currentBackupPath, _dataDal.dbKeyName);
+                    targetDbFolderPath = _currentBackupPath;
+                    targetDbPath = System.IO.Path.Combine(_currentBackupPath, _dataDal.dbKeyName);
                 }
 
 
@@ -480,31 +478,31 @@ namespace RecoveryBLL.RecoveryData.Message
                     FileInfo dbFileInfo = new FileInfo(_dataDal.dbPath);
                     // If the old file cannot be removed, the stale database stays and its index
                     // entry is still rewritten from it.
-                    if (Tools.TryDeleteFile(tmpDBFile))
+                    if (Tools.TryDeleteFile(targetDbPath))
                     {
-                        dbFileInfo.CopyTo(tmpDBFile);
+                        dbFileInfo.CopyTo(targetDbPath);
                     }
                 }
 
                 //Update targetBackup
                 if (_dataDal.isOverTenVersion)
                 {
-                    long la_newSize = new long();
-                    byte[] la_newDigist = new byte[20];
-                    UpdateManifestDBFile(tmpDBFileDeriectory, _dataDal.dbKeyName, out la_newSize, out la_newDigist);
-                    _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName, la_newSize, la_newDigist);
+                    long smsDbSize;
+                    byte[] smsDbDigest;
+                    UpdateManifestDBFile(targetDbFolderPath, _dataDal.dbKeyName, out smsDbSize, out smsDbDigest);
+                    _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName, smsDbSize, smsDbDigest);
 
-                    long lb_newSize = new long();
-                    byte[] lb_newDigist = new byte[20];
-                    string strPreSmsDB = _dataDal.smsContactDBKeyName.Substring(0, 2);
-                    string smsContactPath = System.IO.Path.Combine(_currentBackupPath, strPreSmsDB);
-                    UpdateManifestDBFile(smsContactPath, _dataDal.smsContactDBKeyName, out lb_newSize, out lb_newDigist);
-                    _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.smsContactDBKeyName, lb_newSize, lb_newDigist);
+                    long contactDbSize;
+                    byte[] contactDbDigest;
+                    string contactKeyPrefix = _dataDal.smsContactDBKeyName.Substring(0, 2);
+                    string smsContactPath = System.IO.Path.Combine(_currentBackupPath, contactKeyPrefix);
+                    UpdateManifestDBFile(smsContactPath, _dataDal.smsContactDBKeyName, out contactDbSize, out contactDbDigest);
+                    _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.smsContactDBKeyName, contactDbSize, contactDbDigest);
                 }
                 else
                 {
-                    UpdateTargetBackupItemMBDBFile(tmpDBFileDeriectory, _dataDal.dbKeyName);
-                    UpdateTargetBackupItemMBDBFile(tmpDBFileDeriectory, _dataDal.smsContactDBKeyName);
+                    UpdateTargetBackupItemMBDBFile(targetDbFolderPath, _dataDal.dbKeyName);
+                    UpdateTargetBackupItemMBDBFile(targetDbFolderPath, _dataDal.smsContactDBKeyName);
                 }
             }
         }
@@ -521,7 +519,7 @@ namespace RecoveryBLL.RecoveryData.Message
             List<string> li_attachmentFiles = _dataDal.attachmentFiles;
 
             SysLog.LogMessager.WriteInfo("-----Step-----:Merge Message copy attachement files");
-            var li_sourceAttachFiles = new List<string>();
+            var li_copiedKeys = new List<string>();
             // This returns before either mbdb file is read. No index is written when there are no
             // attachments.
             if (li_attachmentFiles == null || li_attachmentFiles.Count == 0)
@@ -536,37 +534,37 @@ namespace RecoveryBLL.RecoveryData.Message
             //在备份的MBDB文件中找到附件相关的条目
             if (backupList != null && targetList != null)
             {
-                var li_tmFile = new List<string>();
+                var li_relativePath = new List<string>();
                 foreach (var item in li_attachmentFiles)
                 {
                     // The first two characters of each attachment path are dropped before matching
                     // against the record Path. A path shorter than two characters throws, and in
                     // this method nothing catches it.
-                    GetUniquePath(li_tmFile, item.Substring(2), false);
+                    GetUniquePath(li_relativePath, item.Substring(2), false);
                 }
 
                 // Paths are handled in sorted order, so copies and added records follow path
                 // order.
-                foreach (var item in li_tmFile.OrderBy(p => p).ToList())
+                foreach (var item in li_relativePath.OrderBy(p => p).ToList())
                 {
-                    var lst_persons = backupList.FindAll(p => p.Domain == "MediaDomain" && item == p.Path);
-                    if (lst_persons != null)
+                    var lst_sourceRecord = backupList.FindAll(p => p.Domain == "MediaDomain" && item == p.Path);
+                    if (lst_sourceRecord != null)
                     {
-                        foreach (var mbFileRecord in lst_persons)
+                        foreach (var mbFileRecord in lst_sourceRecord)
                         {
                             if (mbFileRecord != null)
                             {
-                                string srcDir = System.IO.Path.Combine(_sourceBackupPath, mbFileRecord.key);
-                                string reDir = System.IO.Path.Combine(_currentBackupPath, mbFileRecord.key);
+                                string sourceFilePath = System.IO.Path.Combine(_sourceBackupPath, mbFileRecord.key);
+                                string targetFilePath = System.IO.Path.Combine(_currentBackupPath, mbFileRecord.key);
                                 // Only files missing from the target are copied and recorded. A
                                 // file already present keeps its existing index record.
-                                if(!System.IO.File.Exists(reDir))
+                                if(!System.IO.File.Exists(targetFilePath))
                                 {
-                                    // li_sourceAttachFiles only decides whether the index gets
+                                    // li_copiedKeys only decides whether the index gets
                                     // rewritten at all. It holds each key once.
-                                    if (!li_sourceAttachFiles.Contains(mbFileRecord.key))
+                                    if (!li_copiedKeys.Contains(mbFileRecord.key))
                                     {
-                                        li_sourceAttachFiles.Add(mbFileRecord.key);
+                                        li_copiedKeys.Add(mbFileRecord.key);
                                     }
                                     // A record is added only when the target has no entry with the
                                     // same Path and Domain, so entries stay unique by that pair.
@@ -580,9 +578,9 @@ namespace RecoveryBLL.RecoveryData.Message
                                     {
                                         // A source file missing on disk is skipped, but its record
                                         // may still have been added above.
-                                        if (System.IO.File.Exists(srcDir))
+                                        if (System.IO.File.Exists(sourceFilePath))
                                         {
-                                            System.IO.File.Copy(srcDir, reDir);
+                                            System.IO.File.Copy(sourceFilePath, targetFilePath);
                                         }
                                     }
                                     catch (IOException ex)
@@ -597,25 +595,25 @@ namespace RecoveryBLL.RecoveryData.Message
                     }
                 }
 
-                if (li_sourceAttachFiles.Count > 0)
+                if (li_copiedKeys.Count > 0)
                 {
                     // All message media records are taken out and re-added after their hash has
                     // been refreshed. They end up at the end of the list, sorted by Path.
-                    List<BackupTools.MBFileRecord> li_tartgetMbdbObj = targetList.FindAll(t => t.Domain == "MediaDomain" && t.Path.Contains("SMS")).OrderBy(s => s.Path).ToList();
+                    List<BackupTools.MBFileRecord> li_smsMediaRecords = targetList.FindAll(t => t.Domain == "MediaDomain" && t.Path.Contains("SMS")).OrderBy(s => s.Path).ToList();
                     
-                    for (int i = 0; i < li_tartgetMbdbObj.Count; i++)
+                    for (int i = 0; i < li_smsMediaRecords.Count; i++)
                     {
-                        targetList.Remove(li_tartgetMbdbObj[i]);
+                        targetList.Remove(li_smsMediaRecords[i]);
                     }
 
-                    foreach (BackupTools.MBFileRecord item in li_tartgetMbdbObj)
+                    foreach (BackupTools.MBFileRecord item in li_smsMediaRecords)
                     {
-                        var reDir = System.IO.Path.Combine(_currentBackupPath, item.key);
-                        if (System.IO.File.Exists(reDir))
+                        var targetFilePath = System.IO.Path.Combine(_currentBackupPath, item.key);
+                        if (System.IO.File.Exists(targetFilePath))
                         {
                             // The hash is recomputed from the copied file, so the record matches
                             // the bytes now in the target.
-                            var datahash = BackupTools.mbdb.UpdateMBDBContentFileInfo(reDir, item);
+                            var datahash = BackupTools.mbdb.UpdateMBDBContentFileInfo(targetFilePath, item);
                             if (item.DataHash != datahash)
                             {
                                 item.DataHash = datahash;
@@ -679,12 +677,12 @@ namespace RecoveryBLL.RecoveryData.Message
             }
 
             //在备份的MBDB文件中找到附件相关的条目
-            var li_tmFile = new List<string>();
+            var li_relativePath = new List<string>();
             try
             {
                 foreach (var item in li_attachmentFiles)
                 {
-                    GetUniquePath(li_tmFile, item.Substring(2), false);
+                    GetUniquePath(li_relativePath, item.Substring(2), false);
                 }
             }
             catch (Exception ex)
@@ -693,16 +691,16 @@ namespace RecoveryBLL.RecoveryData.Message
                 return;
             }
 
-            foreach (var item in li_tmFile.OrderBy(p => p).ToList())
+            foreach (var item in li_relativePath.OrderBy(p => p).ToList())
             {
-                var lst_Sends = li_sourceMbdbData.FindAll(p => item == p.Path && p.Domain == "MediaDomain");
-                if (lst_Sends != null && lst_Sends.Count != 0)
+                var lst_sourceRecord = li_sourceMbdbData.FindAll(p => item == p.Path && p.Domain == "MediaDomain");
+                if (lst_sourceRecord != null && lst_sourceRecord.Count != 0)
                 {
-                    foreach (var mbFileRecord in lst_Sends)
+                    foreach (var mbFileRecord in lst_sourceRecord)
                     {
                         if (mbFileRecord != null)
                         {
-                            string sourceURL = Path.Combine(this._sourceBackupPath, mbFileRecord.key);
+                            string sourceFilePath = Path.Combine(this._sourceBackupPath, mbFileRecord.key);
                             // The source is flat and the target nests under the key prefix. For
                             // example, key "ab12…" is copied from <source>\ab12… to
                             // <current>\ab\ab12….
@@ -714,12 +712,12 @@ namespace RecoveryBLL.RecoveryData.Message
                                 // A record is queued only if the target lacks its Path and Domain
                                 // and the batch lacks its key.
                                 if (li_targetMbdbData.Find(t => t.Path == mbFileRecord.Path && t.Domain == mbFileRecord.Domain) == null
-                                    && li_addRecord.Find(mbob => mbob.key == mbFileRecord.key) == null)
+                                    && li_addRecord.Find(r => r.key == mbFileRecord.key) == null)
                                 {
                                     li_addRecord.Add(mbFileRecord);
                                 }
 
-                                int nResult = Tools.TryCopyFile(sourceURL, targetPath);
+                                int nResult = Tools.TryCopyFile(sourceFilePath, targetPath);
                                 if (nResult != 0)
                                 {
                                     // A result of -39 stops the remaining records for this path
@@ -773,12 +771,12 @@ namespace RecoveryBLL.RecoveryData.Message
             }
 
             //在备份的MBDB文件中找到附件相关的条目
-            var li_tmFile = new List<string>();
+            var li_relativePath = new List<string>();
             try
             {
                 foreach (var item in li_attachmentFiles)
                 {
-                    GetUniquePath(li_tmFile, item.Substring(2), false);
+                    GetUniquePath(li_relativePath, item.Substring(2), false);
                 }
             }
             catch (Exception ex)
@@ -803,29 +801,29 @@ namespace RecoveryBLL.RecoveryData.Message
             {
                 // Unlike the other transfer methods, this loop keeps the list order and does not
                 // sort.
-                foreach (var item in li_tmFile)
+                foreach (var item in li_relativePath)
                 {
-                    var lst_contacts = li_sourceMbdbData.FindAll(p => item == p.Path && p.Domain == "MediaDomain");
-                    if (lst_contacts == null || lst_contacts.Count == 0)
+                    var lst_sourceRecord = li_sourceMbdbData.FindAll(p => item == p.Path && p.Domain == "MediaDomain");
+                    if (lst_sourceRecord == null || lst_sourceRecord.Count == 0)
                     {
                         continue;
                     }
-                    foreach (var mbFileRecord in lst_contacts)
+                    foreach (var mbFileRecord in lst_sourceRecord)
                     {
                         if (mbFileRecord != null)
                         {
                             // The source file sits under the key-prefix folder, while the target
                             // is flat, matching the older layout.
-                            string sourceDir = System.IO.Path.Combine(Path.Combine(_sourceBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
-                            string targetDir = System.IO.Path.Combine(_currentBackupPath, mbFileRecord.key);
+                            string sourceFilePath = System.IO.Path.Combine(Path.Combine(_sourceBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
+                            string targetFilePath = System.IO.Path.Combine(_currentBackupPath, mbFileRecord.key);
 
-                            if (!File.Exists(targetDir))
+                            if (!File.Exists(targetFilePath))
                             {
                                 if (li_targetMbdbData.Find(t => t.Path == mbFileRecord.Path && t.Domain == mbFileRecord.Domain) == null)
                                 {
                                     li_targetMbdbData.Add(mbFileRecord);
                                 }
-                                int nResult = Tools.TryCopyFile(sourceDir, targetDir);
+                                int nResult = Tools.TryCopyFile(sourceFilePath, targetFilePath);
                                 if (nResult != 0)
                                 {
                                     if (nResult == -39)
@@ -842,21 +840,21 @@ namespace RecoveryBLL.RecoveryData.Message
             // As in TransferAttachmentFiles, message media records are refreshed and moved to the
             // end in Path order. Here, though, the index is written even when nothing new was
             // copied.
-            var li_MbdbInfo = li_targetMbdbData.FindAll(t => t.Domain == "MediaDomain" && t.Path.Contains("SMS")).OrderBy(s => s.Path).ToList();
+            var li_smsMediaRecords = li_targetMbdbData.FindAll(t => t.Domain == "MediaDomain" && t.Path.Contains("SMS")).OrderBy(s => s.Path).ToList();
 
-            for (int i = 0; i < li_MbdbInfo.Count; i++)
+            for (int i = 0; i < li_smsMediaRecords.Count; i++)
             {
-                li_targetMbdbData.Remove(li_MbdbInfo[i]);
+                li_targetMbdbData.Remove(li_smsMediaRecords[i]);
             }
 
             try
             {
-                foreach (BackupTools.MBFileRecord item in li_MbdbInfo)
+                foreach (BackupTools.MBFileRecord item in li_smsMediaRecords)
                 {
-                    var reDir = System.IO.Path.Combine(_currentBackupPath, item.key);
-                    if (System.IO.File.Exists(reDir))
+                    var targetFilePath = System.IO.Path.Combine(_currentBackupPath, item.key);
+                    if (System.IO.File.Exists(targetFilePath))
                     {
-                        var datahash = BackupTools.mbdb.UpdateMBDBContentFileInfo(reDir, item);
+                        var datahash = BackupTools.mbdb.UpdateMBDBContentFileInfo(targetFilePath, item);
                         if (item.DataHash != datahash)
                         {
                             item.DataHash = datahash;
@@ -897,12 +895,11 @@ namespace RecoveryBLL.RecoveryData.Message
             List<BackupTools.MBFileRecord> li_sourceMbdbData = null;
 
             SysLog.LogMessager.WriteInfo("Get targeBackup mbdb file.");
-            InfoHelpSingle info = InfoHelpSingle.CreateInstence();
 
             // Both sides use the newer format, so both indexes come from the DAL and only new
             // records are inserted. Existing entries are never rewritten here.
             li_targetMbdbData = _dataDal.CreateManifestMBDBObject(this._currentBackupPath,"MediaDomain");
-            var li_MbdbInfo = new List<BackupTools.MBFileRecord>();
+            var li_addRecord = new List<BackupTools.MBFileRecord>();
             if (li_targetMbdbData == null)
             {
                 SysLog.LogMessager.WriteInfo("read target mbdb file failed.");
@@ -910,12 +907,12 @@ namespace RecoveryBLL.RecoveryData.Message
             }
 
             //在备份的MBDB文件中找到附件相关的条目
-            var li_tmFile = new List<string>();
+            var li_relativePath = new List<string>();
             try
             {
                 foreach (var item in li_attachmentFiles)
                 {
-                    GetUniquePath(li_tmFile, item.Substring(2), false);
+                    GetUniquePath(li_relativePath, item.Substring(2), false);
                 }
             }
             catch (Exception ex)
@@ -937,28 +934,28 @@ namespace RecoveryBLL.RecoveryData.Message
             }
             if (li_sourceMbdbData != null && li_sourceMbdbData.Count > 0)
             {
-                foreach (var item in li_tmFile.OrderBy(p => p).ToList())
+                foreach (var item in li_relativePath.OrderBy(p => p).ToList())
                 {
-                    var lst_Sends = li_sourceMbdbData.FindAll(p => item == p.Path && p.Domain == "MediaDomain");
-                    if (lst_Sends != null && lst_Sends.Count != 0)
+                    var lst_sourceRecord = li_sourceMbdbData.FindAll(p => item == p.Path && p.Domain == "MediaDomain");
+                    if (lst_sourceRecord != null && lst_sourceRecord.Count != 0)
                     {
-                        foreach (var mbFileRecord in lst_Sends)
+                        foreach (var mbFileRecord in lst_sourceRecord)
                         {
                             if (mbFileRecord != null)
                             {
-                                string sourceDir = System.IO.Path.Combine(Path.Combine(_sourceBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
+                                string sourceFilePath = System.IO.Path.Combine(Path.Combine(_sourceBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
                                 // Source and target both nest under the same two-character prefix
                                 // of the key.
-                                string targetDir = System.IO.Path.Combine(Path.Combine(_currentBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
-                                if (!File.Exists(targetDir))
+                                string targetFilePath = System.IO.Path.Combine(Path.Combine(_currentBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
+                                if (!File.Exists(targetFilePath))
                                 {
                                     // Only records whose Path and Domain are not yet in the target
                                     // index are queued for insertion.
                                     if (li_targetMbdbData.Find(t => t.Path == mbFileRecord.Path && t.Domain == mbFileRecord.Domain) == null)
                                     {
-                                        li_MbdbInfo.Add(mbFileRecord);
+                                        li_addRecord.Add(mbFileRecord);
                                     }
-                                    int nResult = Tools.TryCopyFile(sourceDir, targetDir);
+                                    int nResult = Tools.TryCopyFile(sourceFilePath, targetFilePath);
                                     if (nResult != 0)
                                     {
                                         if (nResult == -39)
@@ -977,9 +974,9 @@ namespace RecoveryBLL.RecoveryData.Message
             {
                 // Unlike TransferAttachmentLowToHight, the insert runs once after all copies, and
                 // only when something is queued.
-                if (li_MbdbInfo.Count > 0)
+                if (li_addRecord.Count > 0)
                 {
-                    _dataDal.InsertManifestDB(_currentBackupPath, li_MbdbInfo);
+                    _dataDal.InsertManifestDB(_currentBackupPath, li_addRecord);
                 }
             }
             catch (Exception ex)

@@ -67,7 +67,7 @@ namespace RecoveryBLL.RecoveryData.Message
                 GenerateMessageHeadHtml();
 
                 GenerateMessageBodyHtml();
-                string isMessageType = "";
+                string messageTypeText = "";
                 bool isiMessage = false;
                 // Any service name beginning with "i" (case-insensitive) is treated as iMessage; a
                 // null or empty service falls to the text-message styling.
@@ -75,12 +75,12 @@ namespace RecoveryBLL.RecoveryData.Message
                 if (handleService.StartsWith("i"))
                 {
                     isiMessage = true;
-                    isMessageType = "iMessage";
+                    messageTypeText = "iMessage";
                 }
                 else
                 {
                     isiMessage = false;
-                    isMessageType = "Text Message";
+                    messageTypeText = "Text Message";
                 }
 
                 List<MessageModel> messageModelList = smsChatModel.MsgModelList;
@@ -93,7 +93,7 @@ namespace RecoveryBLL.RecoveryData.Message
                 }
                 else
                 {
-                    _smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", isMessageType));
+                    _smsbuilderList.Add(string.Format("<p class=\"imessage\">{0}</p>", messageTypeText));
                     foreach (MessageModel messageModel in messageModelList)
                     {
                         try
@@ -108,7 +108,7 @@ namespace RecoveryBLL.RecoveryData.Message
                                     // The value is read as seconds counted from 2001; a value that
                                     // cannot be converted yields an empty date line rather than
                                     // dropping the message.
-                                    date = CommonTool.GetDateTimeFromTimeStamp2001((double)messageModel.MsgDate);
+                                    date = CommonTool.GetDateTimeFromTimeStamp2001(messageModel.MsgDate);
                                 }
                                 catch (Exception)
                                 {
@@ -120,10 +120,10 @@ namespace RecoveryBLL.RecoveryData.Message
 
                             // Received messages, read or unread, are drawn left; anything marked
                             // sent is drawn right as the owner's own bubble.
-                            bool sentFlag = true;
+                            bool isReceived = true;
                             if (messageModel.IsSent != 0)
                             {
-                                sentFlag = false;
+                                isReceived = false;
                             }
 
                             // A text made only of the object replacement character marks a pure
@@ -139,11 +139,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                         {
                                             // MsgDateText must parse as a date; times use a
                                             // 24-hour clock.
-                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
+                                            this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                         }
                                         else
                                         {
-                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
+                                            this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                         }
                                     }
                                 }
@@ -166,11 +166,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                             {
                                                 if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                                 {
-                                                    this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
+                                                    this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                                 }
                                                 else
                                                 {
-                                                    this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
+                                                    this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                                 }
                                             }
                                         }
@@ -204,18 +204,18 @@ namespace RecoveryBLL.RecoveryData.Message
                                                 {
                                                     if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                                     {
-                                                        this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
+                                                        this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                                     }
                                                     else
                                                     {
-                                                        this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
+                                                        this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                                     }
                                                 }
                                             }
                                         }
                                         else
                                         {
-                                            this.CreateMsgTextHtml(msgTextArr[i], isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
+                                            this.CreateMsgTextHtml(msgTextArr[i], isiMessage, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                             // Pieces beyond the attachment count are written as
                                             // text only.
                                             if (attModelList != null && i < attModelList.Count)
@@ -227,11 +227,11 @@ namespace RecoveryBLL.RecoveryData.Message
                                                     {
                                                         if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                                         {
-                                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
+                                                            this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                                         }
                                                         else
                                                         {
-                                                            this.CreateAttachemntHtml(attItem, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
+                                                            this.CreateAttachemntHtml(attItem, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                                         }
                                                     }
                                                 }
@@ -244,11 +244,11 @@ namespace RecoveryBLL.RecoveryData.Message
                             {
                                 if (string.IsNullOrEmpty(messageModel.PhoneNumber))
                                 {
-                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
+                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"));
                                 }
                                 else
                                 {
-                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, sentFlag, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
+                                    CreateMsgTextHtml(messageModel.MsgText, isiMessage, isReceived, Convert.ToDateTime(messageModel.MsgDateText).ToString("HH:mm:ss"), messageModel.PhoneNumber);
                                 }
                             }
                         }
@@ -272,7 +272,7 @@ namespace RecoveryBLL.RecoveryData.Message
         /// create attachment html
         /// </summary>
         /// <param name="attItem"></param>
-        private void CreateAttachemntHtml(AttachDetailModel attItem, bool isread, string _dateTime, string sender = "")
+        private void CreateAttachemntHtml(AttachDetailModel attItem, bool isReceived, string timeText, string sender = "")
         {
             // Attachments without a backed-up file produce no output at all, including no time
             // label.
@@ -283,7 +283,7 @@ namespace RecoveryBLL.RecoveryData.Message
             // Sender and path are HTML-encoded because they end up in markup and attribute values.
             sender = WebUtility.HtmlEncode(sender);
             string align = "";
-            if (isread)
+            if (isReceived)
             {
                 align = "left";
             }
@@ -297,23 +297,23 @@ namespace RecoveryBLL.RecoveryData.Message
             // at the end of this method.
             _smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
 
-            if (!string.IsNullOrEmpty(_dateTime))
+            if (!string.IsNullOrEmpty(timeText))
             {
                 // Outgoing bubbles show only the time, right-aligned; incoming ones prefix the
                 // sender when known.
-                if (!isread)
+                if (!isReceived)
                 {
-                    _smsbuilderList.Add(string.Format("<p class=\"textright\">{0}</p>", _dateTime));
+                    _smsbuilderList.Add(string.Format("<p class=\"textright\">{0}</p>", timeText));
                 }
                 else
                 {
                     if (string.IsNullOrEmpty(sender))
                     {
-                        _smsbuilderList.Add(string.Format("<p>{0}</p>", _dateTime));
+                        _smsbuilderList.Add(string.Format("<p>{0}</p>", timeText));
                     }
                     else
                     {
-                        _smsbuilderList.Add(string.Format("<p>{0}</p>", (sender + "  " + _dateTime)));
+                        _smsbuilderList.Add(string.Format("<p>{0}</p>", (sender + "  " + timeText)));
                     }
                 }
             }
@@ -331,8 +331,8 @@ namespace RecoveryBLL.RecoveryData.Message
         /// </summary>
         /// <param name="msgText"></param>
         /// <param name="isimessage"></param>
-        /// <param name="isread"></param>
-        private void CreateMsgTextHtml(string msgText, bool isimessage, bool isread, string _dateTime, string sender = "")
+        /// <param name="isReceived"></param>
+        private void CreateMsgTextHtml(string msgText, bool isimessage, bool isReceived, string timeText, string sender = "")
         {
             // Message text is encoded so characters like < and & show literally instead of being
             // read as markup.
@@ -340,23 +340,23 @@ namespace RecoveryBLL.RecoveryData.Message
             sender = WebUtility.HtmlEncode(sender);
             string align = "";
             string parentClass = "block_table";
-            string childClassPrefix = "";
+            string classSuffix = "";
             // Style suffix "2" draws incoming bubbles grey, "" outgoing iMessage blue and "3"
             // outgoing text messages green, matching the CSS classes in the head.
-            if (isread)
+            if (isReceived)
             {
                 align = "left";
-                childClassPrefix = "2";
+                classSuffix = "2";
             }
             else
             {
                 if (isimessage)
                 {
-                    childClassPrefix = "";
+                    classSuffix = "";
                 }
                 else
                 {
-                    childClassPrefix = "3";
+                    classSuffix = "3";
                     // Outgoing text messages use cont_block as the outer class, which has no rule
                     // in the style block.
                     parentClass = "cont_block";
@@ -367,47 +367,47 @@ namespace RecoveryBLL.RecoveryData.Message
 
             _smsbuilderList.Add("<div class=\"block_table\"><div class=\"block_table\">");
 
-            if (!string.IsNullOrEmpty(_dateTime))
+            if (!string.IsNullOrEmpty(timeText))
             {
-                if (!isread)
+                if (!isReceived)
                 {
-                    _smsbuilderList.Add(string.Format("<p class=\"textright\">{0}</p>", _dateTime));
+                    _smsbuilderList.Add(string.Format("<p class=\"textright\">{0}</p>", timeText));
                 }
                 else
                 {
                     if(string.IsNullOrEmpty(sender))
                     {
-                        _smsbuilderList.Add(string.Format("<p>{0}</p>", _dateTime)); 
+                        _smsbuilderList.Add(string.Format("<p>{0}</p>", timeText)); 
                     }
                     else
                     {
-                        _smsbuilderList.Add(string.Format("<p>{0}</p>", (sender+"  "+_dateTime)));  
+                        _smsbuilderList.Add(string.Format("<p>{0}</p>", (sender+"  "+timeText)));  
                     }
                 }
             }
 
             _smsbuilderList.Add(string.Format("<table class=\"{0}\" width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">", align));
-            _smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", childClassPrefix));
-            _smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", childClassPrefix));
-            _smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", childClassPrefix));
+            _smsbuilderList.Add(string.Format("<tr><td class=\"left_top{0}\"></td>", classSuffix));
+            _smsbuilderList.Add(string.Format("<td width=\"auto\" class=\"bg_color{0}\" height=\"12\"></td>", classSuffix));
+            _smsbuilderList.Add(string.Format("<td class=\"right_top{0}\"></td></tr>", classSuffix));
             // Incoming bubbles put the right_mid edge on the left cell and outgoing ones on the
             // right, so the tail sits on the sender's side.
-            if (isread)
+            if (isReceived)
             {
-                _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", childClassPrefix));
-                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", childClassPrefix, msgText));
-                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", childClassPrefix));
+                _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"right_mid{0}\"></td>", classSuffix));
+                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", classSuffix, msgText));
+                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" width=\"14\"></td></tr>", classSuffix));
             }
             else
             {
-                _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", childClassPrefix));
-                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", childClassPrefix, msgText));
-                _smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", childClassPrefix));
+                _smsbuilderList.Add(string.Format("<tr><td height=\"auto\"  class=\"bg_color{0}\"></td>", classSuffix));
+                _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\" maxwidth=\"330\">{1}</td>", classSuffix, msgText));
+                _smsbuilderList.Add(string.Format("<td  class=\"right_mid{0}\" width=\"14\"></td></tr>", classSuffix));
             }
 
-            _smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", childClassPrefix));
-            _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", childClassPrefix));
-            _smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", childClassPrefix));
+            _smsbuilderList.Add(string.Format("<tr><td class=\"left_bottom{0}\"></td>", classSuffix));
+            _smsbuilderList.Add(string.Format("<td  class=\"bg_color{0}\"></td>", classSuffix));
+            _smsbuilderList.Add(string.Format("<td class=\"right_bottom{0}\"></td></tr></table>", classSuffix));
             // Closes the outer div opened with parentClass and the two inner block_table divs.
             _smsbuilderList.Add("</div></div></div>");
         }

@@ -53,22 +53,22 @@ namespace RecoveryBLL.RecoveryData.Message
             switch (Culture)
             {
                 case "en-US":
-                    headDataList.Add(string.Format("Title\tDate\tContent"));
+                    headDataList.Add("Title\tDate\tContent");
                     break;
                 case "de-DE":
-                    headDataList.Add(string.Format("Title\tDate\tContent"));
+                    headDataList.Add("Title\tDate\tContent");
                     break;
                 case "ja-JP":
-                    headDataList.Add(string.Format("Title\tDate\tContent"));
+                    headDataList.Add("Title\tDate\tContent");
                     break;
                 case "fr-FR":
-                    headDataList.Add(string.Format("Title\tDate\tContent"));
+                    headDataList.Add("Title\tDate\tContent");
                     break;
                 case "sp-SP":
-                    headDataList.Add(string.Format("Title\tDate\tContent"));
+                    headDataList.Add("Title\tDate\tContent");
                     break;
                 default:
-                    headDataList.Add(string.Format("Title\tDate\tContent"));
+                    headDataList.Add("Title\tDate\tContent");
                     break;
             }
            
