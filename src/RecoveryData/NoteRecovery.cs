@@ -29,7 +29,7 @@ namespace RecoveryBLL.RecoveryData
                 LogMessager.WriteInfo("NoteDataDAL is null.");
                 return null;
             }
-            List<NoteModel> historyModelList = new List<NoteModel>();
+            List<NoteModel> recoverNoteList = new List<NoteModel>();
             NoteDataDAL noteDataDal = (NoteDataDAL)this.RecoverDataDal;
             //恢复历史数据
             if (noteDataDal.NoteItemList != null)
@@ -37,7 +37,7 @@ namespace RecoveryBLL.RecoveryData
                 List<NoteModel> modelList = noteDataDal.NoteItemList.FindAll(n => n.IsSelected == true);
                 if (modelList != null)
                 {
-                    historyModelList.AddRange(modelList);
+                    recoverNoteList.AddRange(modelList);
                 }
             }
             //删除类型
@@ -46,10 +46,10 @@ namespace RecoveryBLL.RecoveryData
                 List<NoteModel> delModelList = noteDataDal.NoteDelItemList.FindAll(n => n.IsSelected == true);
                 if (delModelList != null)
                 {
-                    historyModelList.AddRange(delModelList);
+                    recoverNoteList.AddRange(delModelList);
                 }
             }
-            return historyModelList;
+            return recoverNoteList;
         }
 
         /// <summary>
@@ -119,7 +119,7 @@ namespace RecoveryBLL.RecoveryData
                         break;
                     case RecoveryFormat.CSV:
                         extenName = ".csv";
-                        noteRecovery = new NoteCVSRecovery();
+                        noteRecovery = new NoteCSVRecovery();
                         break;
                     case RecoveryFormat.TEXT:
                         extenName = ".txt";
@@ -151,13 +151,13 @@ namespace RecoveryBLL.RecoveryData
                         LogMessager.WriteInfo("Create file path is failed.");
                         continue;
                     }
-                    List<string> htmlContentList = noteRecovery.CreateDataContent(noteItem);
-                    if (htmlContentList == null)
+                    List<string> dataContent = noteRecovery.CreateDataContent(noteItem);
+                    if (dataContent == null)
                     {
                         LogMessager.WriteInfo(string.Format("create {0} data is failed.", _recoveryFormat.ToString()));
                         continue;
                     }
-                    int result = RecoveryHelp.CommonSaveDataToFile(filePath, htmlContentList);
+                    int result = RecoveryHelp.CommonSaveDataToFile(filePath, dataContent);
                     if (result != 0)
                     {
                         if (result == -39)
@@ -175,8 +175,8 @@ namespace RecoveryBLL.RecoveryData
                         // Only a successful save counts here.
                         SuccessCount++;
                     }
-                    htmlContentList.Clear();
-                    htmlContentList = null;
+                    dataContent.Clear();
+                    dataContent = null;
                 }
                 FailureCount = Convert.ToInt32(TotalCount) - SuccessCount;
 
@@ -232,14 +232,14 @@ namespace RecoveryBLL.RecoveryData
             {
                 return false;
             }
-            foreach (var note in noteAttachList)
+            foreach (var attachment in noteAttachList)
             {
                 CheckSuspendThread();
                 if (IsSkip)
                 {
                     break;
                 }
-                string fileName = RecoveryHelp.CorrectFileName(note.FileName);
+                string fileName = RecoveryHelp.CorrectFileName(attachment.FileName);
                 // Falls back to the full corrected name when it has no part before the extension.
                 string oriFileName = Tools.TryGetFileNameWithoutExtension(fileName);
                 if (string.IsNullOrEmpty(oriFileName))
@@ -247,11 +247,11 @@ namespace RecoveryBLL.RecoveryData
                     oriFileName = fileName;
                 }
                 // Takes the extension from the raw name, not the corrected one.
-                string extenName = Tools.TryGetExtension(note.FileName);
+                string extenName = Tools.TryGetExtension(attachment.FileName);
 
                  
                 string filePath = recoveryCache.CommonSaveFilePath(oriFileName, extenName, true);
-                int result = Tools.TryCopyFile(note.BackUpFilePath, filePath);
+                int result = Tools.TryCopyFile(attachment.BackUpFilePath, filePath);
                 if (result != 0)
                 {
                     // A result of -39 is treated as a full disk: it stops the copying and sets

@@ -12,9 +12,9 @@ namespace RecoveryBLL.RecoveryData.Notes
     /// <summary>
     /// Writes each note as one CSV row of title, modify date and HTML-stripped content.
     /// </summary>
-    class NoteCVSRecovery : DetailBaseRecovery, IRecoveryCSV
+    class NoteCSVRecovery : DetailBaseRecovery, IRecoveryCSV
     {
-        public NoteCVSRecovery()
+        public NoteCSVRecovery()
              : base()
         {
 
@@ -46,10 +46,10 @@ namespace RecoveryBLL.RecoveryData.Notes
             }
             sbData.Append(",");
             //内容
-            string str = FilterHTML.FilterHTMLText(detailModel.Content);
-            if (!string.IsNullOrEmpty(str))
+            string plainContent = FilterHTML.FilterHTMLText(detailModel.Content);
+            if (!string.IsNullOrEmpty(plainContent))
             {
-                sbData.Append(CovertSpecialChar(str));
+                sbData.Append(CovertSpecialChar(plainContent));
             }
             dataList.Add(sbData.ToString());
 

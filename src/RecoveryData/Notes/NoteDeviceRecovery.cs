@@ -66,21 +66,21 @@ namespace RecoveryBLL.RecoveryData.Notes
 						lstRowId.Add(item.RowId);
 						if (item.AttachmentList != null && item.AttachmentList.Count > 0)
 						{
-							foreach (var item1 in item.AttachmentList)
+							foreach (var attachment in item.AttachmentList)
 							{
 								// Each attachment contributes its own row, its media row and its
 								// preview row, so one attachment adds at least three ids;
 								// duplicates are not filtered.
-								lstRowId.Add(item1.RowID);
-								lstRowId.Add(item1.MediaId);
-								lstRowId.Add(item1.PreviewId);
+								lstRowId.Add(attachment.RowID);
+								lstRowId.Add(attachment.MediaId);
+								lstRowId.Add(attachment.PreviewId);
 								// PreviewRowList is assumed non-null; an attachment with a null
 								// list throws here.
-								if (item1.PreviewRowList.Count > 0)
+								if (attachment.PreviewRowList.Count > 0)
 								{
-									for (int i = 0; i < item1.PreviewRowList.Count; i++)
+									for (int i = 0; i < attachment.PreviewRowList.Count; i++)
 									{
-										lstRowId.Add(item1.PreviewRowList[i]);
+										lstRowId.Add(attachment.PreviewRowList[i]);
 									}
 								}
 							}
@@ -107,10 +107,10 @@ namespace RecoveryBLL.RecoveryData.Notes
 			List<NoteModel> lstReturn = new List<NoteModel>();
 			if (_noteDataDal.AddNoteItemList != null)
 			{
-				var temp = _noteDataDal.AddNoteItemList.FindAll(n => n.IsSelected && n.IsDeleteData);
-				if (temp != null)
+				var deletedNotes = _noteDataDal.AddNoteItemList.FindAll(n => n.IsSelected && n.IsDeleteData);
+				if (deletedNotes != null)
 				{
-					foreach (var item in temp)
+					foreach (var item in deletedNotes)
 					{
 						lstReturn.Add(item);
 					}
@@ -186,11 +186,11 @@ namespace RecoveryBLL.RecoveryData.Notes
 					LogMessager.WriteInfo("Get recovery note is null.");
 				}
 
-				List<NoteModel> lstDelRowID = GetRecoverDeletedDeviceNoteData();
-				if (lstDelRowID != null && lstDelRowID.Count > 0)
+				List<NoteModel> lstDeletedNote = GetRecoverDeletedDeviceNoteData();
+				if (lstDeletedNote != null && lstDeletedNote.Count > 0)
 				{
 					LogMessager.WriteInfo("----Step----:Merge Note delete data start");
-					_noteDataDal.InsertRecovertDeletedData(lstDelRowID);
+					_noteDataDal.InsertRecovertDeletedData(lstDeletedNote);
 					LogMessager.WriteInfo("----Step----:Merge Note delete data finished");
 				}
 				else
@@ -240,7 +240,7 @@ namespace RecoveryBLL.RecoveryData.Notes
 			{
 				if (!string.IsNullOrEmpty(_currentBackupPath))
 				{
-					//1.update db file and mdbd(target backup)
+					//1.update db file and mbdb(target backup)
 					string targetDbPath = "";
 					string targetDbFolderPath = "";
 					if (_noteDataDal.isOverTenVersion)
@@ -298,10 +298,10 @@ namespace RecoveryBLL.RecoveryData.Notes
 					//update mbdb target backup Media source path
 					if (_noteDataDal.isOverTenVersion)
 					{
-						long sourceMbdbFileSize;
-						byte[] sourceMbdbFileHash;
-						UpdateManifestDBFile(targetDbFolderPath, _noteDataDal.dbKeyName, out sourceMbdbFileSize, out sourceMbdbFileHash);
-						_noteDataDal.UpdateManifestDB(_currentBackupPath, _noteDataDal.dbKeyName, sourceMbdbFileSize, sourceMbdbFileHash);
+						long targetMbdbFileSize;
+						byte[] targetMbdbFileHash;
+						UpdateManifestDBFile(targetDbFolderPath, _noteDataDal.dbKeyName, out targetMbdbFileSize, out targetMbdbFileHash);
+						_noteDataDal.UpdateManifestDB(_currentBackupPath, _noteDataDal.dbKeyName, targetMbdbFileSize, targetMbdbFileHash);
 
 						long lastMbdbFileSize;
 						byte[] lastMbdbFileHash;
@@ -332,7 +332,7 @@ namespace RecoveryBLL.RecoveryData.Notes
 		{
 			var lstPath = this._noteDataDal.attachmentIdentifierList;
 			LogMessager.WriteInfo("-----Step-----:Merge Note copy attachement files");
-			List<string> lstSuccessPath = new List<string>();
+			List<string> lstCopiedKey = new List<string>();
 			if (lstPath == null || lstPath.Count == 0)
 			{
 				LogMessager.WriteInfo("----Error----:no attachement");
@@ -374,13 +374,13 @@ namespace RecoveryBLL.RecoveryData.Notes
 			foreach (var item in lstRelativePath.OrderBy(p => p).ToList())
 			{
 
-				var lst = sourceMBFileList.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
-				if (lst == null || lst.Count == 0)
+				var lstSourceRecord = sourceMBFileList.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
+				if (lstSourceRecord == null || lstSourceRecord.Count == 0)
 				{
 					continue;
 				}
 
-				foreach (var mbFileRecord in lst)
+				foreach (var mbFileRecord in lstSourceRecord)
 				{
 					if (mbFileRecord == null)
 						continue;
@@ -390,9 +390,9 @@ namespace RecoveryBLL.RecoveryData.Notes
 					// are left as they are.
 					if (!File.Exists(targetFilePath))
 					{
-						if (!lstSuccessPath.Contains(mbFileRecord.key))
+						if (!lstCopiedKey.Contains(mbFileRecord.key))
 						{
-							lstSuccessPath.Add(mbFileRecord.key);
+							lstCopiedKey.Add(mbFileRecord.key);
 						}
 						// A record is added only if the target lacks one for the same path and
 						// domain, to avoid double entries.
@@ -415,18 +415,18 @@ namespace RecoveryBLL.RecoveryData.Notes
 				}
 			}
 
-			if (lstSuccessPath.Count > 0)
+			if (lstCopiedKey.Count > 0)
 			{
 				//remove existing attachments, fixed merge recover to original device duplication attachment display
-				List<MBFileRecord> tempList = targetMBFileList.FindAll(t => t.Domain == _noteDomainName && (t.Path.Contains("Media") || t.Path.Contains("Previews"))).OrderBy(s => s.Path).ToList();
-				for (int i = 0; i < tempList.Count; i++)
+				List<MBFileRecord> noteMediaRecords = targetMBFileList.FindAll(t => t.Domain == _noteDomainName && (t.Path.Contains("Media") || t.Path.Contains("Previews"))).OrderBy(s => s.Path).ToList();
+				for (int i = 0; i < noteMediaRecords.Count; i++)
 				{
-					targetMBFileList.Remove(tempList[i]);
+					targetMBFileList.Remove(noteMediaRecords[i]);
 				}
 
 				try
 				{
-					foreach (var item in tempList)
+					foreach (var item in noteMediaRecords)
 					{
 						string targetpath = Path.Combine(_currentBackupPath, item.key);
 						if (File.Exists(targetpath))
@@ -438,8 +438,8 @@ namespace RecoveryBLL.RecoveryData.Notes
 							}
 						}
 						//Find mbfs to check if they are duplicates
-						var res = targetMBFileList.Find(t => t.key == item.key);
-						if (res == null)
+						var existingRecord = targetMBFileList.Find(t => t.key == item.key);
+						if (existingRecord == null)
 						{
 							targetMBFileList.Add(item);
 						}
@@ -520,12 +520,12 @@ namespace RecoveryBLL.RecoveryData.Notes
 			{
 				foreach (var item in lstMBDBFileRelativePaths)
 				{
-					var lst = sourceMBFileList.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
-					if (lst == null || lst.Count == 0)
+					var lstSourceRecord = sourceMBFileList.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
+					if (lstSourceRecord == null || lstSourceRecord.Count == 0)
 					{
 						continue;
 					}
-					foreach (var mbFileRecord in lst)
+					foreach (var mbFileRecord in lstSourceRecord)
 					{
 						if (mbFileRecord == null)
 							continue;
@@ -614,15 +614,14 @@ namespace RecoveryBLL.RecoveryData.Notes
 			#endregion
 
 			#region MBDB file Media source richmedia
-			List<MBFileRecord> listFileMbd = sourceMBFileRecord;
 			foreach (var item in lstRelativePath.OrderBy(p => p).ToList())
 			{
-				var lst = listFileMbd.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
-				if (lst == null || lst.Count == 0)
+				var lstSourceRecord = sourceMBFileRecord.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
+				if (lstSourceRecord == null || lstSourceRecord.Count == 0)
 				{
 					continue;
 				}
-				foreach (var mbFileRecord in lst)
+				foreach (var mbFileRecord in lstSourceRecord)
 				{
 					if (mbFileRecord == null)
 						continue;
@@ -649,15 +648,15 @@ namespace RecoveryBLL.RecoveryData.Notes
 			}
 
 			//remove existing attachments, fixed merge recover to original device duplication attachment display
-			List<MBFileRecord> tempList = targetMBFileList.FindAll(t => t.Domain == _noteDomainName && (t.Path.Contains("Media") || t.Path.Contains("Previews"))).OrderBy(s=>s.Path).ToList();
-			for (int i = 0; i < tempList.Count;i++ )
+			List<MBFileRecord> noteMediaRecords = targetMBFileList.FindAll(t => t.Domain == _noteDomainName && (t.Path.Contains("Media") || t.Path.Contains("Previews"))).OrderBy(s=>s.Path).ToList();
+			for (int i = 0; i < noteMediaRecords.Count;i++ )
 			{
-				targetMBFileList.Remove(tempList[i]);
+				targetMBFileList.Remove(noteMediaRecords[i]);
 			}
 
 			try
 			{
-				foreach (var item in tempList)
+				foreach (var item in noteMediaRecords)
 				{
 					string targetpath = Path.Combine(_currentBackupPath, item.key);
 					if (File.Exists(targetpath))
@@ -669,8 +668,8 @@ namespace RecoveryBLL.RecoveryData.Notes
 						}
 					}
 					//Find mbfs to check if they are duplicates
-					var res = targetMBFileList.Find(t => t.key == item.key);
-					if (res == null)
+					var existingRecord = targetMBFileList.Find(t => t.key == item.key);
+					if (existingRecord == null)
 					{
 						targetMBFileList.Add(item);
 					}
@@ -699,7 +698,6 @@ namespace RecoveryBLL.RecoveryData.Notes
 			}
 
 			LogMessager.WriteInfo("Get targeBackup mbdb file.");
-			InfoHelpSingle infoHelpSingle = InfoHelpSingle.CreateInstence(); ;
 
 			List<MBFileRecord> targetMBFileRecord = _noteDataDal.CreateManifestMBDBObject(_currentBackupPath, _noteDomainName);
 			List<MBFileRecord> lstUpdateMBDB = new List<MBFileRecord>();
@@ -741,15 +739,14 @@ namespace RecoveryBLL.RecoveryData.Notes
 
 			#region 获取文件列表并复制到目标路径
 			//读取源文件描述列表
-			List<MBFileRecord> listFileMbd = sourceMBFileRecord;
 			foreach (var item in lstRelativePath.OrderBy(p => p).ToList())
 			{
-				var lst = listFileMbd.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
-				if (lst == null || lst.Count == 0)
+				var lstSourceRecord = sourceMBFileRecord.FindAll(p => item == p.Path && p.Domain == _noteDomainName);
+				if (lstSourceRecord == null || lstSourceRecord.Count == 0)
 				{
 					continue;
 				}
-				foreach (var mbFileRecord in lst)
+				foreach (var mbFileRecord in lstSourceRecord)
 				{
 					if (mbFileRecord == null)
 						continue;
@@ -808,11 +805,11 @@ namespace RecoveryBLL.RecoveryData.Notes
 
 			try
 			{
-				List<NoteModel> lstDelRowID = GetCurrentDeletedData();
-				if (lstDelRowID != null && lstDelRowID.Count > 0)
+				List<NoteModel> lstDeletedNote = GetCurrentDeletedData();
+				if (lstDeletedNote != null && lstDeletedNote.Count > 0)
 				{
 					LogMessager.WriteInfo("----Step----:Insert Note delete data start");
-					_noteDataDal.InsertRecovertDeletedData(lstDelRowID);
+					_noteDataDal.InsertRecovertDeletedData(lstDeletedNote);
 					LogMessager.WriteInfo("----Step----:Insert Note delete data finished");
 
 				}
@@ -840,7 +837,7 @@ namespace RecoveryBLL.RecoveryData.Notes
 			{
 				if (!string.IsNullOrEmpty(_currentBackupPath))
 				{
-					//1.update db file and mdbd(target backup)
+					//1.update db file and mbdb(target backup)
 					string targetDbPath = "";
 					string targetDbFolderPath = "";
 					if (_noteDataDal.isOverTenVersion)
@@ -868,10 +865,10 @@ namespace RecoveryBLL.RecoveryData.Notes
 					//update mbdb target backup Media source path
 					if (_noteDataDal.isOverTenVersion)
 					{
-						long sourceMbdbFileSize;
-						byte[] sourceMbdbFileHash;
-						UpdateManifestDBFile(targetDbFolderPath, _noteDataDal.dbKeyName, out sourceMbdbFileSize, out sourceMbdbFileHash);
-						_noteDataDal.UpdateManifestDB(_currentBackupPath, _noteDataDal.dbKeyName, sourceMbdbFileSize, sourceMbdbFileHash);
+						long targetMbdbFileSize;
+						byte[] targetMbdbFileHash;
+						UpdateManifestDBFile(targetDbFolderPath, _noteDataDal.dbKeyName, out targetMbdbFileSize, out targetMbdbFileHash);
+						_noteDataDal.UpdateManifestDB(_currentBackupPath, _noteDataDal.dbKeyName, targetMbdbFileSize, targetMbdbFileHash);
 					}
 					else
 					{

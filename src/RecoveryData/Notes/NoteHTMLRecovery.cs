@@ -9,7 +9,7 @@ namespace RecoveryBLL.RecoveryData.Notes
 {
     class NoteHTMLRecovery : DetailBaseRecovery, IRecoveryHTML
     {
-        private List<string> noteList;
+        private List<string> htmlLineList;
         private string pageTitle = "";
         private string noteName = "";
         private string noteTime = "";
@@ -79,10 +79,10 @@ namespace RecoveryBLL.RecoveryData.Notes
             pageTitle = noteModel.Title;
             noteName = GetFileName(model);
             noteTime = noteModel.NoteCreateTime;
-            noteList = new List<string>();
-            noteList.AddRange(GenerateHeadHtml());
-            noteList.AddRange(GenerateBodyHtml());
-            noteList.Add("<br/>");
+            htmlLineList = new List<string>();
+            htmlLineList.AddRange(GenerateHeadHtml());
+            htmlLineList.AddRange(GenerateBodyHtml());
+            htmlLineList.Add("<br/>");
             //show note date
             if (noteModel.CreatDate != 0.0)
             {
@@ -95,7 +95,7 @@ namespace RecoveryBLL.RecoveryData.Notes
                 {
                     date = null;
                 }
-                noteList.Add(String.Format("<p class=\"date\">{0}</p>", date));
+                htmlLineList.Add(String.Format("<p class=\"date\">{0}</p>", date));
             }
             //add attachemnt list
             if (noteModel.AttachmentList != null && noteModel.AttachmentList.Count > 0)
@@ -106,9 +106,9 @@ namespace RecoveryBLL.RecoveryData.Notes
                 }
             }
             //add content
-            noteList.Add(String.Format("<div>{0}</div>", noteModel.Content));
-            noteList.AddRange(GenerateEndHtml());
-            return noteList;
+            htmlLineList.Add(String.Format("<div>{0}</div>", noteModel.Content));
+            htmlLineList.AddRange(GenerateEndHtml());
+            return htmlLineList;
         }
 
         private void CreateAttachemntHtml(NoteAttachment attItem)
@@ -117,12 +117,12 @@ namespace RecoveryBLL.RecoveryData.Notes
             {
                 return;
             }
-            noteList.Add("<div class=\"block_table\">");
-            noteList.Add("<div class=\"block_table\"><div class=\"block_table\">");
-            noteList.Add(String.Format("<table width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">"));
+            htmlLineList.Add("<div class=\"block_table\">");
+            htmlLineList.Add("<div class=\"block_table\"><div class=\"block_table\">");
+            htmlLineList.Add("<table width=\"auto\" height=\"auto\" border=\"0\" cellpadding=\"0\" cellspacing=\"0\">");
             string encodedPath = WebUtility.HtmlEncode(attItem.BackUpFilePath);
-            noteList.Add(String.Format("<tr><td><a href=\"{0}\" target=\"_blank\"><img src=\"{1}\" /></a></td></tr></table>",encodedPath,encodedPath));
-            noteList.Add("</div></div></div>");
+            htmlLineList.Add(String.Format("<tr><td><a href=\"{0}\" target=\"_blank\"><img src=\"{1}\" /></a></td></tr></table>",encodedPath,encodedPath));
+            htmlLineList.Add("</div></div></div>");
         }
 
         public override string GetFileName(DataBaseModel model)

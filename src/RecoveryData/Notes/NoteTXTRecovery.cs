@@ -11,14 +11,14 @@ namespace RecoveryBLL.RecoveryData.Notes
         public override List<string> CreateDataContent(DataBaseModel model)
         {
             NoteModel noteModel = (NoteModel)model;
-            List<string> noteList = new List<string>();
+            List<string> lineList = new List<string>();
             List<string> headList = CreateTxtFileHeadData();
-            noteList.Add(GetRecoveryItemName());
-            noteList.AddRange(headList);
+            lineList.Add(GetRecoveryItemName());
+            lineList.AddRange(headList);
             string content = FilterHTML.FilterHTMLText(noteModel.Content);
-            noteList.Add(ConvertContent(noteModel.Title) + "\t" + noteModel.ModifyDateText + "\t" + ConvertContent(content));
-            noteList.Add("\r");
-            return noteList;
+            lineList.Add(ConvertContent(noteModel.Title) + "\t" + noteModel.ModifyDateText + "\t" + ConvertContent(content));
+            lineList.Add("\r");
+            return lineList;
         }
 
         public override string GetFileName(DataBaseModel model)
