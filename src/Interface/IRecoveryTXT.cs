@@ -4,7 +4,7 @@ using System.Collections.Generic;
 namespace RecoveryBLL.Interface
 {
     /// <summary>
-    /// Contract for plain-text exporters; WhatsAppTXTRecovery implements it.
+    /// Contract for plain-text exporters.
     /// </summary>
     interface IRecoveryTXT
     {

@@ -34,19 +34,19 @@ namespace RecoveryBLL.RecoveryData
 
             if (callHistoryDataDal.CallHistoryList != null)
             {
-                List<CallHistoryModel> newMessageByIsSelected = callHistoryDataDal.CallHistoryList.FindAll(n => n.IsSelected);
-                if (newMessageByIsSelected != null)
+                List<CallHistoryModel> selectedCalls = callHistoryDataDal.CallHistoryList.FindAll(n => n.IsSelected);
+                if (selectedCalls != null)
                 {
-                    recoverCallHistory.AddRange(newMessageByIsSelected);
+                    recoverCallHistory.AddRange(selectedCalls);
                 }
             }
 
             if (callHistoryDataDal.CallHistoryDelItemList != null)
             {
-                List<CallHistoryModel> delMessageByIsSelected = callHistoryDataDal.CallHistoryDelItemList.FindAll(n => n.IsSelected);
-                if (delMessageByIsSelected != null)
+                List<CallHistoryModel> selectedDeletedCalls = callHistoryDataDal.CallHistoryDelItemList.FindAll(n => n.IsSelected);
+                if (selectedDeletedCalls != null)
                 {
-                    recoverCallHistory.AddRange(delMessageByIsSelected);
+                    recoverCallHistory.AddRange(selectedDeletedCalls);
                 }
             }
             return recoverCallHistory;
@@ -97,8 +97,7 @@ namespace RecoveryBLL.RecoveryData
         }
         private bool CreateHtmlMethod(List<CallHistoryModel> callHistoryList)
         {
-            DetailBaseRecovery callHistoryHtmlRecovery = new CallHistoryHTMLRecovery {DataCount = callHistoryList.Count };
-            CallHistoryHTMLRecovery myCallHistoryHtmlRecovery = (CallHistoryHTMLRecovery)callHistoryHtmlRecovery;
+            CallHistoryHTMLRecovery callHistoryHtmlRecovery = new CallHistoryHTMLRecovery {DataCount = callHistoryList.Count };
             CurrCount = 0;
             TotalCount = callHistoryList.Count;
             // Calls are grouped by Name, and each group's name becomes its file name, so every
@@ -107,7 +106,7 @@ namespace RecoveryBLL.RecoveryData
             List<string> fileContentList = new List<string>();
             // The head is built once and reused for every file; it is cleared only after the last
             // group.
-            List<string> contentHead = myCallHistoryHtmlRecovery.GenerateHeadHtml();
+            List<string> contentHead = callHistoryHtmlRecovery.GenerateHeadHtml();
             RecoveryCaches recoveryCaches = RecoveryCaches.CreateInstence();
             foreach (var items in callHistoryGroupByList)
             {
@@ -124,7 +123,7 @@ namespace RecoveryBLL.RecoveryData
                     SysLog.LogMessager.WriteInfo("Create file path is failed.");
                     continue;
                 }
-                List<string> contentBody = myCallHistoryHtmlRecovery.GenerateBodyHtml(items.Key);
+                List<string> contentBody = callHistoryHtmlRecovery.GenerateBodyHtml(items.Key);
                 List<string> contentDataList = new List<string>();
                 int groupCount = 0;
                 foreach (var m in items)
@@ -136,15 +135,15 @@ namespace RecoveryBLL.RecoveryData
                     {
                         break;
                     }
-                    String callContentHtml = myCallHistoryHtmlRecovery.CreateCallContentHtml(m);
+                    String callContentHtml = callHistoryHtmlRecovery.CreateCallContentHtml(m);
                     contentDataList.Add(callContentHtml);
                     CurrCount++;
                     OnRecoveryCountProgress();
                     groupCount++;
                 }
 
-                List<string> contentTableList = myCallHistoryHtmlRecovery.GenerateHtmlTable(contentDataList);
-                List<string> contentEnd = myCallHistoryHtmlRecovery.GenerateEndHtml();
+                List<string> contentTableList = callHistoryHtmlRecovery.GenerateHtmlTable(contentDataList);
+                List<string> contentEnd = callHistoryHtmlRecovery.GenerateEndHtml();
 
                 // fileContentList is shared across groups and is cleared after each save, so it
                 // must be emptied before the next group or files would pile up earlier groups'
@@ -184,8 +183,7 @@ namespace RecoveryBLL.RecoveryData
         }
         private bool CreateTxtMethod(List<CallHistoryModel> callHistoryList)
         {
-            DetailBaseRecovery callHistoryTxtRecovery = new CallHistoryTXTRecovery{DataCount = callHistoryList.Count};
-            CallHistoryTXTRecovery myCallHistoryTxtRecovery = (CallHistoryTXTRecovery)callHistoryTxtRecovery;
+            CallHistoryTXTRecovery callHistoryTxtRecovery = new CallHistoryTXTRecovery{DataCount = callHistoryList.Count};
             //统计总数
             CurrCount = 0;
             TotalCount = callHistoryList.Count;
@@ -215,7 +213,7 @@ namespace RecoveryBLL.RecoveryData
                     {
                         break;
                     }
-                    contentList.AddRange(myCallHistoryTxtRecovery.CreateDataContent(m));
+                    contentList.AddRange(callHistoryTxtRecovery.CreateDataContent(m));
                     CurrCount++;
                     OnRecoveryCountProgress();
                     groupCount++;

@@ -121,7 +121,7 @@ namespace RecoveryBLL.RecoveryData
                 return null;
             }
 
-            List<ContactModel> historyModelList = new List<ContactModel>();
+            List<ContactModel> recoverContactList = new List<ContactModel>();
 
             ContactDataDAL contactDataDal = (ContactDataDAL)this.RecoverDataDal;
             if (contactDataDal.ContactItemList != null)
@@ -129,7 +129,7 @@ namespace RecoveryBLL.RecoveryData
                 List<ContactModel> modelList = contactDataDal.ContactItemList.FindAll(n => n.IsSelected == true);
                 if (modelList != null)
                 {
-                    historyModelList.AddRange(modelList);
+                    recoverContactList.AddRange(modelList);
                 }
             }
 
@@ -138,10 +138,10 @@ namespace RecoveryBLL.RecoveryData
                 List<ContactModel> delModelList = contactDataDal.ContactDelItemList.FindAll(n => n.IsSelected == true);
                 if (delModelList != null)
                 {
-                    historyModelList.AddRange(delModelList);
+                    recoverContactList.AddRange(delModelList);
                 }
             }
-            return historyModelList;
+            return recoverContactList;
         }
 
         /// <summary>

@@ -23,30 +23,29 @@ namespace RecoveryBLL.RecoveryData
         /// time. When isNoteAttach is false it stops once the last '/' sits at index 19 or earlier.
         /// The recursive call passes no isNoteAttach, so a false value carries through.
         /// </summary>
-        protected void GetUniquePath(List<string> uniquePathDict, string filePath, bool isNoteAttach = false)
+        protected void GetUniquePath(List<string> uniquePathList, string filePath, bool isNoteAttach = false)
         {
-            uniquePathDict.Add(filePath);
+            uniquePathList.Add(filePath);
             if(filePath.Contains('/'))
             {
-                int index = -1;
-                index = filePath.LastIndexOf('/');
+                int index = filePath.LastIndexOf('/');
                 if (!isNoteAttach)
                 {
                     if (index > 19)
                     {
                         filePath = filePath.Substring(0, index);
-                        if (!uniquePathDict.Contains(filePath))
+                        if (!uniquePathList.Contains(filePath))
                         {
-                            GetUniquePath(uniquePathDict, filePath);
+                            GetUniquePath(uniquePathList, filePath);
                         }
                     }
                 }
                 else
                 {
                     filePath = filePath.Substring(0, index);
-                    if (!uniquePathDict.Contains(filePath))
+                    if (!uniquePathList.Contains(filePath))
                     {
-                        GetUniquePath(uniquePathDict, filePath, true);
+                        GetUniquePath(uniquePathList, filePath, true);
                     }
 
                 }
@@ -118,7 +117,7 @@ namespace RecoveryBLL.RecoveryData
             sizeLength = 0;
             hashStr = new byte[0];
             string dbPath = Path.Combine(targetBackupPath, dbKey);
-            if (File.Exists(dbPath) && File.Exists(dbPath))
+            if (File.Exists(dbPath))
             {
                 FileInfo fileInfo = new FileInfo(dbPath);
                 long dbLength = fileInfo.Length;
@@ -137,8 +136,7 @@ namespace RecoveryBLL.RecoveryData
                     binRead.Close();
                     fStream.Close();
 
-                    byte[] resultByte = sha1CryPro.ComputeHash(buffers);
-                    hashStr = resultByte;
+                    hashStr = sha1CryPro.ComputeHash(buffers);
                 }
                 catch (Exception)
                 {

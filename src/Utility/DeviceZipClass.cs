@@ -249,13 +249,13 @@ namespace RecoveryBLL.Utility
 
             while (true)
             {
-                int inputTemp = 0;
+                int sizeRead = 0;
                 try
                 {
-                    inputTemp = _zipInputStream.Read(buffer, 0, buffer.Length);
-                    if (inputTemp > 0)
+                    sizeRead = _zipInputStream.Read(buffer, 0, buffer.Length);
+                    if (sizeRead > 0)
                     {
-                        deviceFile.Write(buffer, 0, inputTemp);
+                        deviceFile.Write(buffer, 0, sizeRead);
                     }
                     else
                     {

@@ -32,19 +32,19 @@ namespace RecoveryBLL.Utility
             }
 
             //delete [\\\\/\\:\\*\\?\\\"\\<\\>\\|] characters
-            string rethis = Regex.Replace(fileName, @"[\\/\\:\\*\\?\\""\\<\\>\\|\u0000-\u001F]", "");
+            string cleanedName = Regex.Replace(fileName, @"[\\/\\:\\*\\?\\""\\<\\>\\|\u0000-\u001F]", "");
 
             StringBuilder stringBuilder = new StringBuilder();
 
             //fiter unvisible characters
-            for (int i = 0; i < rethis.Length; i++) //used character
+            for (int i = 0; i < cleanedName.Length; i++) //used character
             {
-                int ascii = rethis[i];
+                int ascii = cleanedName[i];
                 // Keeps tab (9) and everything above 31. The regex already removed 0 to 31, so
                 // this filter only acts as a safeguard.
                 if (ascii > 31 || ascii == 9)
                 {
-                    stringBuilder.Append(rethis[i]);
+                    stringBuilder.Append(cleanedName[i]);
                 }
             }
 
@@ -116,9 +116,9 @@ namespace RecoveryBLL.Utility
                 }
 
                 //data stream to writer
-                foreach (string temp in DataList)
+                foreach (string line in DataList)
                 {
-                    streamWriter.WriteLine(temp);
+                    streamWriter.WriteLine(line);
                 }
                 
                 if (streamWriter != null)

@@ -31,10 +31,10 @@ namespace RecoveryBLL.RecoveryData.CallHistory
         /// <summary>
         /// Constructor method.
         /// </summary>
-        /// <param name="noteDataDal">Call history DataDAL instance.</param>
-        public CallHistoryDeviceRecovery(CallHistoryDataDAL noteDataDal)
+        /// <param name="callDataDal">Call history DataDAL instance.</param>
+        public CallHistoryDeviceRecovery(CallHistoryDataDAL callDataDal)
         {
-            _dataDal = noteDataDal;
+            _dataDal = callDataDal;
         }
         /// <summary>
         /// Constructor method.
@@ -121,13 +121,13 @@ namespace RecoveryBLL.RecoveryData.CallHistory
             }
             // Unlike the two methods above, this returns null rather than an empty list when
             // CallHistoryDelItemList is null.
-            List<CallHistoryModel> notelist = null;
+            List<CallHistoryModel> deletedList = null;
             if (_dataDal.CallHistoryDelItemList != null)
             {
-                notelist = _dataDal.CallHistoryDelItemList.FindAll(
+                deletedList = _dataDal.CallHistoryDelItemList.FindAll(
                     n => n.IsSelected == true);
             }
-            return notelist;
+            return deletedList;
         }
         /// <summary>
         /// Merge data to exists database.
@@ -261,18 +261,18 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     {
                         //Update calllocal backupMBDB
                         long fileSize;
-                        byte[] key;
-                        // UpdateManifestDBFile yields the file size and key, which are then
+                        byte[] hash;
+                        // UpdateManifestDBFile yields the file size and hash, which are then
                         // written into the source backup's manifest database for the same key
                         // name.
-                        UpdateManifestDBFile(sourceMBDBPath, _dataDal.dbKeyName, out fileSize, out key);
-                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, fileSize, key);
+                        UpdateManifestDBFile(sourceMBDBPath, _dataDal.dbKeyName, out fileSize, out hash);
+                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, fileSize, hash);
                         //Update callcontact backupMBDB
                         string subName = _dataDal.callContactDBKeyName.Substring(0, 2);
                         string tempCallContactDBPath = Path.Combine(_sourceBackupPath, subName);
-                        UpdateManifestDBFile(tempCallContactDBPath, _dataDal.callContactDBKeyName, out fileSize, out key);
+                        UpdateManifestDBFile(tempCallContactDBPath, _dataDal.callContactDBKeyName, out fileSize, out hash);
                         _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.callContactDBKeyName,
-                            fileSize, key);
+                            fileSize, hash);
                     }
                     else
                     {
@@ -285,16 +285,16 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     {
                         //Update calllocal backupMBDB
                         long fileSize;
-                        byte[] key;
-                        UpdateManifestDBFile(currentCallSubDir, _dataDal.dbKeyName, out fileSize, out key);
+                        byte[] hash;
+                        UpdateManifestDBFile(currentCallSubDir, _dataDal.dbKeyName, out fileSize, out hash);
                         _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName,
-                            fileSize, key);
+                            fileSize, hash);
                         //Update callcontact backupMBDB
                         string subName = _dataDal.callContactDBKeyName.Substring(0, 2);
                         string tempCallContactDBPath = Path.Combine(_currentBackupPath, subName);
-                        UpdateManifestDBFile(tempCallContactDBPath, _dataDal.callContactDBKeyName, out fileSize, out key);
+                        UpdateManifestDBFile(tempCallContactDBPath, _dataDal.callContactDBKeyName, out fileSize, out hash);
                         _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.callContactDBKeyName,
-                            fileSize, key);
+                            fileSize, hash);
                     }
                     else
                     {
@@ -395,16 +395,16 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                     {
                         //Update calllocal backupMBDB
                         long fileSize;
-                        byte[] key;
-                        UpdateManifestDBFile(currentCallSubDir, _dataDal.dbKeyName, out fileSize, out key);
+                        byte[] hash;
+                        UpdateManifestDBFile(currentCallSubDir, _dataDal.dbKeyName, out fileSize, out hash);
                         _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName,
-                            fileSize, key);
+                            fileSize, hash);
                         //Update callcontact backupMBDB
                         string subName = _dataDal.callContactDBKeyName.Substring(0, 2);
                         string tempCallContactDBPath = Path.Combine(_currentBackupPath, subName);
-                        UpdateManifestDBFile(tempCallContactDBPath, _dataDal.callContactDBKeyName, out fileSize, out key);
+                        UpdateManifestDBFile(tempCallContactDBPath, _dataDal.callContactDBKeyName, out fileSize, out hash);
                         _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.callContactDBKeyName,
-                            fileSize, key);
+                            fileSize, hash);
                     }
                     else
                     {

@@ -21,31 +21,31 @@ namespace RecoveryBLL.RecoveryData.CallHistory
         /// <returns>项目名称。</returns>
         public string GetRecoveryItemName()
         {
-            string html = "";
+            string recoveryName = "";
             // Every culture currently maps to the same name. A new translation goes in the
             // matching case.
             switch (Culture)
             {
                 case RecLanguage.En_US:
-                    html = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.De_DE:
-                    html = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.Ja_JP:
-                    html = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.Fr_FR:
-                    html = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.Sp_SP:
-                    html = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 default:
-                    html = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
             }
-            return html;
+            return recoveryName;
         }
         #region 代码块区
         /// <summary>

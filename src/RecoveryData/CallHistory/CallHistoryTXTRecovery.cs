@@ -17,29 +17,29 @@ namespace RecoveryBLL.RecoveryData.CallHistory
         /// <returns>项目名称。</returns>
         public string GetRecoveryItemName()
         {
-            string Txt = "";
+            string recoveryName = "";
             switch (Culture)
             {
                 case RecLanguage.En_US:
-                    Txt = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.De_DE:
-                    Txt = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.Ja_JP:
-                    Txt = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.Fr_FR:
-                    Txt = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 case RecLanguage.Sp_SP:
-                    Txt = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
                 default:
-                    Txt = "CallHistory";
+                    recoveryName = "CallHistory";
                     break;
             }
-            return Txt;
+            return recoveryName;
         }
         #region 代码块区
         /// <summary>
@@ -112,8 +112,8 @@ namespace RecoveryBLL.RecoveryData.CallHistory
                 "\t" + ConvertContent(callmodel.DateText) + "\t" +
                 ConvertContent(callmodel.DurationText));
             // Together the two entries leave blank lines between consecutive record blocks.
-            list.Add(string.Format("\r\n"));
-            list.Add(string.Format("\r\n"));
+            list.Add("\r\n");
+            list.Add("\r\n");
             return list;
         }
         #endregion
