@@ -30,10 +30,10 @@ namespace RecoveryBLL.RecoveryData
             VoiceMailDataDAL voiceMailDataDal = RecoverDataDal as VoiceMailDataDAL;
             if (voiceMailDataDal.VoiceMailList != null)
             {
-                List<VoiceMailModel> tempVoiceList = voiceMailDataDal.VoiceMailList.FindAll(n => n.IsSelected == true);
-                if (tempVoiceList != null)
+                List<VoiceMailModel> selectedVoiceMails = voiceMailDataDal.VoiceMailList.FindAll(n => n.IsSelected == true);
+                if (selectedVoiceMails != null)
                 {
-                    voiceMailList.AddRange(tempVoiceList);
+                    voiceMailList.AddRange(selectedVoiceMails);
                 }
             }
 
@@ -92,17 +92,17 @@ namespace RecoveryBLL.RecoveryData
                         tryFileName = oldFileName;
                     string extension = ToolsBag.Tool.Tools.TryGetExtension(oldFileName);
                     string saveFileName = cachesRecovery.CommonSaveFilePath(tryFileName, extension,true);
-                    int result = ToolsBag.Tool.Tools.TryCopyFile(voiceMail.FilePath, saveFileName);
+                    int copyResult = ToolsBag.Tool.Tools.TryCopyFile(voiceMail.FilePath, saveFileName);
                     // A full disk stops this export and flags the run as skipped; the voicemail
                     // being copied is not counted.
-                    if (result == -39)
+                    if (copyResult == -39)
                     {
                         this.IsSkip = true;
                         this.OnDiskSpaceException();
                         break;
                     }
                     // Only a return of 0 counts as success; other codes still advance progress.
-                    if (result == 0)
+                    if (copyResult == 0)
                         this.SuccessCount += 1;
 
                     CurrCount++;

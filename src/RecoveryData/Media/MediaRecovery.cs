@@ -355,7 +355,7 @@ namespace RecoveryBLL.RecoveryData.Media
                         try
                         {
                             System.IO.File.Delete(targetPath);
-                            LogMessager.WriteInfo("File is exists:" + targetPath + "");
+                            LogMessager.WriteInfo("File is exists:" + targetPath);
                         }
                         catch (Exception ex)
                         {

@@ -73,9 +73,9 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                 List<VoiceMailModel> recoveryVoiceMailList = _dataDal.AddVoiceMailItems.FindAll(p => p.IsSelected == true && p.IsDeleteData == false);
                 if (recoveryVoiceMailList != null)
                 {
-                    foreach (VoiceMailModel recoveryContact in recoveryVoiceMailList)
+                    foreach (VoiceMailModel voiceMail in recoveryVoiceMailList)
                     {
-                        recoveryList.Add(recoveryContact.RowId);
+                        recoveryList.Add(voiceMail.RowId);
                     }
                 }
             }
@@ -100,9 +100,9 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                 List<VoiceMailModel> recoveryVoiceMailList = _dataDal.AddVoiceMailItems.FindAll(p => p.IsSelected == true && p.IsDeleteData == true);
                 if (recoveryVoiceMailList != null)
                 {
-                    foreach (VoiceMailModel recoveryContact in recoveryVoiceMailList)
+                    foreach (VoiceMailModel voiceMail in recoveryVoiceMailList)
                     {
-                        recoveryList.Add(recoveryContact);
+                        recoveryList.Add(voiceMail);
                     }
                 }
             }
@@ -216,8 +216,8 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                         // The newer layout keeps each file in a subfolder named after the first
                         // two characters of its key, e.g. key "ab12..." is stored at "ab/ab12...".
                         // dbKeyName must be at least two characters long here.
-                        string str = _dataDal.dbKeyName.Substring(0, 2);
-                        currentPath = Path.Combine(_currentBackupPath, str);
+                        string keyFolderName = _dataDal.dbKeyName.Substring(0, 2);
+                        currentPath = Path.Combine(_currentBackupPath, keyFolderName);
                         targetPath = Path.Combine(currentPath, _dataDal.dbKeyName);
                     }
                     else
@@ -236,37 +236,37 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                             finfo.CopyTo(targetPath);
                     }
 
-                    string tenDBPath = "";
+                    string sourceDbFolder = "";
                     // The source backup layout follows the backup version, while the current
                     // backup layout follows isOverTenVersion, so the two sides can use different
                     // index formats.
                     if (info.BackupiOSVersion.Major >= 10)
                     {
-                        string str = _dataDal.dbKeyName.Substring(0, 2);
-                        tenDBPath = Path.Combine(_sourceBackupPath, str);
+                        string keyFolderName = _dataDal.dbKeyName.Substring(0, 2);
+                        sourceDbFolder = Path.Combine(_sourceBackupPath, keyFolderName);
                     }
                     else
-                        tenDBPath = _sourceBackupPath;
-                    CheckDBIsOpen(Path.Combine(tenDBPath, _dataDal.dbKeyName));
+                        sourceDbFolder = _sourceBackupPath;
+                    CheckDBIsOpen(Path.Combine(sourceDbFolder, _dataDal.dbKeyName));
                     if (info.BackupiOSVersion.Major >= 10)
                     {
                         long dbSize = 0;
-                        byte[] mbdbKey = null;
+                        byte[] dbHash = null;
                         //Update the source backup list manifest.db file.
-                        UpdateManifestDBFile(tenDBPath, _dataDal.dbKeyName, out dbSize, out mbdbKey);
-                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, dbSize, mbdbKey);
+                        UpdateManifestDBFile(sourceDbFolder, _dataDal.dbKeyName, out dbSize, out dbHash);
+                        _dataDal.UpdateManifestDB(_sourceBackupPath, _dataDal.dbKeyName, dbSize, dbHash);
                     }
                     else
                     {
-                        UpdateTargetBackupItemMBDBFile(tenDBPath, _dataDal.dbKeyName);
+                        UpdateTargetBackupItemMBDBFile(sourceDbFolder, _dataDal.dbKeyName);
                     }
                     if (_dataDal.isOverTenVersion)
                     {
                         //Update the new backup manifest.db file
                         long dbSize = 0;
-                        byte[] mbdbKey = null;
-                        UpdateManifestDBFile(currentPath, _dataDal.dbKeyName, out dbSize, out mbdbKey);
-                        _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName, dbSize, mbdbKey);
+                        byte[] dbHash = null;
+                        UpdateManifestDBFile(currentPath, _dataDal.dbKeyName, out dbSize, out dbHash);
+                        _dataDal.UpdateManifestDB(_currentBackupPath, _dataDal.dbKeyName, dbSize, dbHash);
                     }
                     else
                     {
@@ -317,10 +317,10 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             List<string> lstPath = new List<string>();
             try
             {
-                foreach (var listPath in listAttach)
+                foreach (var attachPath in listAttach)
                 {
                     // The path without its leading "~/", as the index records name it.
-                    GetUniquePath(lstPath, listPath.Substring(2), false);
+                    GetUniquePath(lstPath, attachPath.Substring(2), false);
                 }
             }
             catch (Exception ex)
@@ -344,7 +344,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                             // a new index record.
                             if (!(File.Exists(newFilePath)))
                             {
-                                int i;
+                                int copyResult;
                                 //process insert mbdb data
                                 if (targetMbdbList.Find(t => t.Path == mbFileRecord.Path && t.Domain == mbFileRecord.Domain) == null)
                                 {
@@ -353,13 +353,13 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                                 // A return of -39 stops copying the rest of this path's records. A
                                 // return of -37 and any other non-zero result move on to the next
                                 // record.
-                                if ((i = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
+                                if ((copyResult = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
                                 {
-                                    if (i == -39)
+                                    if (copyResult == -39)
                                     {//拷贝失败
                                         break;
                                     }
-                                    else if (i == -37)
+                                    else if (copyResult == -37)
                                     {
                                         continue;
                                     }
@@ -373,10 +373,10 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             #region 删除掉targetMbdbList已经存在但没有拷贝的记录
             // Pulls every voicemail record out of the target list so each one can be added back
             // once with a refreshed hash.
-            List<MBFileRecord> mbFileRecordNew = targetMbdbList.FindAll(t =>t.Domain == _voiceMailDomainName && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
-            for (int i = 0; i < mbFileRecordNew.Count; i++)
+            List<MBFileRecord> voiceMailRecords = targetMbdbList.FindAll(t =>t.Domain == _voiceMailDomainName && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
+            for (int i = 0; i < voiceMailRecords.Count; i++)
             {
-                targetMbdbList.Remove(mbFileRecordNew[i]);
+                targetMbdbList.Remove(voiceMailRecords[i]);
             }
             #endregion
 
@@ -385,12 +385,12 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             {
                 // Records whose file is missing in the target are still added back, with their
                 // hash left unchanged.
-                foreach (var item in mbFileRecordNew)
+                foreach (var item in voiceMailRecords)
                 {
-                    string oldFilePath = Path.Combine(this._currentBackupPath, item.key);
-                    if (File.Exists(oldFilePath))
+                    string targetFilePath = Path.Combine(this._currentBackupPath, item.key);
+                    if (File.Exists(targetFilePath))
                     {
-                        string dataHash = mbdb.UpdateMBDBContentFileInfo(oldFilePath, item);
+                        string dataHash = mbdb.UpdateMBDBContentFileInfo(targetFilePath, item);
                         if (item.DataHash != dataHash)
                         {
                             item.DataHash = dataHash;
@@ -456,11 +456,11 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             List<string> lstPath = new List<string>();
             try
             {
-                foreach (var listPath in listAttach)
+                foreach (var attachPath in listAttach)
                 {
                     // Substring(2) throws for paths shorter than two characters; that exception
                     // ends the whole transfer.
-                    GetUniquePath(lstPath, listPath.Substring(2), false);
+                    GetUniquePath(lstPath, attachPath.Substring(2), false);
                 }
             }
             catch (Exception ex)
@@ -483,24 +483,24 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                             string newFilePath = Path.Combine(Path.Combine(this._currentBackupPath, mbFileRecord.key.Substring(0, 2)), mbFileRecord.key);
                             if (!(File.Exists(newFilePath)))
                             {
-                                int i;
+                                int copyResult;
                                 //process insert mbdb data
                                 if (targetMbfileList.Find(t => t.Path == mbFileRecord.Path && t.Domain == mbFileRecord.Domain) == null)
                                 {
                                     // The key check stops the same record from being queued twice
                                     // across several paths.
-                                    if (appendMbfileList.Find(mbob => mbob.key == mbFileRecord.key) == null)
+                                    if (appendMbfileList.Find(r => r.key == mbFileRecord.key) == null)
                                     {
                                         appendMbfileList.Add(mbFileRecord);
                                     }
                                 }
-                                if ((i = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
+                                if ((copyResult = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
                                 {
-                                    if (i == -39)
+                                    if (copyResult == -39)
                                     {//拷贝失败
                                         break;
                                     }
-                                    else if (i == -37)
+                                    else if (copyResult == -37)
                                     {
                                         continue;
                                     }
@@ -545,9 +545,9 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             List<string> lstPath = new List<string>();
             try
             {
-                foreach (var listPath in listAttach)
+                foreach (var attachPath in listAttach)
                 {
-                    GetUniquePath(lstPath, listPath.Substring(2), false);
+                    GetUniquePath(lstPath, attachPath.Substring(2), false);
                 }
             }
             catch (Exception ex)
@@ -584,21 +584,21 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                                     string newFilePath = Path.Combine(this._currentBackupPath, mbFileRecord.key);
                                     if (!(File.Exists(newFilePath)))
                                     {
-                                        int i;
+                                        int copyResult;
                                         //process insert mbdb data
                                         if (targetMbdbList.Find(t => t.Path == mbFileRecord.Path && t.Domain == mbFileRecord.Domain) == null)
                                         {
                                             targetMbdbList.Add(mbFileRecord);
                                         }
-                                        if ((i = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
+                                        if ((copyResult = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
                                         {
-                                            if (i == -39)
+                                            if (copyResult == -39)
                                             {//拷贝失败
                                                 // This break leaves only the inner loop; the
                                                 // remaining paths are still processed.
                                                 break;
                                             }
-                                            else if (i == -37)
+                                            else if (copyResult == -37)
                                             {
                                                 continue;
                                             }
@@ -611,21 +611,21 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                 }
             }
             #region 删除掉targetMbdbList已经存在但没有拷贝的记录
-            List<MBFileRecord> mbFileRecordNew = targetMbdbList.FindAll(t => t.Domain == _voiceMailDomainName && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
-            for (int i = 0; i < mbFileRecordNew.Count; i++)
+            List<MBFileRecord> voiceMailRecords = targetMbdbList.FindAll(t => t.Domain == _voiceMailDomainName && t.Path.Contains("Voicemail")).OrderBy(s => s.Path).ToList();
+            for (int i = 0; i < voiceMailRecords.Count; i++)
             {
-                targetMbdbList.Remove(mbFileRecordNew[i]);
+                targetMbdbList.Remove(voiceMailRecords[i]);
             }
             #endregion
             //更新附件更改前与更改后的路径
             try
             {
-                foreach (var item in mbFileRecordNew)
+                foreach (var item in voiceMailRecords)
                 {
-                    string oldFilePath = Path.Combine(this._currentBackupPath, item.key);
-                    if (File.Exists(oldFilePath))
+                    string targetFilePath = Path.Combine(this._currentBackupPath, item.key);
+                    if (File.Exists(targetFilePath))
                     {
-                        string dataHash = mbdb.UpdateMBDBContentFileInfo(oldFilePath, item);
+                        string dataHash = mbdb.UpdateMBDBContentFileInfo(targetFilePath, item);
                         if (item.DataHash != dataHash)
                         {
                             item.DataHash = dataHash;
@@ -659,7 +659,6 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                 return;
             }
             LogMessager.WriteInfo("Get targeBackup mbdb file.");
-            InfoHelpSingle ihs = ToolsBag.Tool.InfoHelpSingle.CreateInstence();
 
             List<MBFileRecord> targetMbdbList = _dataDal.CreateManifestMBDBObject(_currentBackupPath, _voiceMailDomainName);
 
@@ -674,9 +673,9 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
             List<string> lstPath = new List<string>();
             try
             {
-                foreach (var listPath in listAttach)
+                foreach (var attachPath in listAttach)
                 {
-                    GetUniquePath(lstPath, listPath.Substring(2), false);
+                    GetUniquePath(lstPath, attachPath.Substring(2), false);
                 }
             }
             catch (Exception ex)
@@ -716,15 +715,15 @@ namespace RecoveryBLL.RecoveryData.VoiceMail
                                     {
                                         modifyManifest.Add(mbFileRecord);
                                     }
-                                    int i;
+                                    int copyResult;
 
-                                    if ((i = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
+                                    if ((copyResult = Tools.TryCopyFile(oldFilePath, newFilePath)) != 0)
                                     {
-                                        if (i == -39)
+                                        if (copyResult == -39)
                                         {//拷贝失败
                                             break;
                                         }
-                                        else if (i == -37)
+                                        else if (copyResult == -37)
                                         {
                                             continue;
                                         }

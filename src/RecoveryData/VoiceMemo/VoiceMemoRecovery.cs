@@ -44,7 +44,7 @@ namespace RecoveryBLL.RecoveryData.VoiceMemo
                 string oldFileName = RecoveryHelp.CorrectFileName(memo.Name);
                 string tryFileName = Tools.TryGetFileNameWithoutExtension(oldFileName);
                 if (string.IsNullOrEmpty(tryFileName))
-                    tryFileName = (oldFileName);
+                    tryFileName = oldFileName;
                 // The extension comes from the memo's Path, while the base name comes from its
                 // Name.
                 string extension = Tools.TryGetExtension(memo.Path);
