@@ -68,7 +68,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void AnEmptyListOrASkipCopiesNothing()
+        public void AnEmptyListCopiesNothingAndASkipStopsAfterTheCurrentFile()
         {
             RecoveryCaches caches = NewExport();
             AppRecovery recovery = new AppRecovery(null);

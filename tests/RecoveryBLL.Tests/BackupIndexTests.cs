@@ -40,7 +40,7 @@ namespace RecoveryBLL.Tests
             MBFileRecord folder = new MBFileRecord { key = mbdb.GetFileKey("MediaDomain", "Library/SMS/Attachments"), Domain = "MediaDomain", Path = "Library/SMS/Attachments", Mode = 0x41ED, LinkTarget = "" };
 
             Assert.True(mbdb.WriteMBDB(new List<MBFileRecord> { file, folder }, null, Path.Combine(backup, "Manifest.mbdb")));
-            // The file has every field set, the folder has an empty link target and neither hash nor key.
+            // The file has every field set, the folder has an empty link target and neither hash nor encryption key.
             List<MBFileRecord> read = mbdb.ReadMBDB(backup);
             Assert.Equivalent(new[] { file, folder }, read, strict: true);
             // Written back, the index is the same byte for byte, the value that is not UTF-8 text included.

@@ -13,7 +13,7 @@ namespace RecoveryBLL.Tests
         private const string Calls = "INSERT INTO CallRecord (Id, Name, Address) VALUES (1, 'Ann', '111'), (2, 'Bob', '222');";
 
         [Fact]
-        public void MergeCopiesSelectedCallsAndWritesDeletedOnesAndLeavesTheSourceIndexTrue()
+        public void MergeCopiesSelectedCallsAndWritesDeletedOnesAndLeavesTheSourceIndexMatchingItsDatabase()
         {
             SetVersions(10, 10);
             string source = BackupWithDb(true, b => new CallHistoryDataDAL(b), Domain, DbPath, Calls);

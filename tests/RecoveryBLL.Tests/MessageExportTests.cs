@@ -137,7 +137,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void SkipStopsAfterTheCurrentConversationAndLeavesTheAttachments()
+        public void SkipStopsAfterTheCurrentConversationAndCopiesNoAttachments()
         {
             string folder = ExportScratch.NewExportFolder();
             SMSRecovery recovery = new SMSRecovery(FilledDal(folder), RecoveryFormat.TEXT);
@@ -153,7 +153,7 @@ namespace RecoveryBLL.Tests
         }
 
         [Fact]
-        public void AttachmentsSameNamesAreKeptApartAndAMissingFileIsPassedOver()
+        public void AttachmentsOfTheSameNameAreKeptApartAndAMissingFileIsPassedOver()
         {
             string folder = ExportScratch.NewExportFolder();
             Directory.CreateDirectory(Path.Combine(folder, "a"));

@@ -1,7 +1,6 @@
 using RecoveryBLL.RecoveryData;
 using SqliteDAO.DeviceData;
 using SqliteDAO.Model;
-using ToolsBag.BackupTools;
 using Xunit;
 using static RecoveryBLL.Tests.MergeTestHelper;
 

@@ -13,7 +13,7 @@ namespace SqliteDAO.Model
         public string ChatIdentifier { get; set; }
         public string HandleService { get; set; }
         /// <summary>
-        /// A value, so that the message page can always print it, also when the caller leaves it unset.
+        /// The time of the conversation's last message.
         /// </summary>
         public DateTime LastMsgDate { get; set; }
         public List<MessageModel> MsgModelList { get; set; } = new List<MessageModel>();
